@@ -1,0 +1,351 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ZalriTra.Kamui.Simple
+{
+    /// <summary>
+    /// Represents a Soft-Logic Scheduler.
+    /// </summary>
+    public class SimpleSoftLogicScheduler : SimpleScheduler
+    {
+        internal bool Secure { get; }
+
+        internal SimpleSoftLogicScheduler(int length, bool secure, bool stretchDelay, string licenseKey = null, string protectKey = null) : base(length, stretchDelay, licenseKey, protectKey)
+        {
+            Secure = secure;
+        }
+
+        /// <summary>
+        /// Gives group members a schedule order by first ordering, recursively, the in-group
+        /// activities this one depends on in its scheduling direction; ScheduleOrder 0 means not
+        /// yet ordered, so each activity is numbered once and the updated counter is returned.
+        /// </summary>
+        private int SetSchedulingOrderInGroup(SimpleAnalyzedActivity analyzed, int counter, IList<SimpleSoftLogicAnalyzedActivity> group, Comparison<SimpleAnalyzedActivity> comparison)
+        {
+            if (analyzed.ScheduleOrder == 0)
+            {
+                //前後のアクティビティを再帰的にスケジューリング
+                var ancGroup =
+                    analyzed.IsForward ?
+                    analyzed.PreceedingConstraints?.Select(con => con.Precedor).Where(ana => ana.IsForward) :
+                    analyzed.SucceedingConstraints?.Select(con => con.Succeedor).Where(ana => !ana.IsForward);
+                // Only ancestors that belong to the same group are visited here; activities
+                // outside the group are ordered elsewhere.
+                if (ancGroup != null && ancGroup.Any())
+                {
+                    var list = ancGroup.Where(ana => group.Contains(ana)).ToList();
+                    list.Sort(comparison);
+                    foreach (var ana in list)
+                    {
+                        counter = SetSchedulingOrderInGroup(ana, counter, group, comparison);
+                    }
+                }
+
+                //再帰処理で処理がされていないときは自分もスケジューリング
+                if (analyzed.ScheduleOrder == 0)
+                {
+                    analyzed.SetScheduleOrder(++counter);
+
+                    // After numbering, activities tied by a maximum-gap constraint are ordered
+                    // right behind this one, so the ones that must stay close get adjacent orders.
+                    IEnumerable<SimpleAnalyzedActivity> dependantalbles = null;
+                    if (analyzed.IsForward)
+                    {
+                        if (analyzed.SucceedingConstraints != null && analyzed.SucceedingConstraints.Any())
+                        {
+                            dependantalbles = analyzed.SucceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.Succeedor);
+                        }
+                    }
+                    else
+                    {
+                        if (analyzed.PreceedingConstraints != null && analyzed.PreceedingConstraints.Any())
+                        {
+                            dependantalbles = analyzed.PreceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.Precedor);
+                        }
+                    }
+
+                    if (dependantalbles != null)
+                    {
+                        foreach (var dependable in dependantalbles)
+                        {
+                            counter = SetSchedulingOrderInGroup(dependable, counter, group, comparison);
+                        }
+                    }
+                }
+            }
+
+            return counter;
+        }
+
+        /// <summary>
+        /// ソフトロジック・グループを設定する
+        /// </summary>
+        protected void SetSoftLogicGroups()
+        {
+            SetPrecedersAndSucceedersToSoftLogicGroups();
+            foreach (var act in AnalyzedActivities.Where(act => act is SimpleSoftLogicAnalyzedActivity))
+            {
+                ((SimpleSoftLogicAnalyzedActivity)act).MoveAllLoopingsToMembers();
+            }
+        }
+        /// <summary>
+        /// Repeats until a full pass adds no new preceder or succeeder, so links reached through
+        /// several steps are also recorded; this ends only if TryAdd returns false once a link is
+        /// already present.
+        /// </summary>
+        private void SetPrecedersAndSucceedersToSoftLogicGroups()
+        {
+            bool check;
+            do
+            {
+                check = false;
+                // Only constraints without a maximum gap that are not disabled feed the group
+                // preceder and succeeder lists.
+                foreach (var constraint in AnalyzedConstraints.Where(con => con.MaxDuration == null && con.Status != ConstraintStatus.Disabled))
+                {
+                    if (constraint.Precedor is SimpleSoftLogicAnalyzedActivity &&
+                        ((SimpleSoftLogicAnalyzedActivity)constraint.Precedor).TryAddSucceeder(constraint.Succeedor))
+                    {
+                        check = true;
+                    }
+
+                    if (constraint.Succeedor is SimpleSoftLogicAnalyzedActivity &&
+                        ((SimpleSoftLogicAnalyzedActivity)constraint.Succeedor).TryAddPreceder(constraint.Precedor))
+                    {
+                        check = true;
+                    }
+                }
+            } while (check);
+
+        }
+
+        /// <summary>
+        /// MaxDurationの調整
+        /// </summary>
+        protected void SoftLogicAdjustment()
+        {
+            // check is reset on each pass and ends up holding only the result of the last Delay or
+            // Advance call made in that pass, so the loop runs again only when that last call
+            // reports a change.
+            bool check = false;
+            do
+            {
+                check = false;
+                foreach (var constraint in AnalyzedConstraints.Where(con => con.MaxDuration != null))
+                {
+                    switch (constraint.ConstraintType)
+                    {
+                        case ConstraintType.FinishToStart:
+                            are1(constraint);
+                            break;
+                        case ConstraintType.FinishToFinish:
+                            are2(constraint);
+                            break;
+                        case ConstraintType.StartToFinish:
+                            are3(constraint);
+                            break;
+                        case ConstraintType.StartToStart:
+                            are4(constraint);
+                            break;
+                    }
+                }
+            } while (check);
+
+
+            // Finish-to-start: the preceder's finish may be pulled no earlier than MaxDuration
+            // working slots before the successor's start, and the successor's start pushed no
+            // later than MaxDuration after the preceder's late finish.
+            void are1(SimpleAnalyzedConstraint constraint)
+            {
+                if (constraint.Succeedor.EarlyStart != null && !constraint.Precedor.Fixed)
+                {
+                    // AddDate counts only working slots, so with MaxDuration 3 and successor start
+                    // 10, the preceder finish limit is the slot three working slots back, not 7 if
+                    // any slot between is idle.
+                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyStart, -(int)constraint.MaxDuration);
+                    check = constraint.Precedor.DelayByEarlyFinish(this, preceder);
+                }
+                if (constraint.Precedor.LateFinish != null && !constraint.Succeedor.Fixed)
+                {
+                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateFinish, (int)constraint.MaxDuration);
+                    check = constraint.Succeedor.AdvanceByLateStart(this, seceder);
+                }
+            }
+
+            // Finish-to-finish: both limits are measured between the two finish dates.
+            void are2(SimpleAnalyzedConstraint constraint)
+            {
+                if (constraint.Succeedor.EarlyFinish != null && !constraint.Precedor.Fixed)
+                {
+                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyFinish, -(int)constraint.MaxDuration);
+                    check = constraint.Precedor.DelayByEarlyFinish(this, preceder);
+                }
+                if (constraint.Precedor.LateFinish != null && !constraint.Succeedor.Fixed)
+                {
+                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateFinish, (int)constraint.MaxDuration);
+                    check = constraint.Succeedor.AdvanceByLateFinish(this, seceder);
+                }
+            }
+
+            // Start-to-finish: the preceder's start is bounded by the successor's finish, and the
+            // other way round.
+            void are3(SimpleAnalyzedConstraint constraint)
+            {
+                if (constraint.Succeedor.EarlyFinish != null && !constraint.Precedor.Fixed)
+                {
+                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyFinish, -(int)constraint.MaxDuration);
+                    check = constraint.Precedor.DelayByEarlyStart(this, preceder);
+                }
+                if (constraint.Precedor.LateStart != null && !constraint.Succeedor.Fixed)
+                {
+                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateStart, (int)constraint.MaxDuration);
+                    check = constraint.Succeedor.AdvanceByLateFinish(this, seceder);
+                }
+            }
+
+            // Start-to-start: both limits are measured between the two start dates.
+            void are4(SimpleAnalyzedConstraint constraint)
+            {
+                if (constraint.Succeedor.EarlyStart != null && !constraint.Precedor.Fixed)
+                {
+                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyStart, -(int)constraint.MaxDuration);
+                    check = constraint.Precedor.DelayByEarlyStart(this, preceder);
+                }
+                if (constraint.Precedor.LateStart != null && !constraint.Succeedor.Fixed)
+                {
+                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateStart, (int)constraint.MaxDuration);
+                    check = constraint.Succeedor.AdvanceByLateStart(this, seceder);
+                }
+            }
+        }
+
+        /// <summary>
+        /// スケジューリング準備と時間解析を行う
+        /// </summary>
+        protected override void TimeAnalysis()
+        {
+            SetSoftLogicGroups();
+            base.TimeAnalysis();
+            SoftLogicAdjustment();
+        }
+
+        /// <summary>
+        /// SimpleAnalyzedActivityを生成する。
+        /// </summary>
+        internal override SimpleAnalyzedActivity NewAnalyzedActivity(SimpleActivity baseActivity, bool loop, Direction direction = Direction.Normal)
+        {
+            // Only activities that are neither loop copies nor fixed take part in soft logic.
+            if ((loop == false) && !baseActivity.Fixed)
+            {
+                return new SimpleSoftLogicAnalyzedActivity(baseActivity, loop, direction);
+            }
+            return base.NewAnalyzedActivity(baseActivity, loop, direction);
+        }
+
+        internal override SimpleScheduledActivity NewScheduledActivity(SimpleAnalyzedActivity analyzedActivity)
+        {
+            if (analyzedActivity is SimpleSoftLogicAnalyzedActivity)
+            {
+                // Soft-logic activities are scheduled with no extra argument in place of the null
+                // passed here, over the scheduler length.
+                return new SimpleSoftLogicScheduledActivity(analyzedActivity, null, Length);
+            }
+            return base.NewScheduledActivity(analyzedActivity);
+        }
+
+        internal override IList<SimpleAnalyzedConstraint> SortedAnalyzedConstraints()
+        {
+            // Constraints with the largest maximum gap come first; those with a null gap sort
+            // after every constraint that has one.
+            return AnalyzedConstraints.OrderByDescending(anc => anc.MaxDuration).ToList();
+        }
+
+        /// <summary>
+        /// Before a soft-logic group is ordered, the decisive activities of all its members that
+        /// lie outside the group are ordered, so the group is scheduled after what it depends on.
+        /// </summary>
+        internal override int SetSchedulingOrderAfterDecisives(SimpleAnalyzedActivity analyzed, int counter, Comparison<SimpleAnalyzedActivity> comparison)
+        {
+            if (analyzed.ScheduleOrder == 0)
+            {
+                if (analyzed is SimpleSoftLogicAnalyzedActivity)
+                {
+                    var group = ((SimpleSoftLogicAnalyzedActivity)analyzed).SoftLogicGroup.Members;
+                    // Merges the decisive lists of every member without duplicates; Aggregate
+                    // throws if the group has no members.
+                    var list = group.Select(saa => saa.DecisiveActivities).Aggregate((x, y) => x.Concat(y).Distinct().ToList());
+                    if (list != null)
+                    {
+                        list.Sort(comparison);
+                        foreach (var ana in list.Where(ana => !group.Contains(ana)))
+                        {
+                            counter = SetSchedulingOrderAfterDecisives(ana, counter, comparison);
+                        }
+                    }
+
+                }
+                counter = SetSchedulingOrder(analyzed, counter, comparison);
+            }
+            return counter;
+        }
+
+        /// <summary>
+        /// SimpleAnalyzedActivity配列のそれぞれの要素のScheduleOrderを定める再帰処理 (*ソフトロジック)
+        /// </summary>
+        internal override int SetSchedulingOrder(SimpleAnalyzedActivity analyzed, int counter, Comparison<SimpleAnalyzedActivity> comparison)
+        {
+            // A soft-logic activity orders its whole group at once; members are sorted first so
+            // ties are broken by the given comparison.
+            if (analyzed is SimpleSoftLogicAnalyzedActivity)
+            {
+                var group = ((SimpleSoftLogicAnalyzedActivity)analyzed).SoftLogicGroup.Members;
+                group.Sort(comparison);
+                if (group != null)
+                {
+                    foreach (var ana in group)
+                    {
+                        counter = SetSchedulingOrderInGroup(ana, counter, group, comparison);
+                    }
+                    return counter;
+                }
+            }
+
+            return base.SetSchedulingOrder(analyzed, counter, comparison);
+        }
+
+        /// <summary>
+        /// Linked soft-logic activities join one group when the preceder already leads the
+        /// successor or the link has a maximum gap; otherwise they stay in separate groups that
+        /// record each other as neighbours.
+        /// </summary>
+        internal override void SetDecisiveActivity(SimpleAnalyzedConstraint constraint)
+        {
+            if (constraint.Precedor is SimpleSoftLogicAnalyzedActivity &&
+                constraint.Succeedor is SimpleSoftLogicAnalyzedActivity)
+            {
+                var precedor = (SimpleSoftLogicAnalyzedActivity)constraint.Precedor;
+                var succeedor = (SimpleSoftLogicAnalyzedActivity)constraint.Succeedor;
+
+                if (!precedor.SoftLogicGroup.Members.Contains(succeedor))
+                {
+                    if (precedor.IsPreceeding(succeedor) || constraint.MaxDuration != null)
+                    {
+                        precedor.JoinSoftLogicGroup(succeedor);
+                    }
+                    else
+                    {
+                        base.SetDecisiveActivity(constraint);
+                        precedor.SoftLogicGroup.Succeeders.Add(succeedor);
+                        succeedor.SoftLogicGroup.Preceders.Add(precedor);
+                    }
+                }
+            }
+            else
+            {
+                base.SetDecisiveActivity(constraint);
+            }
+        }
+    }
+
+}
