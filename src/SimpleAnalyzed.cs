@@ -46,7 +46,7 @@ namespace ZalriTra.Kamui.Simple
                 {
                     SimpleRequirement req = reqs.First();
 
-                    EarlyStart = req.SearchCalendar(minimum.Value, Duration);
+                    EarlyStart = req.SearchCalendar(minimum.Value, Duration, Direction.Forward);
                     // EarlyFinish stays null when the calendar search finds no start.
                     EarlyFinish = EarlyStart is null ? null : req.AddDate(EarlyStart.Value, Duration, Duration);
                 }
@@ -69,8 +69,8 @@ namespace ZalriTra.Kamui.Simple
         }
 
         /// <summary>
-        /// Returns the finish index, or -1 when placement at index fails. Splittable requirements
-        /// may skip unworkable slots by growing breakOffset; any unworkable non-splittable slot
+        /// Returns the finish index, or -1 when placement at index fails. Breakable requirements
+        /// may skip unworkable slots by growing breakOffset; any unworkable unbreakable slot
         /// fails at once.
         /// </summary>
         private int TryPlaceForward(int length, IEnumerable<SimpleRequirement> calendarReqs, int index)
@@ -78,8 +78,8 @@ namespace ZalriTra.Kamui.Simple
             int dur = Duration;
             int minLeadr = calendarReqs.Min(req => req.Leadr);
             int maxDefDur = calendarReqs.Max(req => req.Leadr + (req.Dur ?? Duration));
-            var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Splittable);
-            var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.NonSplittable);
+            var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
+            var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.None);
             int defDuration = 0;
             var breakOffset = 0;
 

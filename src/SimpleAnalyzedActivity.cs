@@ -111,7 +111,7 @@ namespace ZalriTra.Kamui.Simple
         /// <param name="calendarReqs">自分の有効なカレンダ資源以外の要求です。</param>
         /// <param name="index">検索開始日です。</param>
         /// <returns>配置終了日です。配置できなかったときは負数値を返します。</returns>
-        private int TryPlaceForward(KamuiScheduler scheduler, IEnumerable<SimpleRequirement> calendarReqs, int index)
+        private int TryPlaceForward(SimpleScheduler scheduler, IEnumerable<SimpleRequirement> calendarReqs, int index)
         {
             // Leadr offsets are relative to the start index. A negative minimum means some
             // requirement begins before the operation itself, and the first loop checks those lead
@@ -121,10 +121,10 @@ namespace ZalriTra.Kamui.Simple
             // falling back to the operation's Duration. For example, Leadr 2 and Dur null with
             // Duration 5 gives 7.
             var maxLeadr = calendarReqs.Max(req => req.Leadr + (req.Dur.HasValue ? req.Dur.Value : BaseActivity.Duration));
-            // DeviationedOK calendars allow the work to stretch over non-working days. Invariable
+            // Breakable calendars allow the work to stretch over non-working days. Unbreakable
             // calendars reject the placement outright when a day is non-working.
-            var dBreaks = calendarReqs.Where(req => req.Breakability == Breakability.DeviationedOK);
-            var cBreaks = calendarReqs.Where(req => req.Breakability == Breakability.Invariable);
+            var dBreaks = calendarReqs.Where(req => req.Breakability == Breakability.Both);
+            var cBreaks = calendarReqs.Where(req => req.Breakability == Breakability.None);
             var breakOffset = 0;
 
             // This walks backward from offset -1 down to minLeadr. A non-working day on a
@@ -221,7 +221,7 @@ namespace ZalriTra.Kamui.Simple
             if (calendarReqs.Count() == 1)
             {
                 var req = calendarReqs.First();
-                LateFinish = req.SearchCalendar(latestFinish, BaseActivity.Duration, Direction.Ahead);
+                LateFinish = req.SearchCalendar(latestFinish, BaseActivity.Duration, Direction.Backward);
                 LateStart = LateFinish == null
                     ? (int?)null
                     : req.Resource.AddDate(LateFinish.Value, -BaseActivity.Duration);
@@ -264,8 +264,8 @@ namespace ZalriTra.Kamui.Simple
             var duOffset = BaseActivity.Duration;
             var minLeadr = calendarReqs.Min(req => req.Leadr);
             var maxLeadr = calendarReqs.Max(req => req.Leadr + (req.Dur.HasValue ? req.Dur.Value : BaseActivity.Duration));
-            var dBreaks = calendarReqs.Where(req => req.Breakability == Breakability.DeviationedOK);
-            var cBreaks = calendarReqs.Where(req => req.Breakability == Breakability.Invariable);
+            var dBreaks = calendarReqs.Where(req => req.Breakability == Breakability.Both);
+            var cBreaks = calendarReqs.Where(req => req.Breakability == Breakability.None);
             var breakOffset = 0;
             var start = 0;
 

@@ -52,9 +52,9 @@ namespace ZalriTra.Kamui.Simple
             // The consumed quantity is added back at the start index.
             Resource.Workability.AddQty(Index, Quantity);
 
-            if (Resource.ResType == ResourceType.Skill)
+            if (Resource.ResType == ResourceType.Consumable)
             {
-                // Skill consumption holds from its start to the end of the horizon, so the
+                // Consumable consumption holds from its start to the end of the horizon, so the
                 // quantity is returned on every later day as well.
                 for (var offset = Index + 1; offset < Resource.Workability.Length; offset++)
                 {

@@ -132,7 +132,7 @@ namespace ZalriTra.Kamui.Simple
             var leadrIndex = Leadr;
             // A null Dur means the requirement spans the whole activity.
             var durIndex = Dur ?? activityDuration;
-            if (Resource.ResType == ResourceType.Timed)
+            if (Resource.ResType == ResourceType.Calendar)
             {
                 if (direction == Direction.Forward)
                 {
@@ -143,13 +143,13 @@ namespace ZalriTra.Kamui.Simple
                     return SearchCalendarBackward(start, leadrIndex, durIndex, activityDuration);
                 }
             }
-            else if (Resource.ResType == ResourceType.TheoreticalAmount)
+            else if (Resource.ResType == ResourceType.Normal)
             {
                 // 理論工数資源の検索は未対応
                 throw new NotImplementedException();
             }
 
-            // Resource types other than Timed and TheoreticalAmount place no calendar limit, so
+            // Resource types other than Calendar and Normal place no calendar limit, so
             // null is returned.
             return null;
         }
@@ -168,7 +168,7 @@ namespace ZalriTra.Kamui.Simple
 
             // A breakable requirement may skip unavailable slots, so the first workable slot is
             // enough.
-            if (Breakability == Breakability.Yes || head == default)
+            if (Breakability == Breakability.Both || head == default)
             {
                 // 分割可能なら調整なし、検索不可能時も返却
                 return head;
@@ -217,7 +217,7 @@ namespace ZalriTra.Kamui.Simple
         {
             // Breakable requirements need no contiguous span, so the given end is returned
             // unchanged.
-            if (Breakability == Breakability.Yes)
+            if (Breakability == Breakability.Both)
             {
                 // 分割可能なら調整なし
                 return start;
@@ -272,7 +272,7 @@ namespace ZalriTra.Kamui.Simple
         /// <param name="du"></param>
         /// <param name="activity"></param>
         /// <returns></returns>
-        internal bool IsWorkable(int startIndex, int workOffset, int breakOffset, int du, SimpleScheduled activity)
+        internal bool IsWorkable(int startIndex, int workOffset, int breakOffset, int du, SimpleScheduled activity = null)
         {
             // Offsets still in the lead period place no load, so they count as workable.
             if (Leadr > workOffset)
@@ -295,15 +295,15 @@ namespace ZalriTra.Kamui.Simple
                 return false;
             }
 
-            // Timed resources are only checked here, never consumed.
-            if (Resource.ResType == ResourceType.Timed)
+            // Calendar resources are only checked here, never consumed.
+            if (Resource.ResType == ResourceType.Calendar)
             {
                 // タイム資源
                 return Resource.Workability.GetQty(bodyStartIndex) > 0;
             }
 
             // 理論工数
-            var unitQuantity = ProType == RequirementProfile.Case1 ? Qty : (Qty / Dur!.Value);
+            var unitQuantity = ProType == RequirementProfile.Line ? Qty : (Qty / Dur!.Value);
             if (activity == null)
             {
                 // Quantity is deducted before the check, so a false result still leaves the
@@ -314,11 +314,11 @@ namespace ZalriTra.Kamui.Simple
             {
                 Resource.Workability.AddQty(bodyStartIndex, -unitQuantity, activity);
             }
-            if (Resource.ResType == ResourceType.Timeless)
+            if (Resource.ResType == ResourceType.Consumable)
             {
                 // タイムレス
                 var result = Resource.Workability.GetQty(bodyStartIndex) >= 0;
-                // Timeless consumption is permanent, so the same amount is taken from every later
+                // Consumable consumption is permanent, so the same amount is taken from every later
                 // slot, and any slot dropping below zero fails.
                 for (var index = bodyStartIndex + 1; index < Resource.Workability.Length; ++index)
                 {

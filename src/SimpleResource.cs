@@ -14,7 +14,7 @@ namespace ZalriTra.Kamui.Simple
         internal SimpleWorkability Workability { get; set; }
         internal SimpleResource TotalLoadResource { get; set; }
 
-        internal bool IsSkills => ResType == ResourceType.SkillTimeless || ResType == ResourceType.SkillTimed;
+        internal bool IsSkills => ResType == ResourceType.Skill || ResType == ResourceType.EqualizedSkill;
 
         /// <summary>
         /// Only resources with setup workability can report neighbouring activities.

@@ -19,7 +19,7 @@ namespace ZalriTra.Kamui.Simple
 		public int? ScheduledStart { get; protected set; }
 		public int? ScheduledFinish { get; protected set; }
 		public ICollection<SimpleRequirement> Requirements { get; protected set; }
-		public ScheduleStatus Status { get; protected set; } = ScheduleStatus.Unplaced;
+		public ScheduleStatus Status { get; protected set; } = ScheduleStatus.UnexecuteSchedule;
 		protected ICollection<SimpleConsumption> Consumptions { get; set; }
 
 		protected int Length { get; }
@@ -30,7 +30,7 @@ namespace ZalriTra.Kamui.Simple
 		internal abstract AlternativePattern AlternativePattern { get; }
 		internal abstract bool IsSplittable { get; }
 		internal bool IsForward => Direction == Direction.Forward;
-		internal bool IsPlaced => Status == ScheduleStatus.OnTime || Status == ScheduleStatus.Tardy;
+		internal bool IsPlaced => Status == ScheduleStatus.NormalExecuteSchedule || Status == ScheduleStatus.SchedulePossibledWorkabilityImperfect;
 		internal IEnumerable<SimpleRequirement> Calendars => Breakables.Where(req => req.Resource.ResType == ResourceType.Calendar);
 
 		protected abstract void PlaceWithTotalLoadResource(int at);
@@ -59,13 +59,13 @@ namespace ZalriTra.Kamui.Simple
 				// Lowest-cost overload needs every candidate scored, so the probe that keeps
 				// scanning after a shortage is used instead of the one that stops early; split
 				// jobs take a separate pass below.
-				if (limitType == LimitType.Overload && OverloadPlacement == OverloadPlacement.LowestCost && !IsSplittable)
+				if (limitType == LimitType.Limited && OverloadPlacement == OverloadPlacement.LowestCost && !IsSplittable)
 				{
 					if (IsForward)
 					{
-						// A conscious alternative pattern allows only the given start, so a single
+						// The UniqueWorker alternative pattern allows only the given start, so a single
 						// probe decides without scanning.
-						if (isAlternative && AlternativePattern == AlternativePattern.Conscious)
+						if (isAlternative && AlternativePattern == AlternativePattern.UniqueWorker)
 							return IsPlaceableWithoutAbortion(start, end);
 
 						for (var forward = start; forward <= end - Duration; forward++)
@@ -78,7 +78,7 @@ namespace ZalriTra.Kamui.Simple
 					}
 					else
 					{
-						if (isAlternative && AlternativePattern == AlternativePattern.Conscious)
+						if (isAlternative && AlternativePattern == AlternativePattern.UniqueWorker)
 							return IsPlaceableWithoutAbortion(end, start);
 
 						for (var backward = end; backward >= start + Duration; backward--)
@@ -94,7 +94,7 @@ namespace ZalriTra.Kamui.Simple
 				{
 					if (IsForward)
 					{
-						if (isAlternative && AlternativePattern == AlternativePattern.Conscious)
+						if (isAlternative && AlternativePattern == AlternativePattern.UniqueWorker)
 							return IsPlaceable(start, end);
 
 						for (var forward = start; forward <= end - Duration; forward++)
@@ -112,7 +112,7 @@ namespace ZalriTra.Kamui.Simple
 					}
 					else
 					{
-						if (isAlternative && AlternativePattern == AlternativePattern.Conscious)
+						if (isAlternative && AlternativePattern == AlternativePattern.UniqueWorker)
 							return IsPlaceable(end, start);
 
 						for (var backward = end; backward >= start + Duration; backward--)
@@ -140,11 +140,11 @@ namespace ZalriTra.Kamui.Simple
 				return new SimplePlacement(true, IsForward ? start : end, IsForward ? start + Duration : end - Duration, null);
 			}
 
-			if (limitType == LimitType.Overload)
+			if (limitType == LimitType.Limited)
 			{
 				if (OverloadPlacement == OverloadPlacement.LowestCost && IsSplittable)
 				{
-					(this as SimpleScheduledActivity).Requirements.Where(req => !(req.Resource.ResType == ResourceType.Calendar)).ToList().ForEach(req => req.Breakability = Breakability.Inhibited);
+					(this as SimpleScheduledActivity).Requirements.Where(req => !(req.Resource.ResType == ResourceType.Calendar)).ToList().ForEach(req => req.Breakability = Breakability.None);
 					SetOffsets();
 
 					if (IsForward)
@@ -159,10 +159,10 @@ namespace ZalriTra.Kamui.Simple
 					}
 				}
 
-				// Early overload takes the window edge in the search direction; lowest cost takes
+				// EarliestStart overload takes the window edge in the search direction; lowest cost takes
 				// BestIndex, which holds the window edge unless a cheaper overloaded probe
 				// replaced it.
-				var at = OverloadPlacement == OverloadPlacement.Early ? IsForward ? start : end : BestIndex;
+				var at = OverloadPlacement == OverloadPlacement.EarliestStart ? IsForward ? start : end : BestIndex;
 				// Head -1 for the finish means it is not yet known; an alternative search never
 				// reports this overload slot as placed.
 				return new SimplePlacement(!isAlternative, at, -1, null);
@@ -180,7 +180,7 @@ namespace ZalriTra.Kamui.Simple
 			MaxOffset = Requirements.Max(req => req.Leadr + (req.Dur ?? Duration));
 			// Calendars are always breakable; other requirements are breakable only when allowed
 			// and the job is not fixed.
-			Breakables = Requirements.Where(req => (req.Breakability == Breakability.Allowed && !Fixed) || req.Resource.ResType == ResourceType.Calendar).ToList();
+			Breakables = Requirements.Where(req => (req.Breakability == Breakability.Both && !Fixed) || req.Resource.ResType == ResourceType.Calendar).ToList();
 			Unbreakables = Requirements.Except(Breakables).ToList();
 		}
 
@@ -356,9 +356,9 @@ namespace ZalriTra.Kamui.Simple
 		/// <returns></returns>
 		private BreakType CheckBreakBackward(int index, int offset, int breakOffset)
 		{
-			// An inhibited calendar may not be bridged by a break, so its closed time counts as a
+			// An unbreakable calendar may not be bridged by a break, so its closed time counts as a
 			// resource break and not a calendar break.
-			if (Calendars.Where(req => req.Breakability == Breakability.Inhibited).Any(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null)))
+			if (Calendars.Where(req => req.Breakability == Breakability.None).Any(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null)))
 				return BreakType.ResourceBreak;
 
 			if (Calendars.Any(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null)))
@@ -649,7 +649,7 @@ namespace ZalriTra.Kamui.Simple
 			if (duIndex >= MaxOffset)
 				ScheduledFinish = at + duIndex + breakOffset;
 
-			Status = tardy ? ScheduleStatus.Tardy : ScheduleStatus.OnTime;
+			Status = tardy ? ScheduleStatus.SchedulePossibledWorkabilityImperfect : ScheduleStatus.NormalExecuteSchedule;
 			return true;
 		}
 
@@ -706,7 +706,7 @@ namespace ZalriTra.Kamui.Simple
 			if (MinOffset > duIndex)
 				ScheduledStart = at - duIndex + breakOffset;
 
-			Status = tardy ? ScheduleStatus.Tardy : ScheduleStatus.OnTime;
+			Status = tardy ? ScheduleStatus.SchedulePossibledWorkabilityImperfect : ScheduleStatus.NormalExecuteSchedule;
 			return true;
 		}
 
@@ -734,7 +734,7 @@ namespace ZalriTra.Kamui.Simple
 				}
 			}
 
-			Status = ScheduleStatus.OnTime;
+			Status = ScheduleStatus.NormalExecuteSchedule;
 			return true;
 		}
 
@@ -761,12 +761,12 @@ namespace ZalriTra.Kamui.Simple
 		/// <summary>配置済みの作業工程を未配置に戻す</summary>
 		internal void Unplace()
 		{
-			if (Status != ScheduleStatus.Unplaced)
+			if (Status != ScheduleStatus.UnexecuteSchedule)
 			{
 				// Passing true also returns load kept on total-load resources, which trial
 				// restores leave untouched.
 				RestoreConsumptions(true);
-				Status = ScheduleStatus.Unplaced;
+				Status = ScheduleStatus.UnexecuteSchedule;
 			}
 		}
 	}

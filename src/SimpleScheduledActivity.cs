@@ -33,8 +33,8 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         internal override bool IsSplittable =>
                 this.Requirements.Any(
-                    req => req.Resource.ResType != ResourceType.SetupCalendarResource
-                           && req.Breakability == Breakability.Breakable);
+                    req => req.Resource.ResType != ResourceType.Calendar
+                           && req.Breakability == Breakability.Both);
 
         internal LimitType LimitType => this.BaseActivity.BaseActivity.LimitType;
 
@@ -97,7 +97,7 @@ namespace ZalriTra.Kamui.Simple
                     this.SimpleSchedule();
                 }
                 else if (this.BaseActivity.BaseActivity.Requirements.Any(
-                    req => req.Resource.ResType == ResourceType.WorkContentsResource))
+                    req => req.Resource.ResType == ResourceType.WorkContents))
                 {
                     this.WorkContentsSchedule(scheduler);
                 }
@@ -291,7 +291,7 @@ namespace ZalriTra.Kamui.Simple
         {
             var reqs =
                 this.BaseActivity.BaseActivity.Requirements
-                    .Where(requirment => requirment.Resource.ResType == ResourceType.WorkContentsResource);
+                    .Where(requirment => requirment.Resource.ResType == ResourceType.WorkContents);
 
             // At most one work-content requirement is allowed. At least one is guaranteed by the
             // caller's Any check, so First cannot fail.
@@ -308,8 +308,8 @@ namespace ZalriTra.Kamui.Simple
             }
 
             if (this.BaseActivity.BaseActivity.Requirements
-                    .Where(req => req.Resource.ResType != ResourceType.WorkContentsResource)
-                    .Any(req => req.ProType == RequirementProfile.TotalContents))
+                    .Where(req => req.Resource.ResType != ResourceType.WorkContents)
+                    .Any(req => req.ProType == RequirementProfile.Total))
             {
                 throw new SimpleWorkContentsAndTotalRequirementException(this.BaseActivity.BaseActivity);
             }
@@ -317,8 +317,8 @@ namespace ZalriTra.Kamui.Simple
             // A work-content activity may not have breakable requirements other than setup
             // calendars, because its length comes from quantity rather than from splitting.
             if (this.BaseActivity.BaseActivity.Requirements
-                    .Any(req => req.Resource.ResType != ResourceType.SetupCalendarResource
-                                && req.Breakability == Breakability.Breakable))
+                    .Any(req => req.Resource.ResType != ResourceType.Calendar
+                                && req.Breakability == Breakability.Both))
             {
                 throw new SimpleWorkContentsAndSplitException(this.BaseActivity.BaseActivity);
             }
@@ -388,15 +388,15 @@ namespace ZalriTra.Kamui.Simple
             this.MaxOffset = this.Requirements.Any()
                              ? this.Requirements.Max(req => req.Leadr + (req.Dur ?? this.Duration))
                              : 0;
-            this.Breakables = this.Requirements.Where(req => req.Breakability == Breakability.Breakable).ToList();
-            this.Unbreakables = this.Requirements.Where(req => req.Breakability == Breakability.Noreak).ToList();
+            this.Breakables = this.Requirements.Where(req => req.Breakability == Breakability.Both).ToList();
+            this.Unbreakables = this.Requirements.Where(req => req.Breakability == Breakability.None).ToList();
             this.BestIndex = start;
             // MinimumCost is set to -1 so that no cost has been recorded before the search.
             this.MinimumCost = -1;
 
-            // Limited with NearestIndex scans every index from the direction's bound and takes the
+            // Limited with LowestCost scans every index from the direction's bound and takes the
             // first fit.
-            if (limitType == LimitType.Limited && this.OverloadPlacement == OverloadPlacement.NearestIndex)
+            if (limitType == LimitType.Limited && this.OverloadPlacement == OverloadPlacement.LowestCost)
             {
                 if (this.IsForward)
                 {
@@ -552,11 +552,11 @@ namespace ZalriTra.Kamui.Simple
 
             var alternatives =
                 SimpleSpreadAlternative.CartesianProduct(
-                    skillRequirements, scheduler.SkillDictionary, scheduler.AlternativeGroupDictionary, this.AlternativePattern == AlternativePattern.EqualizeWorkload);
+                    skillRequirements, scheduler.SkillDictionary, scheduler.AlternativeGroupDictionary, this.AlternativePattern == AlternativePattern.None);
 
             // If any skill equalizes load, the alternatives are reordered so the least loaded come
             // first.
-            if (skillRequirements.Any(req => req.Resource.ResType == ResourceType.EqualizingResource))
+            if (skillRequirements.Any(req => req.Resource.ResType == ResourceType.EqualizedSkill))
             {
                 alternatives = SimpleSpreadAlternative.GetEqualizingOrderedAlternatives(scheduler, alternatives);
             }
@@ -767,7 +767,7 @@ namespace ZalriTra.Kamui.Simple
                                 return spreadAlternatives.AsEnumerable();
                             });
 
-                    if (skillRequirement.Resource.ResType == ResourceType.EqualizingResource)
+                    if (skillRequirement.Resource.ResType == ResourceType.EqualizedSkill)
                     {
                         alternatives = SimpleSpreadAlternative.GetEqualizingOrderedAlternatives(scheduler, alternatives);
                     }
@@ -841,10 +841,10 @@ namespace ZalriTra.Kamui.Simple
                             in this.Requirements.Where(req => !req.Resource.IsSkills && req.OriginalRequirement != null
                                                                       && req.OriginalRequirement.Resource.IsSkills))
                         {
-                            var skill = scheduler.SkillDictionary[requirement.OriginalRequirement.Resource];
+                            var decidedSkill = scheduler.SkillDictionary[requirement.OriginalRequirement.Resource];
                             decidedAlternatives.Add(
                                 new SimpleSpreadAlternative(
-                                    skill.Alternatives.First(alt => alt.Resource == requirement.Resource),
+                                    decidedSkill.Alternatives.First(alt => alt.Resource == requirement.Resource),
                                     requirement.OriginalRequirement));
                         }
                     }
@@ -856,11 +856,11 @@ namespace ZalriTra.Kamui.Simple
                                                                  && req.OriginalRequirement.OriginalRequirement.Resource.IsSkills))
                                 .ToLookup(req => req.OriginalRequirement))
                         {
-                            var skill = scheduler.SkillDictionary[group.Key.OriginalRequirement.Resource];
+                            var decidedSkill = scheduler.SkillDictionary[group.Key.OriginalRequirement.Resource];
 
                             decidedAlternatives.Add(
                                 new SimpleSpreadAlternative(
-                                    skill.Alternatives.First(alt => alt.Resource == group.Key.Resource),
+                                    decidedSkill.Alternatives.First(alt => alt.Resource == group.Key.Resource),
                                     group.Key.OriginalRequirement));
                         }
                     }
@@ -895,7 +895,7 @@ namespace ZalriTra.Kamui.Simple
 
                     // The parent group is updated first, so that the resource is excluded there as
                     // well as in its own group.
-                    if (spreadAlternative.SkillRequirement.AlternativeGroup.Type == AlternativeGroupType.RequiresInSameParentGroup)
+                    if (spreadAlternative.SkillRequirement.AlternativeGroup.Type == AlternativeGroupType.SubGroup)
                     {
                         // 親グループIDを先に消して、この後の判定で消えないようにしておく
                         if (scheduler.AlternativeGroupDictionary.TryGetValue(
@@ -1207,8 +1207,8 @@ namespace ZalriTra.Kamui.Simple
             this.MaxOffset = this.Requirements.Any()
                              ? this.Requirements.Max(req => req.Leadr + (req.Dur ?? this.Duration))
                              : 0;
-            this.Breakables = this.Requirements.Where(req => req.Breakability == Breakability.Breakable);
-            this.Unbreakables = this.Requirements.Where(req => req.Breakability == Breakability.Noreak);
+            this.Breakables = this.Requirements.Where(req => req.Breakability == Breakability.Both);
+            this.Unbreakables = this.Requirements.Where(req => req.Breakability == Breakability.None);
 
             var breakOffset = 0;
 
@@ -1325,14 +1325,14 @@ namespace ZalriTra.Kamui.Simple
 
             foreach (var consumption in this.Consumptions.Where(c => c.Resource.Equals(workContentsRequirement.Resource)))
             {
-                // Each consumption becomes a one-unit per-calendar requirement, with its offset
+                // Each consumption becomes a one-unit Line requirement, with its offset
                 // measured from the activity's edge.
                 var criticalPathOffset = consumption.Index - consumption.BreakOffset;
                 var dur = this.IsForward
                               ? criticalPathOffset - this.ScheduledStart.Value
                               : criticalPathOffset - this.ScheduledFinish.Value + duIndex;
 
-                this.Requirements.Add(new SimpleRequirement(consumption.Resource, RequirementProfile.PerCalendar, Breakability.Noreak, consumption.Quantity, dur, 1));
+                this.Requirements.Add(new SimpleRequirement(consumption.Resource, RequirementProfile.Line, Breakability.None, consumption.Quantity, dur, 1));
             }
 
             return duIndex;
@@ -1513,9 +1513,9 @@ namespace ZalriTra.Kamui.Simple
                     var current = requirement.Leadr;
                     var until = current + (requirement.Dur ?? this.Duration);
 
-                    // For profiles other than PerCalendar, the quantity is spread evenly over the
+                    // For profiles other than Line, the quantity is spread evenly over the
                     // units. Integer division truncates, so Qty 10 over Dur 4 gives 2 per unit.
-                    var totalQty = requirement.ProType != RequirementProfile.PerCalendar
+                    var totalQty = requirement.ProType != RequirementProfile.Line
                                        ? requirement.Qty / (requirement.Dur ?? this.Duration)
                                        : requirement.Qty;
 
@@ -1528,13 +1528,13 @@ namespace ZalriTra.Kamui.Simple
                             var deliveredEnd = modRequirement.Leadr + (modRequirement.Dur ?? this.Duration);
 
                             // Units that land next to the previous piece extend it. A gap starts a
-                            // new piece. TotalContents pieces also add to their quantity.
+                            // new piece. Total pieces also add to their quantity.
                             if (deliveredEnd == reConverted)
                             {
                                 modRequirement.Dur =
                                     (modRequirement.Dur ?? this.Duration) + 1;
 
-                                if (requirement.ProType == RequirementProfile.TotalContents)
+                                if (requirement.ProType == RequirementProfile.Total)
                                 {
                                     modRequirement.Qty += totalQty;
                                 }
@@ -1669,10 +1669,10 @@ namespace ZalriTra.Kamui.Simple
                             constraint.BaseConstraint.Direction = Direction.Forward;
                             constraint.SetRequirements();
 
-                            // StartToStart and FinishToFinish anchor on the preceding activity's
+                            // StartToStart and StartToFinish anchor on the preceding activity's
                             // start. All other types anchor on its finish.
-                            var precedingcritical = constraint.ConstraintType != ConstraintType.StartToStart
-                                                        && constraint.ConstraintType != ConstraintType.FinishToFinish
+                            var precedingcritical = constraint.ConstraintType != ConstraintType.StartToFinish
+                                                        && constraint.ConstraintType != ConstraintType.StartToStart
                                                         ? constraint.PrecedingActivity.ScheduledFinish.Value
                                                         : constraint.PrecedingActivity.ScheduledStart.Value;
 
@@ -1704,13 +1704,13 @@ namespace ZalriTra.Kamui.Simple
                     {
                         switch (constraint.ConstraintType)
                         {
-                            case ConstraintType.FinishToStart:
+                            case ConstraintType.FinishToFinish:
+                                start = this.GetStart(constraint.ScheduledFinish.Value);
+                                break;
+                            case ConstraintType.StartToFinish:
                                 start = this.GetStart(constraint.ScheduledFinish.Value);
                                 break;
                             case ConstraintType.StartToStart:
-                                start = this.GetStart(constraint.ScheduledFinish.Value);
-                                break;
-                            case ConstraintType.FinishToFinish:
                                 start = constraint.ScheduledFinish.Value;
                                 break;
                             default:
@@ -1784,11 +1784,11 @@ namespace ZalriTra.Kamui.Simple
 
                             var start = this.LimitType == LimitType.Balanced ? 0 : earliestOfEarliestStart;
 
-                            // StartToStart and FinishToStart anchor on the succeeding activity's
+                            // StartToFinish and FinishToFinish anchor on the succeeding activity's
                             // finish. The other types anchor on its start.
-                            var succeddingcritical = constraint.ConstraintType == ConstraintType.StartToStart
+                            var succeddingcritical = constraint.ConstraintType == ConstraintType.StartToFinish
                                                          ? constraint.SucceedingActivity.ScheduledFinish.Value
-                                                         : (constraint.ConstraintType == ConstraintType.FinishToStart
+                                                         : (constraint.ConstraintType == ConstraintType.FinishToFinish
                                                                 ? constraint.SucceedingActivity.ScheduledFinish.Value
                                                                 : constraint.SucceedingActivity.ScheduledStart.Value);
 
@@ -1817,19 +1817,19 @@ namespace ZalriTra.Kamui.Simple
                         {
                             switch (constraint.ConstraintType)
                             {
-                                case ConstraintType.FinishToStart:
+                                case ConstraintType.FinishToFinish:
                                     {
                                         finish = constraint.ScheduledStart.Value;
                                     }
 
                                     break;
-                                case ConstraintType.StartToStart:
+                                case ConstraintType.StartToFinish:
                                     {
                                         finish = this.GetFinish(constraint.ScheduledStart.Value);
                                     }
 
                                     break;
-                                case ConstraintType.FinishToFinish:
+                                case ConstraintType.StartToStart:
                                     {
                                         finish = this.GetFinish(constraint.ScheduledStart.Value);
                                     }
@@ -1862,18 +1862,18 @@ namespace ZalriTra.Kamui.Simple
         private int? AdjustLateFinishByStartCalendar(int lateFinish)
         {
             var calendar = this.Requirements
-                    ?.FirstOrDefault(req => req.Resource.ResType == ResourceType.SetupCalendarResource && req.Breakability == Breakability.Breakable);
+                    ?.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar && req.Breakability == Breakability.Both);
 
             var setupCalendar = this.Requirements
-                    ?.FirstOrDefault(req => req.Resource.ResType == ResourceType.SetupCalendarResource && req.Breakability == Breakability.Noreak);
+                    ?.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar && req.Breakability == Breakability.None);
 
-            // With a breakable setup calendar, the start is found by stepping back Duration
+            // With a breakable calendar, the start is found by stepping back Duration
             // workable units on that calendar. Without one, it is plain subtraction.
             var startPoint = calendar == null ? lateFinish - this.Duration : calendar.Resource.Workability.AddDate(lateFinish, -this.Duration);
 
             if (setupCalendar != null)
             {
-                // A non-breakable setup calendar moves the start to one unit after the previous
+                // A non-breakable calendar moves the start to one unit after the previous
                 // workable date of the activity calendar. A null result counts as 0.
                 startPoint = this.BaseActivity.AddDate(startPoint ?? 0, -1).GetValueOrDefault() + 1;
             }
@@ -1948,7 +1948,7 @@ namespace ZalriTra.Kamui.Simple
             var scheduledActivity = new SimpleScheduledActivity(
                 this.BaseActivity,
                 this.Requirements.Where(req => req.Resource.TotalLoadResource != null)
-                    .Select(req => new SimpleRequirement(req) { Resource = req.Resource.TotalLoadResource, Breakability = Breakability.Noreak })
+                    .Select(req => new SimpleRequirement(req) { Resource = req.Resource.TotalLoadResource, Breakability = Breakability.None })
                     .ToList(),
                 this.Length);
             scheduledActivity.Place(at);

@@ -20,7 +20,7 @@ namespace ZalriTra.Kamui.Simple
             {
                 // An explicit direction on the analyzed constraint wins. Otherwise the activities'
                 // schedule order decides, and equal orders resolve to Forward.
-                if (this.BaseConstraint.Direction == Direction.Undetermined) { // When Direction is undetermined, determine by the schedule order of the activities
+                if (this.BaseConstraint.Direction == Direction.Both) { // When Direction is undetermined, determine by the schedule order of the activities
                     if (this.PrecedingActivity.BaseActivity.ScheduleOrder >= this.SucceedingActivity.BaseActivity.ScheduleOrder) { return Direction.Forward; }
                     else { return Direction.Backward; }
                 }
@@ -48,7 +48,7 @@ namespace ZalriTra.Kamui.Simple
             this.BaseConstraint = baseConstraint;
             this.PrecedingActivity = precedingActivity;
             this.SucceedingActivity = succeedingActivity;
-            this.Status = ScheduleStatus.Unscheduled;
+            this.Status = ScheduleStatus.UnexecuteSchedule;
         }
 
         internal void SetRequirements()
@@ -92,7 +92,7 @@ namespace ZalriTra.Kamui.Simple
                     this.ScheduledFinish = at;
                     this.ScheduledStart = at - pieceDuration;
                 }
-                this.Status = ScheduleStatus.Scheduled;
+                this.Status = ScheduleStatus.NormalExecuteSchedule;
             }
             else if (this.Requirements.Count == 1)
             {
@@ -106,7 +106,7 @@ namespace ZalriTra.Kamui.Simple
                     if (this.ScheduledStart != null)
                     {
                         this.ScheduledFinish = resource.AddDate((int)this.ScheduledStart, duration);
-                        this.Status = ScheduleStatus.Scheduled;
+                        this.Status = ScheduleStatus.NormalExecuteSchedule;
                     }
                     else { this.PlaceFail(); }
                 }
@@ -116,7 +116,7 @@ namespace ZalriTra.Kamui.Simple
                     if (this.ScheduledFinish != null)
                     {
                         this.ScheduledStart = resource.AddDate((int)this.ScheduledFinish, -duration);
-                        this.Status = ScheduleStatus.Scheduled;
+                        this.Status = ScheduleStatus.NormalExecuteSchedule;
                     }
                     else { this.PlaceFail(); }
                 }
@@ -137,7 +137,7 @@ namespace ZalriTra.Kamui.Simple
             if (this.MaxDuration == null) { return false; }
             switch (this.ConstraintType)
             {
-                case ConstraintType.FinishOnStartOnMaxDuration:
+                case ConstraintType.FinishToFinish:
                     // Steps back MaxDuration from the successor's finish to find the earliest
                     // allowed point. The preceding activity is then too early if more than its own
                     // Duration lies between its start and that point.
@@ -162,7 +162,7 @@ namespace ZalriTra.Kamui.Simple
                     {
                         return this.Interval > this.MaxDuration;
                     }
-                case ConstraintType.FinishOnStart:
+                case ConstraintType.FinishToStart:
                     if (this.IsForward)
                     {
                         if (this.SucceedingActivity.ScheduledStart != null)
@@ -192,9 +192,9 @@ namespace ZalriTra.Kamui.Simple
                         }
                         else { return false; }
                     }
-                case ConstraintType.StartOnStart:
+                case ConstraintType.StartToFinish:
                     return this.Interval > this.MaxDuration;
-                case ConstraintType.StartOnStartOnMaxDuration:
+                case ConstraintType.StartToStart:
                     if (this.IsForward)
                     {
                         return this.Interval > this.MaxDuration;
@@ -224,7 +224,7 @@ namespace ZalriTra.Kamui.Simple
         {
             switch (this.ConstraintType)
             {
-                case ConstraintType.FinishOnStartOnMaxDuration:
+                case ConstraintType.FinishToFinish:
                     if (this.IsForward)
                     {
                         if (this.SucceedingActivity.ScheduledFinish != null)
@@ -245,7 +245,7 @@ namespace ZalriTra.Kamui.Simple
                     {
                         return this.Interval < this.Duration;
                     }
-                case ConstraintType.FinishOnStart:
+                case ConstraintType.FinishToStart:
                     if (this.IsForward)
                     {
                         if (this.SucceedingActivity.ScheduledStart != null)
@@ -272,9 +272,9 @@ namespace ZalriTra.Kamui.Simple
                         }
                         else { return false; }
                     }
-                case ConstraintType.StartOnStart:
+                case ConstraintType.StartToFinish:
                     return this.Interval < this.Duration;
-                case ConstraintType.StartOnStartOnMaxDuration:
+                case ConstraintType.StartToStart:
                     if (this.IsForward)
                     {
                         return this.Interval < this.Duration;
@@ -326,28 +326,27 @@ namespace ZalriTra.Kamui.Simple
             {
                 switch (this.ConstraintType)
                 {
-                    // This type measures between the two finishes, even though its name mentions a
-                    // start.
-                    case ConstraintType.FinishOnStartOnMaxDuration:
+                    // This type measures between the two finishes.
+                    case ConstraintType.FinishToFinish:
                         if (this.PrecedingActivity.ScheduledFinish != null && this.SucceedingActivity.ScheduledFinish != null)
                         {
                             return this.Subtract((int)this.PrecedingActivity.ScheduledFinish, (int)this.SucceedingActivity.ScheduledFinish);
                         }
                         else { return null; }
-                    case ConstraintType.FinishOnStart:
+                    case ConstraintType.FinishToStart:
                         if (this.PrecedingActivity.ScheduledFinish != null && this.SucceedingActivity.ScheduledStart != null)
                         {
                             return this.Subtract((int)this.PrecedingActivity.ScheduledFinish, (int)this.SucceedingActivity.ScheduledStart);
                         }
                         else { return null; }
                     // This type measures from the preceding start to the succeeding finish.
-                    case ConstraintType.StartOnStart:
+                    case ConstraintType.StartToFinish:
                         if (this.PrecedingActivity.ScheduledStart != null && this.SucceedingActivity.ScheduledFinish != null)
                         {
                             return this.Subtract((int)this.PrecedingActivity.ScheduledStart, (int)this.SucceedingActivity.ScheduledFinish);
                         }
                         else { return null; }
-                    case ConstraintType.StartOnStartOnMaxDuration:
+                    case ConstraintType.StartToStart:
                         if (this.PrecedingActivity.ScheduledStart != null && this.SucceedingActivity.ScheduledStart != null)
                         {
                             return this.Subtract((int)this.PrecedingActivity.ScheduledStart, (int)this.SucceedingActivity.ScheduledStart);

@@ -285,14 +285,14 @@ namespace ZalriTra.Kamui.Simple
             // scheduler untouched.
             if (!License.IsSkillsScheduleLicensed())
             {
-                if (this.Resources.Any(res => res.ResType == ResourceType.SKILL || res.ResType == ResourceType.EQUALIZED_SKILL))
+                if (this.Resources.Any(res => res.ResType == ResourceType.Skill || res.ResType == ResourceType.EqualizedSkill))
                 {
                     throw new LicenseOptionException(LicenseOption.SKILL);
                 }
             }
             if (!License.IsWorkContentsScheduleLicensed())
             {
-                if (this.Resources.Any(res => res.ResType == ResourceType.WORK_CONTENTS))
+                if (this.Resources.Any(res => res.ResType == ResourceType.WorkContents))
                 {
                     throw new LicenseOptionException(LicenseOption.WORK_CONTENTS);
                 }
@@ -332,7 +332,7 @@ namespace ZalriTra.Kamui.Simple
                 scheduled.Schedule(this);
             }
             // Loop and dangling constraints are left out of the duration-consistency adjustment.
-            foreach (var cons in this.ScheduledConstraints.Where(con => con.BaseConstraint.Status == ConstraintStatus.NORMAL))
+            foreach (var cons in this.ScheduledConstraints.Where(con => con.BaseConstraint.Status == ConstraintStatus.Normal))
             {
                 cons.SetDurationConsistency();
             }
@@ -344,7 +344,7 @@ namespace ZalriTra.Kamui.Simple
             if (this.Skills != null)
             {
                 foreach (SimpleSkill skill in this.Skills.Where(
-                    skl => skl.EquivalentResource.ResType == ResourceType.EQUALIZED_SKILL))
+                    skl => skl.EquivalentResource.ResType == ResourceType.EqualizedSkill))
                 {
                     // An alternative that already has a TotalLoadResource is reused, so a resource
                     // shared by several skills gets only one load resource.
@@ -352,7 +352,7 @@ namespace ZalriTra.Kamui.Simple
                         alt => alt.Resource.TotalLoadResource == null))
                     {
                         alt.Resource.TotalLoadResource = new SimpleResource(
-                            ResourceType.CONSUMABLE_RESOURCE, alt.Resource.Cost, new SimpleWorkability(Length));
+                            ResourceType.Consumable, alt.Resource.Cost, new SimpleWorkability(Length));
                         // This adds to the caller's resource list, so that list must be mutable.
                         this.Resources.Add(alt.Resource.TotalLoadResource);
                     }
@@ -444,7 +444,7 @@ namespace ZalriTra.Kamui.Simple
                 }
             }
             HandleLoopConstraints(constraintLibrarian.GetAll());
-            return !this.AnalyzedConstraints.Any(cons => cons.Status != ConstraintStatus.NORMAL);
+            return !this.AnalyzedConstraints.Any(cons => cons.Status != ConstraintStatus.Normal);
         }
 
         private IList<SimpleAnalyzedConstraint> HandleDanlingConstraints(IList<SimpleConstraint> constraints, IList<SimpleActivity> activities)
@@ -457,7 +457,7 @@ namespace ZalriTra.Kamui.Simple
                     cons.PrecedingActivity == null || !activityDictionary.ContainsKey(cons.PrecedingActivity)
                     || cons.SucceedingActivity == null || !activityDictionary.ContainsKey(cons.SucceedingActivity)).ToList())
             {
-                SimpleAnalyzedConstraint danlingCons = new SimpleAnalyzedConstraint(cons, ConstraintStatus.DANLING);
+                SimpleAnalyzedConstraint danlingCons = new SimpleAnalyzedConstraint(cons, ConstraintStatus.Dangling);
                 result.Add(danlingCons);
                 // Removing items works here because ToList takes a snapshot first.
                 constraints.Remove(cons);
@@ -479,7 +479,7 @@ namespace ZalriTra.Kamui.Simple
                     SimpleAnalyzedActivity analyzed = NewAnalyzedActivity(remainingConstraint.SucceedingActivity, true);
                     AnalyzedActivities.Add(analyzed);
                 }
-                SimpleAnalyzedConstraint analyzedCons = new SimpleAnalyzedConstraint(remainingConstraint, ConstraintStatus.LOOP);
+                SimpleAnalyzedConstraint analyzedCons = new SimpleAnalyzedConstraint(remainingConstraint, ConstraintStatus.Loop);
                 AnalyzedConstraints.Add(analyzedCons);
             }
             // Activities that are still not analysed are marked as loop activities. This includes
@@ -506,7 +506,7 @@ namespace ZalriTra.Kamui.Simple
             {
                 foreach (SimpleConstraint succ in cons.ToList())
                 {
-                    SimpleAnalyzedConstraint analyzedCons = new SimpleAnalyzedConstraint(succ, ConstraintStatus.NORMAL);
+                    SimpleAnalyzedConstraint analyzedCons = new SimpleAnalyzedConstraint(succ, ConstraintStatus.Normal);
                     // Forward only if this activity is analysed forward. Otherwise Both if the
                     // successor is forward, and Backward if not.
                     analyzedCons.Direction =
@@ -536,7 +536,7 @@ namespace ZalriTra.Kamui.Simple
             {
                 foreach (SimpleConstraint pred in cons.ToList())
                 {
-                    SimpleAnalyzedConstraint analyzedCons = new SimpleAnalyzedConstraint(pred, ConstraintStatus.NORMAL);
+                    SimpleAnalyzedConstraint analyzedCons = new SimpleAnalyzedConstraint(pred, ConstraintStatus.Normal);
                     analyzedCons.Direction =
                         analyzed.AnalyzedDirection == Direction.Backward ?
                         Direction.Backward :

@@ -168,12 +168,12 @@ namespace ZalriTra.Kamui.Simple
 
             if (IsForward)
             {
-                // Constraints leading into the members are reset to Unshared before the members
+                // Constraints leading into the members are reset to Normal before the members
                 // are placed again.
                 foreach (var scn in scheduler.ScheduledConstraints.Where(con =>
                     reschedules.Contains(con.SucceedingActivity)))
                 {
-                    scn.BaseConstraint.Status = ConstraintStatus.Unshared;
+                    scn.BaseConstraint.Status = ConstraintStatus.Normal;
                 }
             }
             else
@@ -181,7 +181,7 @@ namespace ZalriTra.Kamui.Simple
                 foreach (var scn in scheduler.ScheduledConstraints.Where(con =>
                     reschedules.Contains(con.PrecedingActivity)))
                 {
-                    scn.BaseConstraint.Status = ConstraintStatus.Unshared;
+                    scn.BaseConstraint.Status = ConstraintStatus.Normal;
                 }
             }
 
@@ -260,7 +260,7 @@ namespace ZalriTra.Kamui.Simple
 
                         switch (scn.ConstraintType)
                         {
-                            case ConstraintType.PrecedingFinishStart:
+                            case ConstraintType.FinishToFinish:
                                 {
                                     // This is the latest finish of this activity minus the maximum
                                     // gap, at which the preceder's finish must lie. For example, a
@@ -286,7 +286,7 @@ namespace ZalriTra.Kamui.Simple
 
                                 break;
 
-                            case ConstraintType.PrecedingStartStart:
+                            case ConstraintType.FinishToStart:
                                 {
                                     var delay = scn.AddDate(ScheduledStart.Value, -scn.MaxDuration.Value);
 
@@ -306,7 +306,7 @@ namespace ZalriTra.Kamui.Simple
 
                                 break;
 
-                            case ConstraintType.PrecedingFinishFinish:
+                            case ConstraintType.StartToFinish:
                                 // These constraint types bound the preceder's start directly, so
                                 // the date is applied without conversion. A null result leaves the
                                 // bound unchanged unless none was set.
@@ -314,7 +314,7 @@ namespace ZalriTra.Kamui.Simple
                                     -scn.MaxDuration.Value));
                                 break;
 
-                            case ConstraintType.PrecedingStartFinish:
+                            case ConstraintType.StartToStart:
                                 activity.DelaySoftLogicEarlyStart(scn.AddDate(ScheduledStart.Value,
                                     -scn.MaxDuration.Value));
                                 break;
@@ -366,12 +366,12 @@ namespace ZalriTra.Kamui.Simple
 
                         switch (scn.ConstraintType)
                         {
-                            case ConstraintType.SucceedingFinishStart:
+                            case ConstraintType.FinishToFinish:
                                 activity.AdvanceSoftLogicLateFinish(scn.AddDate(ScheduledFinish.Value,
                                     scn.MaxDuration.Value));
                                 break;
 
-                            case ConstraintType.SucceedingFinishFinish:
+                            case ConstraintType.FinishToStart:
                                 {
                                     var advance = scn.AddDate(ScheduledFinish.Value,
                                     scn.MaxDuration.Value);
@@ -396,12 +396,12 @@ namespace ZalriTra.Kamui.Simple
                                 break;
 
 
-                            case ConstraintType.SucceedingStartStart:
+                            case ConstraintType.StartToFinish:
                                 activity.AdvanceSoftLogicLateFinish(scn.AddDate(ScheduledStart.Value,
                                     scn.MaxDuration.Value));
                                 break;
 
-                            case ConstraintType.SucceedingStartFinish:
+                            case ConstraintType.StartToStart:
                                 {
                                     var advance = scn.AddDate(ScheduledStart.Value,
                                     scn.MaxDuration.Value);
@@ -448,7 +448,7 @@ namespace ZalriTra.Kamui.Simple
                     grp.Key is SimpleSoftLogicScheduledActivity))
                 {
                     var follower = (SimpleSoftLogicScheduledActivity)grp.Key;
-                    if (follower.Status != ScheduleStatus.Overlaped)
+                    if (follower.Status != ScheduleStatus.UnexecuteSchedule)
                     {
                         follower.Unplace();
                         followers.Add(follower);
@@ -465,7 +465,7 @@ namespace ZalriTra.Kamui.Simple
                     grp.Key is SimpleSoftLogicScheduledActivity))
                 {
                     var follower = (SimpleSoftLogicScheduledActivity)grp.Key;
-                    if (follower.Status != ScheduleStatus.Overlaped)
+                    if (follower.Status != ScheduleStatus.UnexecuteSchedule)
                     {
                         follower.Unplace();
                         followers.Add(follower);

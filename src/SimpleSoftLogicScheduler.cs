@@ -102,7 +102,7 @@ namespace ZalriTra.Kamui.Simple
                 check = false;
                 // Only constraints without a maximum gap that are not disabled feed the group
                 // preceder and succeeder lists.
-                foreach (var constraint in AnalyzedConstraints.Where(con => con.MaxDuration == null && con.Status != ConstraintStatus.Disabled))
+                foreach (var constraint in AnalyzedConstraints.Where(con => con.MaxDuration == null && con.Status != ConstraintStatus.Dangling))
                 {
                     if (constraint.Precedor is SimpleSoftLogicAnalyzedActivity &&
                         ((SimpleSoftLogicAnalyzedActivity)constraint.Precedor).TryAddSucceeder(constraint.Succeedor))
@@ -233,7 +233,7 @@ namespace ZalriTra.Kamui.Simple
         /// <summary>
         /// SimpleAnalyzedActivityを生成する。
         /// </summary>
-        internal override SimpleAnalyzedActivity NewAnalyzedActivity(SimpleActivity baseActivity, bool loop, Direction direction = Direction.Normal)
+        internal override SimpleAnalyzedActivity NewAnalyzedActivity(SimpleActivity baseActivity, bool loop, Direction direction = Direction.Both)
         {
             // Only activities that are neither loop copies nor fixed take part in soft logic.
             if ((loop == false) && !baseActivity.Fixed)

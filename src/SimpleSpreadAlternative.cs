@@ -66,7 +66,7 @@ namespace ZalriTra.Kamui.Simple
         {
             // Combinations are ordered by the summed equalizing cost of their labour requirements,
             // highest first; other resource types add nothing.
-            return source.OrderByDescending((alts) => alts.Where(spa => spa.SkillRequirement.Resource.ResType == ResourceType.Labor).Sum((spa) => spa.GetEqualizingCost(scheduler)));
+            return source.OrderByDescending((alts) => alts.Where(spa => spa.SkillRequirement.Resource.ResType == ResourceType.EqualizedSkill).Sum((spa) => spa.GetEqualizingCost(scheduler)));
         }
 
         private decimal GetEqualizingCost(SimpleScheduler scheduler)

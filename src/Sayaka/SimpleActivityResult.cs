@@ -117,11 +117,11 @@ namespace ZalriTra.Kamui.Simple.Sayaka {
             // When the scheduled activity has no requirements, ScheduledRequirements is left as it
             // was, which is null unless an earlier call set it.
             if (scheduledActivity.Requirements != null) {
-                // Material requirements are dropped here, so ScheduledRequirements only ever holds
-                // non-material assignments. ToList evaluates the query once, so the result does
+                // Calendar requirements are dropped here, so ScheduledRequirements only ever holds
+                // resource assignments. ToList evaluates the query once, so the result does
                 // not change if the source list changes later.
                 ScheduledRequirements = ((IEnumerable<SimpleRequirement>)scheduledActivity.Requirements)
-                    .Where(req => req.Resource.ResType != ResourceType.Material)
+                    .Where(req => req.Resource.ResType != ResourceType.Calendar)
                     .Select(req => new SimpleSayakaScheduledRequirement(req, ((SimpleSayakaResource)(object)req.Resource).BaseResource, sayaka))
                     .ToList();
             }

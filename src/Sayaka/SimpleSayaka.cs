@@ -5,6 +5,7 @@ using ZalriTra.Kamui.Exceptions;
 using ZalriTra.Kamui.Sayaka;
 using ZalriTra.Kamui.Sayaka.Exceptions;
 using ZalriTra.Kamui.Sayaka.Models;
+using Models = ZalriTra.Kamui.Sayaka.Models;
 
 namespace ZalriTra.Kamui.Simple.Sayaka{
     public class SimpleSayaka : SayakaBase
@@ -57,7 +58,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                 }
                 try
                 {
-                    ActivityPrioritization.SetTimeSpan(timeUnit);
+                    SimpleActivityPrioritization.SetTimeSpan(timeUnit);
                     Comparison<SimpleAnalyzedActivity> simpleComparison = (x, y) =>
                     {
                         return comparison(new SimpleActivityPrioritization(x, SchedulingSpan.TimeRange), new SimpleActivityPrioritization(y, SchedulingSpan.TimeRange));
@@ -153,7 +154,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
             // ToDictionary throws if two chain resources share the same BaseResource.
             resourceChainDictionary = KamuiResources.Where(res => res.BaseResource != null).ToDictionary(res => res.BaseResource);
             KamuiSkills = SimpleSayakaSkill.GetSkillChains(Skills, resourceChainDictionary, alternativeMethod);
-            CalendarDictionary = KamuiResources.Where(res => res.ResType == ResourceType.CalendarRes && res.Calendar != null).ToDictionary(res => res.Calendar);
+            CalendarDictionary = KamuiResources.Where(res => res.ResType == ResourceType.Calendar && res.Calendar != null).ToDictionary(res => res.Calendar);
             KamuiActivities = SimpleSayakaActivity.GetActivityChains(Activities, CalendarDictionary, KamuiResources, this.SchedulingSpan.TimeRange, limitPattern, alternativeMethod, scheduleDirection, this.ContinuousCalendar);
             var activityDictionary = KamuiActivities.ToDictionary(act => act.BaseActivity);
             KamuiConstraints = SimpleSayakaConstraint.GetConstraintChains(Constraints, activityDictionary, CalendarDictionary, SchedulingSpan.TimeRange);
@@ -214,13 +215,13 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                 if (analyzedDictionary.TryGetValue(cons, out analyzedCons))
                 {
                     cons.BaseConstraint.ConstraintResult = new ConstraintResult(analyzedCons.Status);
-                    if (analyzedCons.Status == ConstraintStatus.InLoop)
+                    if (analyzedCons.Status == ConstraintStatus.Loop)
                     {
                         loop = true;
                     }
                 }
             }
-            // Only InLoop statuses raise CheckConstraintLoops. Other statuses are written back
+            // Only Loop statuses raise CheckConstraintLoops. Other statuses are written back
             // without affecting the result code.
             if (loop) return ResultCode.CheckConstraintLoops;
             return ResultCode.Success;
@@ -256,9 +257,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
         {
             if (this.ActivityRequirements != null)
             {
-                // Only requirements on Normal or Calendar resources that belong to an alternate
+                // Only requirements on skill resources that belong to an alternate
                 // group take part.
-                var actReqs = this.ActivityRequirements.Where(req => req.AlternateGroup != null && (req.Resource.ResType == Models.ResType.Normal || req.Resource.ResType == Models.ResType.Calendar));
+                var actReqs = this.ActivityRequirements.Where(req => req.AlternateGroup != null && (req.Resource.ResType == Models.ResType.Skill || req.Resource.ResType == Models.ResType.EqualizedSkill));
                 if (actReqs.Any())
                 {
                     var altGroups = actReqs.ToLookup(req => req.AlternateGroup);
@@ -329,7 +330,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                             // If the setup has a calendar, it is tied to that calendar resource
                             // for its whole duration, so it only runs in the calendar's working
                             // time.
-                            newSetupActivity.Requirements.Add(new SimpleRequirement(res, RequirementProfile.Line, Breakability.WholeDuration, 1, 0, null, null, int.MaxValue));
+                            newSetupActivity.Requirements.Add(new SimpleRequirement(res, RequirementProfile.Line, Breakability.Both, 1, 0, null, null, int.MaxValue));
                         }
                         return newSetupActivity;
                     }
@@ -370,11 +371,11 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                     }
                 }
             }
-            if (this.Constraints != null && this.Constraints.Any(con => con.ConstraintResult.Status == ConstraintStatus.InLoop))
+            if (this.Constraints != null && this.Constraints.Any(con => con.ConstraintResult.Status == ConstraintStatus.Loop))
                 result |= ResultCode.CheckConstraintLoops;
             // A non-calendar resource with neither availabilities nor a calendar has no capacity
             // definition.
-            if (this.KamuiResources.Any(res => res.Availabilities == null && res.Calendar == null && res.ResType != ResourceType.CalendarRes))
+            if (this.KamuiResources.Any(res => res.Availabilities == null && res.Calendar == null && res.ResType != ResourceType.Calendar))
                 result |= ResultCode.ResourcesHaveError;
             // A StartLimit calendar has to map to a calendar resource built in ReadFromInterface.
             if (this.Activities != null && this.Activities.Any(act => act.StartLimit != null && !CalendarDictionary.ContainsKey(act.StartLimit)))

@@ -34,8 +34,8 @@ namespace ZalriTra.Kamui.Simple.Sayaka
         {
             BaseActivity = activity;
             Calendar = activity.Calendar;
-            // A schedule-wide direction overrides the activity's own unless it is Notset.
-            Direction = direction == Direction.Notset ? activity.Direction : direction;
+            // A schedule-wide direction overrides the activity's own unless it is None.
+            Direction = direction == Direction.None ? activity.Direction : direction;
             // LimitType depends on the resolved Direction, so it must be set after Direction.
             LimitType = ConvertUtilities.ConvertLimitType(limitPattern, Direction);
             CompulsoryStart = activity.CompulsoryStart == null ? (int?)null : timeRange.ConvDate2Index(activity.CompulsoryStart.Value);
@@ -75,7 +75,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
             // one requirement.
             AddRequirement(new SimpleSayakaRequirement(
                 calendarChain,
-                RequirementProfile.Both,
+                RequirementProfile.Line,
                 true,
                 1,
                 0,
@@ -98,7 +98,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 }
                 AddRequirement(new SimpleSayakaRequirement(
                     fstc,
-                    RequirementProfile.Both,
+                    RequirementProfile.Line,
                     false,
                     1,
                     0,
@@ -114,7 +114,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                     {
                         AddRequirement(new SimpleSayakaRequirement(
                             r,
-                            RequirementProfile.Both,
+                            RequirementProfile.Line,
                             false,
                             1,
                             0,
@@ -236,7 +236,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
             foreach (var activity in activities.Where(act => act.CompulsoryStart != null))
             {
                 if (activity.Requirements.Any(req =>
-                req.Resource.ResType == ResourceType.Activity
+                req.Resource.ResType == ResourceType.Calendar
                 && req.Resource.Workability.GetQty((int)activity.CompulsoryStart) <= 0))
                 {
                     raise = true;
@@ -248,7 +248,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 // Finish is exclusive, so the last working unit is CompulsoryFinish - 1; a finish
                 // of 10 checks unit 9.
                 if (activity.Requirements.Any(req =>
-                req.Resource.ResType == ResourceType.Activity
+                req.Resource.ResType == ResourceType.Calendar
                 && req.Resource.Workability.GetQty(((int)activity.CompulsoryFinish) - 1) <= 0))
                 {
                     raise = true;

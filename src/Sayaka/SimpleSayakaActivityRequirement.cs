@@ -30,9 +30,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                             alt, (alt as IAlternativeGroup)?.AlternativeGroupType ?? AlternativeGroupType.Unknown))
                         .ToDictionary(alt => alt.Core, alt => alt);
                 foreach (KeyValuePair<object, SimpleAlternativeGroup> kv in alternativeGroups.Where(
-                    alt => alt.Value.Type == AlternativeGroupType.Single))
+                    alt => alt.Value.Type == AlternativeGroupType.SubGroup))
                 {
-                    // Only Single-type groups get a parent link; a parent that is not itself a
+                    // Only SubGroup-type groups get a parent link; a parent that is not itself a
                     // requirement's group makes the dictionary lookup throw.
                     var ag = (alternatives[kv.Key] as IAlternativeGroup).Parent;
                     if (ag != null)

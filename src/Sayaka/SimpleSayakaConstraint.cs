@@ -4,6 +4,7 @@ using System.Linq;
 using ZalriTra.Kamui.Sayaka;
 using ZalriTra.Kamui.Sayaka.Exceptions;
 using ZalriTra.Kamui.Sayaka.Models;
+using Models = ZalriTra.Kamui.Sayaka.Models;
 using ZalriTra.Kamui.Sayaka.Wrapper;
 
 namespace ZalriTra.Kamui.Simple.Sayaka
@@ -38,7 +39,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 {
                     Requirements = new[] {
                                              new SimpleRequirement(calendarResource,
-                                                                    RequirementProfile.OneForAll,
+                                                                    RequirementProfile.Line,
                                                                     Breakability.Both,
                                                                     1,
                                                                     0)
@@ -212,7 +213,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
             var timeRange = sayaka.SchedulingSpan.TimeRange;
             // Demand resources get setup-specific workability; all other non-calendar types use
             // the plain kind.
-            Workability = BaseResource.ResType == ResType.Demand ? new SimpleSetupWorkability(timeRange.Length)
+            Workability = BaseResource.ResType == Models.ResType.Demand ? new SimpleSetupWorkability(timeRange.Length)
                                                                  : new SimpleWorkability(timeRange.Length);
             if (Availabilities != null)
             {

@@ -1,0 +1,19 @@
+using System;
+using ZalriTra.Kamui.Exceptions;
+using ZalriTra.Kamui.Sayaka.Models;
+
+namespace ZalriTra.Kamui.Sayaka.Exceptions
+{
+    /// <summary>
+    /// Thrown by Run when the activity has both a work-contents requirement and a breakable requirement.
+    /// </summary>
+    public class WorkContentsAndSplitFoundException : KamuiException
+    {
+        public IActivity Activity { get; }
+
+        public WorkContentsAndSplitFoundException(IActivity activity, string message, Exception innerException) : base(message, innerException)
+        {
+            Activity = activity;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZalriTra.Kamui.Sayaka.Models
+{
+    public interface IActivityRequirement : IRequirement
+    {
+        IActivity Activity { get; }
+    }
+}

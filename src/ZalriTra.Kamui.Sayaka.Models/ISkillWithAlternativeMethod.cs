@@ -1,0 +1,7 @@
+namespace ZalriTra.Kamui.Sayaka.Models
+{
+    public interface ISkillWithAlternativeMethod : ISkill
+    {
+        AlternativeMethod AlternativeMethod { get; }
+    }
+}

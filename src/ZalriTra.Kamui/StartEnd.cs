@@ -1,0 +1,11 @@
+namespace ZalriTra.Kamui
+{
+    /// <summary>
+    /// Which edge of a time unit an index is converted to.
+    /// </summary>
+    public enum StartEnd
+    {
+        Start,
+        End
+    }
+}
