@@ -52,9 +52,12 @@ namespace ZalriTra.Kamui
             return (int)Math.Ceiling(timeSpan / TimeUnit);
         }
 
+        /// <summary>
+        /// int.MaxValue, with which the engine marks an unbounded float, becomes TimeSpan.MaxValue.
+        /// </summary>
         public TimeSpan TimeUnits2TimeSpan(int timeUnits)
         {
-            return TimeUnit * timeUnits;
+            return timeUnits == int.MaxValue ? TimeSpan.MaxValue : TimeUnit * timeUnits;
         }
     }
 }
