@@ -90,11 +90,12 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 && ((IFixedStartableActivity)activity).FixedStarts.Any())
             {
                 var fs = new FixedTimes(((IFixedStartableActivity)activity).FixedStarts);
-                // Activities with the same set of fixed start times share one chain; the shared
-                // dictionary is filled by the caller.
+                // Activities with the same set of fixed start times share one chain; a new chain
+                // goes into the dictionary shared by the caller.
                 if (!fixedStartCalendarDictionary.TryGetValue(fs, out FixedStartCalendarResourceChain fstc))
                 {
                     fstc = new FixedStartCalendarResourceChain(timeRange, fs);
+                    fixedStartCalendarDictionary.Add(fs, fstc);
                 }
                 AddRequirement(new SimpleSayakaRequirement(
                     fstc,
