@@ -391,7 +391,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
             // The remaining quantity is summed over all time units and priced at the resource
             // cost, for Normal and Space resources that have a workability profile.
             return KamuiResources.Where(res => (res.ResType == ResourceType.Normal || res.ResType == ResourceType.Space) && res.Workability != null)
-                .Sum(res => (decimal)res.Workability.GetQtySum(null) * res.Cost);
+                .Sum(res => GetSourceQuantity(res.Workability.GetQtySum(null)) * res.Cost);
         }
         /// <summary>
         /// Returns the Total Cost of Load
@@ -402,7 +402,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
             // minus Leadr. For example, qty 2, duration 10 and Leadr 3 give 2 × 7 × cost. Other
             // profiles count qty once.
             return KamuiActivities.Sum(act => act.Requirements.Where(req => req.Resource.ResType == ResourceType.Normal || req.Resource.ResType == ResourceType.Space)
-                .Sum(req => req.Qty * (req.ProType == RequirementProfile.Line ? (decimal)(req.Dur ?? (act.Duration - req.Leadr)) : 1m) * req.Resource.Cost));
+                .Sum(req => GetSourceQuantity(req.Qty) * (req.ProType == RequirementProfile.Line ? (decimal)(req.Dur ?? (act.Duration - req.Leadr)) : 1m) * req.Resource.Cost));
         }
         /// <summary>
         /// Returns the Total Overload Cost 
@@ -410,7 +410,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
         public override decimal GetTotalOverloadCost()
         {
             return KamuiResources.Where(res => (res.ResType == ResourceType.Normal || res.ResType == ResourceType.Space) && res.Workability != null)
-                .Sum(res => -res.Workability.GetQtySum(qty => Math.Min(0, qty)) * res.Cost);
+                .Sum(res => -GetSourceQuantity(res.Workability.GetQtySum(qty => Math.Min(0, qty))) * res.Cost);
         }
         /// <summary>
         /// Returns the Maximum Overload Cost of a Single Resource
@@ -421,7 +421,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
             var resources = KamuiResources.Where(res => res.ResType == ResourceType.Normal && res.Workability != null);
             // Max throws on an empty sequence, so no matching resources yields 0.
             if (!resources.Any()) return 0;
-            return resources.Max(res => -res.Workability.GetQtyMin(qty => Math.Min(0, qty)) * res.Cost);
+            return resources.Max(res => -GetSourceQuantity(res.Workability.GetQtyMin(qty => Math.Min(0, qty))) * res.Cost);
         }
     }
 }
