@@ -1,9 +1,15 @@
+using System;
 using Xunit;
 using ZalriTra.Kamui.Exceptions;
 using ZalriTra.Kamui.Sayaka.Exceptions;
+using ZalriTra.Kamui.Sayaka.Models;
+using ZalriTra.Kamui.Tests.Models;
 
 namespace ZalriTra.Kamui.Tests
 {
+    /// <summary>
+    /// The licence stand-in refuses every key and every option.
+    /// </summary>
     [Collection("Scheduler")]
     public class LicenceTests
     {
@@ -19,6 +25,64 @@ namespace ZalriTra.Kamui.Tests
         {
             var refusal = Assert.IsType<LicenseNotFoundException>(fixture.FirstRunException);
             Assert.IsType<LicenseException>(refusal.InnerException);
+        }
+
+        [Fact]
+        public void SkillsAreRefused()
+        {
+            // The alternate groups, one the parent of the other, are read before the refusal; a
+            // group may also hold a requirement on a plain resource, which takes no part.
+            var plan = new Plan();
+            var welder = plan.AddResource("welder", resType: ResType.Skill);
+            var ann = plan.AddResource("Ann");
+            plan.Skills.Add(new Skill
+            {
+                EquivalentResource = welder,
+                Alternatives = new[] { new AlternativeResource { Resource = ann }, new AlternativeResource { Resource = plan.AddResource("Bob"), Priority = 1 } }
+            });
+            var crew = new AlternativeGroup();
+            var pair = new AlternativeGroup { AlternativeGroupType = AlternativeGroupType.SubGroup, Parent = crew };
+            var a = plan.AddActivity("A", 1);
+            var b = plan.AddActivity("B", 1);
+            plan.Need(a, welder).AlternateGroup = crew;
+            plan.Need(b, welder).AlternateGroup = pair;
+            plan.Need(b, ann).AlternateGroup = crew;
+
+            AssertRefused(plan, LicenseOption.SKILL);
+        }
+
+        [Fact]
+        public void WorkContentsAreRefused()
+        {
+            var plan = new Plan();
+            plan.Need(plan.AddActivity("A", 1), plan.AddResource("paint", resType: ResType.WorkContents));
+
+            AssertRefused(plan, LicenseOption.WORK_CONTENTS);
+        }
+
+        [Fact]
+        public void AMaximumDurationNeedsTheSoftLogicOption()
+        {
+            var plan = new Plan();
+            plan.Link(plan.AddActivity("A", 1), plan.AddActivity("B", 1), lagDays: 1).MaxDuration = TimeSpan.FromDays(2);
+
+            AssertRefused(plan, LicenseOption.SOFT_LOGIC);
+        }
+
+        [Fact]
+        public void AnActivityThatMaySplitNeedsTheSplitOption()
+        {
+            var plan = new Plan();
+            plan.Add(new PlainActivity { Name = "A", Duration = TimeSpan.FromDays(1) });
+
+            AssertRefused(plan, LicenseOption.SPLIT);
+        }
+
+        private static void AssertRefused(Plan plan, LicenseOption option)
+        {
+            var refusal = Assert.Throws<LicenseOptionNotFoundException>(() => plan.Run());
+            Assert.Contains(option.ToString(), refusal.Message);
+            Assert.Equal(option, Assert.IsType<LicenseOptionException>(refusal.InnerException).Option);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using ZalriTra.Kamui.Sayaka.Models;
+using ZalriTra.Kamui.Tests.Models;
 using ZalriTra.Kamui.Simple.Sayaka;
 
 namespace ZalriTra.Kamui.Tests

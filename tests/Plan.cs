@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZalriTra.Kamui.Sayaka;
 using ZalriTra.Kamui.Sayaka.Models;
+using ZalriTra.Kamui.Tests.Models;
 using ZalriTra.Kamui.Simple.Sayaka;
 
 namespace ZalriTra.Kamui.Tests

@@ -1,6 +1,7 @@
 using System;
 using Xunit;
 using ZalriTra.Kamui.Sayaka.Models;
+using ZalriTra.Kamui.Tests.Models;
 using ZalriTra.Kamui.Simple.Sayaka;
 
 namespace ZalriTra.Kamui.Tests

@@ -1,0 +1,44 @@
+using System;
+using Xunit;
+using ZalriTra.Kamui.Sayaka.Models;
+using ZalriTra.Kamui.Tests.Models;
+
+namespace ZalriTra.Kamui.Tests
+{
+    [Collection("Scheduler")]
+    public class SetupTests
+    {
+        [Fact]
+        public void AChangeoverIsPlacedBetweenTwoActivitiesOnADemandResource()
+        {
+            // A changeover of a day on the press is needed from A to B, none from B to C.
+            var plan = new Plan();
+            var calendar = plan.AddWeekdays();
+            var press = plan.AddResource("press", resType: ResType.Demand);
+            var a = plan.AddActivity("A", 2, calendar);
+            var b = plan.AddActivity("B", 2, calendar);
+            var c = plan.AddActivity("C", 2, calendar);
+            foreach (var activity in plan.Activities)
+            {
+                plan.Need(activity, press);
+            }
+            plan.SetupManager = new SetupManager
+            {
+                Changeover = (preceding, succeeding, resource) => preceding == a && succeeding == b && resource == press
+                    ? new SetupActivity { Duration = TimeSpan.FromDays(1), Requirements = new IRequirement[] { new Requirement { Resource = press } }, Calendar = calendar }
+                    : null
+            };
+
+            plan.Run();
+
+            var changeover = Assert.Single(plan.Scheduler.GetSetupActivities());
+            Assert.Equal("A:B", changeover.ToString());
+            Assert.Equal((Plan.Day(2), Plan.Day(3)), (changeover.ActivityResult.ScheduledStart.Value, changeover.ActivityResult.ScheduledFinish.Value));
+            Assert.Same(press, Assert.Single(changeover.ActivityResult.ScheduledRequirements).Resource);
+            Assert.Equal(Plan.Day(0), a.ActivityResult.ScheduledStart);
+            Assert.Equal(Plan.Day(3), b.ActivityResult.ScheduledStart);
+            // C follows B at once, after the weekend.
+            Assert.Equal(Plan.Day(7), c.ActivityResult.ScheduledStart);
+        }
+    }
+}
