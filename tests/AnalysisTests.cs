@@ -3,7 +3,6 @@ using System.Linq;
 using Xunit;
 using ZalriTra.Kamui.Sayaka.Exceptions;
 using ZalriTra.Kamui.Sayaka.Models;
-using ZalriTra.Kamui.Tests.Models;
 
 namespace ZalriTra.Kamui.Tests
 {

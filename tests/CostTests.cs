@@ -14,8 +14,8 @@ namespace ZalriTra.Kamui.Tests
             // lead, so day 1 is one over. S, a space: one a day at 5; C and D both take it on
             // day 0, one over. Both resources are available on days 0 to 26.
             var plan = new Plan();
-            var r = plan.AddResource("R", 2, cost: 3);
-            var s = plan.AddResource("S", 1, ResType.Space, cost: 5);
+            var r = plan.AddResource(2, cost: 3);
+            var s = plan.AddResource(1, ResType.Space, cost: 5);
             var a = plan.AddActivity("A", 2);
             var b = plan.AddActivity("B", 3);
             var c = plan.AddActivity("C", 1);

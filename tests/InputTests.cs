@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using Xunit;
+using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka.Exceptions;
 using ZalriTra.Kamui.Sayaka.Models;
-using ZalriTra.Kamui.Tests.Models;
 
 namespace ZalriTra.Kamui.Tests
 {
@@ -21,26 +21,27 @@ namespace ZalriTra.Kamui.Tests
             var first = plan.AddActivity("A", 1, calendar);
             var second = plan.AddActivity("B", 1, calendar);
             var link = plan.Link(first, second);
-            plan.Need(second, plan.AddResource("R"));
+            var resource = plan.AddResource();
+            plan.Need(second, resource);
 
             Assert.Equal(ResultCode.Success, plan.Run());
 
             Assert.Equal(Plan.Day(1), second.ActivityResult.EarlyStart);
             Assert.Equal(ConstraintStatus.Normal, link.ConstraintResult.Status);
-            Assert.Equal("R", Assert.Single(second.ActivityResult.ScheduledRequirements).Resource.ToString());
+            Assert.Same(resource, Assert.Single(second.ActivityResult.ScheduledRequirements).Resource);
         }
 
         [Fact]
         public void ACalendarThatIsNotHandedInIsRefused()
         {
-            var ghost = new Calendar { Name = "ghost" };
+            var ghost = new Calendar();
 
             var plan = new Plan();
             var activity = plan.AddActivity("A", 1, ghost);
             Assert.Same(activity, Assert.Throws<CalendarMasterOnActivityNotFoundException>(() => plan.Run()).Activity);
 
             plan = new Plan();
-            var resource = plan.AddResource("R");
+            var resource = plan.AddResource();
             resource.Calendar = ghost;
             Assert.Same(resource, Assert.Throws<CalendarMasterOnResourceNotFoundException>(() => plan.Run()).Resource);
 
@@ -54,11 +55,11 @@ namespace ZalriTra.Kamui.Tests
         public void ARequirementOnAnActivityOrResourceNotHandedInIsRefused()
         {
             var plan = new Plan();
-            var unknownActivity = plan.Need(new Activity { Name = "X" }, plan.AddResource("R"));
+            var unknownActivity = plan.Need(new Activity { Name = "X" }, plan.AddResource());
             Assert.Same(unknownActivity, Assert.Throws<InvalidActivityRequirementException>(() => plan.Run()).Requirement);
 
             plan = new Plan();
-            var unknownResource = plan.Need(plan.AddActivity("A", 1), new Resource { Name = "Y" });
+            var unknownResource = plan.Need(plan.AddActivity("A", 1), new Resource());
             Assert.Same(unknownResource, Assert.Throws<InvalidActivityRequirementException>(() => plan.Run()).Requirement);
         }
 
@@ -112,8 +113,8 @@ namespace ZalriTra.Kamui.Tests
         public void ResourcesAndActivitiesWithMissingPartsAreReportedInTheResultCode()
         {
             var plan = new Plan();
-            plan.Resources.Add(new Resource { Name = "bare" });
-            plan.AddActivity("A", 1).StartLimit = new Calendar { Name = "ghost" };
+            plan.Resources.Add(new Resource());
+            plan.AddActivity("A", 1).StartLimit = new Calendar();
 
             Assert.Equal(ResultCode.ResourcesHaveError | ResultCode.ActivitiesHaveError, plan.Run());
         }
@@ -136,7 +137,7 @@ namespace ZalriTra.Kamui.Tests
         public void DailyItemsCloseWholeDaysAndShorterUnitsOnlyTheirWindow()
         {
             var plan = new Plan();
-            var calendar = new Calendar { Name = "office" };
+            var calendar = new Calendar();
             plan.Calendars.Add(calendar);
             calendar.Items.Add(new CalendarItem { DateFrom = Plan.Start, DateTo = Plan.Day(1), TimeFrom = TimeSpan.FromHours(17), TimeTo = TimeSpan.FromHours(24) });
             var daily = plan.AddActivity("A", 1, calendar);
@@ -146,7 +147,7 @@ namespace ZalriTra.Kamui.Tests
 
             calendar.Items.Add(new CalendarItem { DateFrom = Plan.Start, DateTo = Plan.Finish, TimeFrom = TimeSpan.Zero, TimeTo = TimeSpan.FromHours(8) });
             plan.Activities.Clear();
-            var hourly = plan.Add(new Activity { Name = "B", Duration = TimeSpan.FromHours(12), Calendar = calendar });
+            var hourly = plan.Add(new Activity { Name = "B", Direction = Direction.Forward, Duration = TimeSpan.FromHours(12), Calendar = calendar });
 
             plan.Run(timeUnit: TimeSpan.FromHours(1));
             Assert.Equal(Plan.Start.AddHours(8), hourly.ActivityResult.ScheduledStart);

@@ -33,12 +33,12 @@ namespace ZalriTra.Kamui.Tests
             // The alternate groups, one the parent of the other, are read before the refusal; a
             // group may also hold a requirement on a plain resource, which takes no part.
             var plan = new Plan();
-            var welder = plan.AddResource("welder", resType: ResType.Skill);
-            var ann = plan.AddResource("Ann");
+            var welder = plan.AddResource(resType: ResType.Skill);
+            var ann = plan.AddResource();
             plan.Skills.Add(new Skill
             {
                 EquivalentResource = welder,
-                Alternatives = new[] { new AlternativeResource { Resource = ann }, new AlternativeResource { Resource = plan.AddResource("Bob"), Priority = 1 } }
+                Alternatives = new[] { new AlternativeResource { Resource = ann }, new AlternativeResource { Resource = plan.AddResource(), Priority = 1 } }
             });
             var crew = new AlternativeGroup();
             var pair = new AlternativeGroup { AlternativeGroupType = AlternativeGroupType.SubGroup, Parent = crew };
@@ -55,7 +55,7 @@ namespace ZalriTra.Kamui.Tests
         public void WorkContentsAreRefused()
         {
             var plan = new Plan();
-            plan.Need(plan.AddActivity("A", 1), plan.AddResource("paint", resType: ResType.WorkContents));
+            plan.Need(plan.AddActivity("A", 1), plan.AddResource(resType: ResType.WorkContents));
 
             AssertRefused(plan, LicenseOption.WORK_CONTENTS);
         }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka.Models;
-using ZalriTra.Kamui.Tests.Models;
 using ZalriTra.Kamui.Simple.Sayaka;
 
 namespace ZalriTra.Kamui.Tests
@@ -20,7 +20,7 @@ namespace ZalriTra.Kamui.Tests
             // The example's plan: three activities of two days on one machine, on weekdays.
             var plan = new Plan();
             var calendar = plan.AddWeekdays();
-            var machine = plan.AddResource("machine");
+            var machine = plan.AddResource();
             machine.Calendar = calendar;
             var a = plan.AddActivity("A", 2, calendar);
             var b = plan.AddActivity("B", 2, calendar);
@@ -52,7 +52,7 @@ namespace ZalriTra.Kamui.Tests
         public void AShortResourceQueuesUnderResourceLimitsAndOverloadsUnderTimeLimits()
         {
             var plan = new Plan();
-            var machine = plan.AddResource("machine");
+            var machine = plan.AddResource();
             var a = plan.AddActivity("A", 3);
             var b = plan.AddActivity("B", 3);
             foreach (var activity in new[] { a, b })
@@ -80,7 +80,7 @@ namespace ZalriTra.Kamui.Tests
         public void ThePriorityComparisonDecidesWhichActivityGoesFirst()
         {
             var plan = new Plan();
-            var machine = plan.AddResource("machine");
+            var machine = plan.AddResource();
             var a = plan.AddActivity("A", 3);
             var b = plan.AddActivity("B", 3);
             b.Priority = 1;
@@ -151,10 +151,10 @@ namespace ZalriTra.Kamui.Tests
         public void FixedStartsAllowOnlyTheirTimesOfDay()
         {
             var plan = new Plan();
-            var machine = plan.AddResource("machine");
+            var machine = plan.AddResource();
             foreach (var name in new[] { "A", "B", "C" })
             {
-                var activity = plan.Add(new Activity { Name = name, Duration = TimeSpan.FromHours(3), FixedStarts = new[] { TimeSpan.FromHours(9), TimeSpan.FromHours(14) } });
+                var activity = plan.Add(new Activity { Name = name, Direction = Direction.Forward, Duration = TimeSpan.FromHours(3), FixedStarts = new[] { TimeSpan.FromHours(9), TimeSpan.FromHours(14) } });
                 plan.Need(activity, machine);
             }
 
@@ -190,7 +190,7 @@ namespace ZalriTra.Kamui.Tests
         {
             var plan = new Plan();
             var calendar = plan.AddWeekdays();
-            var wednesdays = new Calendar { Name = "wednesdays" };
+            var wednesdays = new Calendar();
             plan.Calendars.Add(wednesdays);
             foreach (var day in Enum.GetValues<DayOfWeek>().Where(day => day != DayOfWeek.Wednesday))
             {
@@ -214,7 +214,6 @@ namespace ZalriTra.Kamui.Tests
             var plan = new Plan();
             var stock = new Resource
             {
-                Name = "stock",
                 ResType = ResType.Consumable,
                 Availabilities = new List<IAvailability>
                 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka;
 using ZalriTra.Kamui.Sayaka.Models;
-using ZalriTra.Kamui.Tests.Models;
 using ZalriTra.Kamui.Simple.Sayaka;
 
 namespace ZalriTra.Kamui.Tests
@@ -32,9 +32,9 @@ namespace ZalriTra.Kamui.Tests
         /// <summary>
         /// A calendar that closes Saturdays and Sundays.
         /// </summary>
-        internal Calendar AddWeekdays(string name = "weekdays")
+        internal Calendar AddWeekdays()
         {
-            var calendar = new Calendar { Name = name };
+            var calendar = new Calendar();
             foreach (var week in new[] { DayOfWeek.Saturday, DayOfWeek.Sunday })
             {
                 calendar.Items.Add(new CalendarItem { DateFrom = Start, DateTo = Finish, Week = week });
@@ -43,11 +43,10 @@ namespace ZalriTra.Kamui.Tests
             return calendar;
         }
 
-        internal Resource AddResource(string name, decimal quantity = 1, ResType resType = ResType.Normal, decimal cost = 1)
+        internal Resource AddResource(decimal quantity = 1, ResType resType = ResType.Normal, decimal cost = 1)
         {
             var resource = new Resource
             {
-                Name = name,
                 ResType = resType,
                 Cost = cost,
                 Availabilities = new List<IAvailability> { new Availability { From = Start, To = Finish, Quantity = quantity } }
@@ -64,7 +63,7 @@ namespace ZalriTra.Kamui.Tests
 
         internal Activity AddActivity(string name, double days, ICalendar calendar = null)
         {
-            return Add(new Activity { Name = name, Duration = TimeSpan.FromDays(days), Calendar = calendar });
+            return Add(new Activity { Name = name, Duration = TimeSpan.FromDays(days), Calendar = calendar, Direction = Direction.Forward });
         }
 
         internal Constraint Link(IActivity preceding, IActivity succeeding, ConstraintType type = ConstraintType.FinishToStart, double lagDays = 0)
@@ -74,9 +73,9 @@ namespace ZalriTra.Kamui.Tests
             return constraint;
         }
 
-        internal Requirement Need(IActivity activity, IResource resource, decimal quantity = 1)
+        internal ActivityRequirement Need(IActivity activity, IResource resource, decimal quantity = 1)
         {
-            var requirement = new Requirement { Activity = activity, Resource = resource, Quantity = quantity };
+            var requirement = new ActivityRequirement { Activity = activity, Resource = resource, Quantity = quantity };
             Requirements.Add(requirement);
             return requirement;
         }

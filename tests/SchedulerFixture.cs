@@ -1,7 +1,7 @@
 using System;
 using Xunit;
+using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka.Models;
-using ZalriTra.Kamui.Tests.Models;
 using ZalriTra.Kamui.Simple.Sayaka;
 
 namespace ZalriTra.Kamui.Tests
@@ -17,7 +17,7 @@ namespace ZalriTra.Kamui.Tests
 
         public SchedulerFixture()
         {
-            var calendar = new Calendar { Name = "cal" };
+            var calendar = new Calendar();
             var scheduler = new SimpleSayakaFactory().CreateScheduler();
             scheduler.Calendars = new[] { calendar };
             scheduler.Activities = new[] { new Activity { Name = "A", Duration = TimeSpan.FromDays(1), Calendar = calendar } };

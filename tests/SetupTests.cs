@@ -1,5 +1,6 @@
 using System;
 using Xunit;
+using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka.Models;
 using ZalriTra.Kamui.Tests.Models;
 
@@ -14,7 +15,7 @@ namespace ZalriTra.Kamui.Tests
             // A changeover of a day on the press is needed from A to B, none from B to C.
             var plan = new Plan();
             var calendar = plan.AddWeekdays();
-            var press = plan.AddResource("press", resType: ResType.Demand);
+            var press = plan.AddResource(resType: ResType.Demand);
             var a = plan.AddActivity("A", 2, calendar);
             var b = plan.AddActivity("B", 2, calendar);
             var c = plan.AddActivity("C", 2, calendar);
@@ -25,7 +26,7 @@ namespace ZalriTra.Kamui.Tests
             plan.SetupManager = new SetupManager
             {
                 Changeover = (preceding, succeeding, resource) => preceding == a && succeeding == b && resource == press
-                    ? new SetupActivity { Duration = TimeSpan.FromDays(1), Requirements = new IRequirement[] { new Requirement { Resource = press } }, Calendar = calendar }
+                    ? new SetupActivity { Duration = TimeSpan.FromDays(1), Requirements = new IRequirement[] { new ActivityRequirement { Resource = press, Quantity = 1 } }, Calendar = calendar }
                     : null
             };
 

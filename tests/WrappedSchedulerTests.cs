@@ -12,7 +12,7 @@ namespace ZalriTra.Kamui.Tests
         {
             var plan = new Plan();
             var calendar = plan.AddWeekdays();
-            var machine = plan.AddResource("machine", cost: 2);
+            var machine = plan.AddResource(cost: 2);
             var a = plan.AddActivity("A", 2, calendar);
             var b = plan.AddActivity("B", 3, calendar);
             plan.Need(a, machine);
