@@ -210,15 +210,17 @@ namespace ZalriTra.Kamui.Tests
         [Fact]
         public void AConsumableAddsUpFromNowOnAndWhatIsTakenStaysTaken()
         {
-            // Two arrive on day 0 and three on day 3; each activity takes two.
+            // Now is day 1. Four arrived on day 0, two arrive on day 2 and three on day 4; each
+            // activity takes two.
             var plan = new Plan();
             var stock = new Resource
             {
                 ResType = ResType.Consumable,
                 Availabilities = new List<IAvailability>
                 {
-                    new Availability { From = Plan.Day(0), To = Plan.Day(1), Quantity = 2 },
-                    new Availability { From = Plan.Day(3), To = Plan.Day(4), Quantity = 3 },
+                    new Availability { From = Plan.Day(0), To = Plan.Day(1), Quantity = 4 },
+                    new Availability { From = Plan.Day(2), To = Plan.Day(3), Quantity = 2 },
+                    new Availability { From = Plan.Day(4), To = Plan.Day(5), Quantity = 3 },
                 }
             };
             plan.Resources.Add(stock);
@@ -227,10 +229,10 @@ namespace ZalriTra.Kamui.Tests
                 plan.Need(plan.AddActivity(name, 1), stock, 2);
             }
 
-            plan.Run();
+            plan.Run(timeNow: Plan.Day(1));
 
-            AssertPlaced(plan.Activities[0], Plan.Day(0), Plan.Day(1));
-            AssertPlaced(plan.Activities[1], Plan.Day(3), Plan.Day(4));
+            AssertPlaced(plan.Activities[0], Plan.Day(2), Plan.Day(3));
+            AssertPlaced(plan.Activities[1], Plan.Day(4), Plan.Day(5));
             Assert.Equal(ScheduleStatus.Unplaceable, plan.Activities[2].ActivityResult.Status);
         }
 

@@ -81,7 +81,7 @@ namespace ZalriTra.Kamui.Tests
         }
 
         internal ResultCode Run(ScheduleDirection direction = ScheduleDirection.ForwardFull, LimitPattern limit = LimitPattern.ResourceLimited,
-            TimeSpan? timeUnit = null, Comparison<IActivityPrioritization> comparison = null, bool wrapped = false)
+            TimeSpan? timeUnit = null, Comparison<IActivityPrioritization> comparison = null, bool wrapped = false, DateTime? timeNow = null)
         {
             Scheduler = new SimpleSayakaFactory().CreateScheduler(wrapped);
             Scheduler.Calendars = Calendars;
@@ -91,7 +91,7 @@ namespace ZalriTra.Kamui.Tests
             Scheduler.Constraints = Constraints;
             Scheduler.ActivityRequirements = Requirements;
             Scheduler.SetupManager = SetupManager;
-            return Scheduler.Run(direction, limit, AlternativeMethod.None, Start, Finish, timeUnit ?? TimeSpan.FromDays(1), Start, comparison);
+            return Scheduler.Run(direction, limit, AlternativeMethod.None, Start, Finish, timeUnit ?? TimeSpan.FromDays(1), timeNow ?? Start, comparison);
         }
     }
 }
