@@ -616,7 +616,7 @@ namespace ZalriTra.Kamui.Simple
 				else
 				{
 					// Shortages on any requirement once the window settles do not stop placement;
-					// they only mark the job tardy.
+					// they only mark the job's workability imperfect.
 					tardy |= Requirements.Count(GetResourceCheckFunction(at, offset, breakOffset, Duration, Consumptions, this)) > 0;
 					--offset;
 				}

@@ -433,7 +433,7 @@ namespace ZalriTra.Kamui.Simple
 
         /// <summary>
         /// Takes off the linked activities on the scheduling side and returns them for placing
-        /// again. Overlapped activities stay where they are.
+        /// again. Activities that are not placed yet stay as they are.
         /// </summary>
         List<SimpleSoftLogicScheduledActivity> UnplaceFollowers(SimpleScheduler scheduler)
         {
