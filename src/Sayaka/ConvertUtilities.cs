@@ -1,4 +1,3 @@
-using System;
 using ZalriTra.Kamui.Sayaka.Models;
 
 namespace ZalriTra.Kamui.Simple.Sayaka
@@ -15,9 +14,6 @@ namespace ZalriTra.Kamui.Simple.Sayaka
         {
             switch (resType)
             {
-                case ResType.Normal:
-                case ResType.Demand:
-                    return ResourceType.Normal;
                 case ResType.Space:
                     return ResourceType.Space;
                 case ResType.Consumable:
@@ -29,7 +25,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 case ResType.WorkContents:
                     return ResourceType.WorkContents;
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(resType));
+                    return ResourceType.Normal;
             }
         }
 
