@@ -80,7 +80,7 @@ namespace ZalriTra.Kamui.Simple
             int maxDefDur = calendarReqs.Max(req => req.Leadr + (req.Dur ?? Duration));
             var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
             var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.None);
-            int defDuration = 0;
+            int? defDuration = null;
             var breakOffset = 0;
 
             // Starts at -1 and checks backwards down to the most negative Leadr, so lead time
@@ -131,6 +131,8 @@ namespace ZalriTra.Kamui.Simple
                 }
                 else
                 {
+                    offset++;
+
                     // Records the breaks accrued by the end of the activity's own duration, so a
                     // requirement running longer (Dur or Leadr) does not lengthen the finish.
                     // Example: Duration 3, one break before offset 3, finish = index + 3 + 1.
@@ -138,12 +140,10 @@ namespace ZalriTra.Kamui.Simple
                     {
                         defDuration = breakOffset;
                     }
-
-                    offset++;
                 }
             }
 
-            return index + dur + (defDuration == 0 ? breakOffset : defDuration);
+            return index + dur + (defDuration ?? breakOffset);
         }
 
         internal int? AddDate(int from, int duration)
@@ -181,14 +181,14 @@ namespace ZalriTra.Kamui.Simple
                 }
                 else
                 {
-                    // For a negative duration the search steps backwards and accepts only a finish
-                    // not after from.
+                    // For a negative duration the search steps backwards and returns the first
+                    // start whose finish is not after from.
                     for (int i = index; i >= 0; i--)
                     {
                         var finish = TryPlaceForward(calendar.Length, calendarReqs, i);
                         if (finish >= 0 && finish <= index)
                         {
-                            return finish;
+                            return i;
                         }
                     }
                 }

@@ -151,7 +151,7 @@ namespace ZalriTra.Kamui.Simple
             // The backward-lead loop may have moved breakOffset, so it is reset before the forward
             // pass starts counting its own shift.
             breakOffset = 0;
-            var finishSkipOffset = 0;
+            int? finishSkipOffset = null;
 
             for (var offset = 0; offset < maxLeadr;)
             {
@@ -175,6 +175,8 @@ namespace ZalriTra.Kamui.Simple
                 }
                 else
                 {
+                    offset++;
+
                     // The break shift accumulated when offset reaches Duration marks where the
                     // operation itself finishes. Any shifting after that point belongs to trailing
                     // requirement windows only.
@@ -182,15 +184,13 @@ namespace ZalriTra.Kamui.Simple
                     {
                         finishSkipOffset = breakOffset;
                     }
-
-                    offset++;
                 }
             }
 
             // The finish is the start plus Duration plus the breaks inside the operation. If no
-            // shift had been recorded at offset Duration, the total breakOffset is used. For
-            // example, index 10, Duration 3 and one skipped day gives 14.
-            return index + BaseActivity.Duration + (finishSkipOffset == 0 ? breakOffset : finishSkipOffset);
+            // shift was recorded at offset Duration, the total breakOffset is used. For example,
+            // index 10, Duration 3 and one skipped day gives 14.
+            return index + BaseActivity.Duration + (finishSkipOffset ?? breakOffset);
         }
 
         /// <summary>

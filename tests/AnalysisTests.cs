@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Xunit;
+using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka.Exceptions;
 using ZalriTra.Kamui.Sayaka.Models;
 
@@ -44,6 +45,25 @@ namespace ZalriTra.Kamui.Tests
             Assert.All(plan.Activities, act => Assert.Equal(Direction.Forward, act.ActivityResult.AnalyzedDirection));
             // C comes before B by its priority, after A, which it depends on.
             Assert.Equal(new[] { 1, 3, 2, 4 }, plan.Activities.Select(act => act.ActivityResult.ScheduleOrder));
+        }
+
+        [Fact]
+        public void AStartLimitKeepsTheLatestFinishOfAStartToStartPredecessor()
+        {
+            // A's start limit opens every day, so only the end of the span binds A: it may finish
+            // by the last unit at the latest, as it would without the limit.
+            var plan = new Plan();
+            var everyDay = new Calendar();
+            plan.Calendars.Add(everyDay);
+            var a = plan.AddActivity("A", 2);
+            a.StartLimit = everyDay;
+            var b = plan.AddActivity("B", 1);
+            plan.Link(a, b, ConstraintType.StartToStart);
+
+            plan.Run();
+
+            AssertDates(a, Plan.Day(0), Plan.Day(2), Plan.Day(25), Plan.Day(27));
+            AssertDates(b, Plan.Day(0), Plan.Day(1), Plan.Day(26), Plan.Day(27));
         }
 
         [Fact]
