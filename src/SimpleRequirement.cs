@@ -179,8 +179,8 @@ namespace ZalriTra.Kamui.Simple
                 for (var newHead = head.Value; ; ++newHead)
                 {
                     // The whole lead plus duration window must fit inside the calendar; e.g.
-                    // Length 100, lead 2, dur 5 allows heads up to 92.
-                    if (newHead >= Resource.Workability.Length - leadrIndex - durIndex)
+                    // Length 100, lead 2, dur 5 allows heads up to 93.
+                    if (newHead > Resource.Workability.Length - leadrIndex - durIndex)
                     {
                         // 調整を含めて資源の終端を超えたら見付からない
                         break;
@@ -303,7 +303,7 @@ namespace ZalriTra.Kamui.Simple
             }
 
             // 理論工数
-            var unitQuantity = ProType == RequirementProfile.Line ? Qty : (Qty / Dur!.Value);
+            var unitQuantity = ProType == RequirementProfile.Line ? Qty : (Qty / (Dur ?? du));
             if (activity == null)
             {
                 // Quantity is deducted before the check, so a false result still leaves the

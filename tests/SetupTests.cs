@@ -41,5 +41,31 @@ namespace ZalriTra.Kamui.Tests
             // C follows B at once, after the weekend.
             Assert.Equal(Plan.Day(7), c.ActivityResult.ScheduledStart);
         }
+
+        [Fact]
+        public void AChangeoverSpreadsATotalRequirementOverItsDuration()
+        {
+            // The changeover needs two of the fitter in total over its two days: one a day.
+            var plan = new Plan();
+            var press = plan.AddResource(resType: ResType.Demand);
+            var fitter = plan.AddResource();
+            var a = plan.AddActivity("A", 2);
+            var b = plan.AddActivity("B", 2);
+            plan.Need(a, press);
+            plan.Need(b, press);
+            var total = new ActivityRequirement { Resource = fitter, Quantity = 2, ProType = RequirementProfile.Total };
+            plan.SetupManager = new SetupManager
+            {
+                Changeover = (preceding, succeeding, resource) => preceding == a && succeeding == b
+                    ? new SetupActivity { Duration = TimeSpan.FromDays(2), Requirements = new IRequirement[] { new ActivityRequirement { Resource = press, Quantity = 1 }, total } }
+                    : null
+            };
+
+            plan.Run();
+
+            var changeover = Assert.Single(plan.Scheduler.GetSetupActivities());
+            Assert.Equal((Plan.Day(2), Plan.Day(4)), (changeover.ActivityResult.ScheduledStart.Value, changeover.ActivityResult.ScheduledFinish.Value));
+            Assert.Equal(Plan.Day(4), b.ActivityResult.ScheduledStart);
+        }
     }
 }
