@@ -279,7 +279,7 @@ namespace ZalriTra.Kamui.Simple
 
 					if (check == BreakType.Work)
 					{
-						var tmp = Unbreakables.Where(req => !req.IsAdequate(index, offset, breakOffset, Duration, Consumptions, null));
+						var tmp = Unbreakables.Where(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null));
 
 						if (tmp.Any())
 						{
@@ -703,7 +703,7 @@ namespace ZalriTra.Kamui.Simple
 
 			// This covers requirements that never reach the job start, so that the start is still
 			// set.
-			if (MinOffset > duIndex)
+			if (MinOffset > 0)
 				ScheduledStart = at - duIndex + breakOffset;
 
 			Status = tardy ? ScheduleStatus.SchedulePossibledWorkabilityImperfect : ScheduleStatus.NormalExecuteSchedule;

@@ -1475,7 +1475,7 @@ namespace ZalriTra.Kamui.Simple
             // start.
             offsets = new List<int>(offsets.Select(i => i - startOffset));
 
-            if (this.MinOffset > duIndex)
+            if (this.MinOffset > 0)
             {
                 this.ScheduledStart = at - duIndex + breakOffset;
             }

@@ -77,6 +77,25 @@ namespace ZalriTra.Kamui.Tests
         }
 
         [Fact]
+        public void ABackwardActivityChecksARequirementThatOutlastsItOnTheUnitsItCovers()
+        {
+            // The machine is free until day 10 only; the crane stays a day beyond A's two days.
+            var plan = new Plan();
+            var machine = plan.AddResource();
+            machine.Availabilities = new List<IAvailability> { new Availability { From = Plan.Start, To = Plan.Day(10), Quantity = 1 } };
+            var crane = plan.AddResource();
+            var a = plan.AddActivity("A", 2);
+            a.Direction = Direction.Backward;
+            a.TargetFinishLate = Plan.Day(10);
+            plan.Need(a, machine);
+            plan.Need(a, crane).Duration = TimeSpan.FromDays(3);
+
+            plan.Run();
+
+            AssertPlaced(a, Plan.Day(8), Plan.Day(10));
+        }
+
+        [Fact]
         public void ThePriorityComparisonDecidesWhichActivityGoesFirst()
         {
             var plan = new Plan();
