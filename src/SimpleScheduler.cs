@@ -450,8 +450,8 @@ namespace ZalriTra.Kamui.Simple
         private IList<SimpleAnalyzedConstraint> HandleDanlingConstraints(IList<SimpleConstraint> constraints, IList<SimpleActivity> activities)
         {
             var result = new List<SimpleAnalyzedConstraint>();
-            // Throws on null activities, or when the same activity appears twice in the list.
-            var activityDictionary = activities.ToDictionary(act => act);
+            // Throws when the same activity appears twice in the list.
+            var activityDictionary = (activities ?? new List<SimpleActivity>()).ToDictionary(act => act);
             foreach (SimpleConstraint cons in
                 constraints.Where(cons =>
                     cons.PrecedingActivity == null || !activityDictionary.ContainsKey(cons.PrecedingActivity)
@@ -540,7 +540,7 @@ namespace ZalriTra.Kamui.Simple
                     analyzedCons.Direction =
                         analyzed.AnalyzedDirection == Direction.Backward ?
                         Direction.Backward :
-                        pred.SucceedingActivity.Direction == Direction.Backward ?
+                        pred.PrecedingActivity.Direction == Direction.Backward ?
                         Direction.Both : Direction.Forward;
                     this.AnalyzedConstraints.Add(analyzedCons);
                     constraints.Remove(pred);
