@@ -369,9 +369,11 @@ namespace ZalriTra.Kamui.Simple
                 }
 
                 // Under Limited, when no fit lies within the latest index, the activity falls back
-                // to a fixed-duration placement that may overload.
+                // to a fixed-duration placement that may overload. SimpleSchedule adds every base
+                // requirement itself, so the ones added above are dropped first.
                 if (this.LimitType == LimitType.Limited)
                 {
+                    this.Requirements = new List<SimpleRequirement>();
                     this.SimpleSchedule();
                 }
             }
