@@ -370,11 +370,16 @@ namespace ZalriTra.Kamui.Simple
 
                 // Under Limited, when no fit lies within the latest index, the activity falls back
                 // to a fixed-duration placement that may overload. SimpleSchedule adds every base
-                // requirement itself, so the ones added above are dropped first.
+                // requirement itself, so the ones added above are dropped first. Under any other
+                // limit type the activity fails.
                 if (this.LimitType == LimitType.Limited)
                 {
                     this.Requirements = new List<SimpleRequirement>();
                     this.SimpleSchedule();
+                }
+                else
+                {
+                    this.PlaceFail();
                 }
             }
         }
