@@ -125,9 +125,8 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         protected void SoftLogicAdjustment()
         {
-            // check is reset on each pass and ends up holding only the result of the last Delay or
-            // Advance call made in that pass, so the loop runs again only when that last call
-            // reports a change.
+            // check is reset on each pass and collects the result of every Delay or Advance call
+            // made in that pass, so the loop runs again whenever any call in it reports a change.
             bool check = false;
             do
             {
@@ -164,12 +163,12 @@ namespace ZalriTra.Kamui.Simple
                     // 10, the preceder finish limit is the slot three working slots back, not 7 if
                     // any slot between is idle.
                     int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyStart, -(int)constraint.MaxDuration);
-                    check = constraint.Precedor.DelayByEarlyFinish(this, preceder);
+                    check |= constraint.Precedor.DelayByEarlyFinish(this, preceder);
                 }
                 if (constraint.Precedor.LateFinish != null && !constraint.Succeedor.Fixed)
                 {
                     int? seceder = constraint.AddDate((int)constraint.Precedor.LateFinish, (int)constraint.MaxDuration);
-                    check = constraint.Succeedor.AdvanceByLateStart(this, seceder);
+                    check |= constraint.Succeedor.AdvanceByLateStart(this, seceder);
                 }
             }
 
@@ -179,12 +178,12 @@ namespace ZalriTra.Kamui.Simple
                 if (constraint.Succeedor.EarlyFinish != null && !constraint.Precedor.Fixed)
                 {
                     int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyFinish, -(int)constraint.MaxDuration);
-                    check = constraint.Precedor.DelayByEarlyFinish(this, preceder);
+                    check |= constraint.Precedor.DelayByEarlyFinish(this, preceder);
                 }
                 if (constraint.Precedor.LateFinish != null && !constraint.Succeedor.Fixed)
                 {
                     int? seceder = constraint.AddDate((int)constraint.Precedor.LateFinish, (int)constraint.MaxDuration);
-                    check = constraint.Succeedor.AdvanceByLateFinish(this, seceder);
+                    check |= constraint.Succeedor.AdvanceByLateFinish(this, seceder);
                 }
             }
 
@@ -195,12 +194,12 @@ namespace ZalriTra.Kamui.Simple
                 if (constraint.Succeedor.EarlyFinish != null && !constraint.Precedor.Fixed)
                 {
                     int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyFinish, -(int)constraint.MaxDuration);
-                    check = constraint.Precedor.DelayByEarlyStart(this, preceder);
+                    check |= constraint.Precedor.DelayByEarlyStart(this, preceder);
                 }
                 if (constraint.Precedor.LateStart != null && !constraint.Succeedor.Fixed)
                 {
                     int? seceder = constraint.AddDate((int)constraint.Precedor.LateStart, (int)constraint.MaxDuration);
-                    check = constraint.Succeedor.AdvanceByLateFinish(this, seceder);
+                    check |= constraint.Succeedor.AdvanceByLateFinish(this, seceder);
                 }
             }
 
@@ -210,12 +209,12 @@ namespace ZalriTra.Kamui.Simple
                 if (constraint.Succeedor.EarlyStart != null && !constraint.Precedor.Fixed)
                 {
                     int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyStart, -(int)constraint.MaxDuration);
-                    check = constraint.Precedor.DelayByEarlyStart(this, preceder);
+                    check |= constraint.Precedor.DelayByEarlyStart(this, preceder);
                 }
                 if (constraint.Precedor.LateStart != null && !constraint.Succeedor.Fixed)
                 {
                     int? seceder = constraint.AddDate((int)constraint.Precedor.LateStart, (int)constraint.MaxDuration);
-                    check = constraint.Succeedor.AdvanceByLateStart(this, seceder);
+                    check |= constraint.Succeedor.AdvanceByLateStart(this, seceder);
                 }
             }
         }
