@@ -432,8 +432,8 @@ namespace ZalriTra.Kamui.Simple
         }
 
         /// <summary>
-        /// Takes off the linked activities on the scheduling side and returns them for placing
-        /// again. Activities that are not placed yet stay as they are.
+        /// Takes off the linked activities on the scheduling side, and theirs in turn, and returns
+        /// them for placing again. Activities that are not placed yet stay as they are.
         /// </summary>
         List<SimpleSoftLogicScheduledActivity> UnplaceFollowers(SimpleScheduler scheduler)
         {
@@ -452,7 +452,7 @@ namespace ZalriTra.Kamui.Simple
                     {
                         follower.Unplace();
                         followers.Add(follower);
-                        followers.AddRange(UnplaceFollowers(scheduler));
+                        followers.AddRange(follower.UnplaceFollowers(scheduler));
                     }
                 }
             }
@@ -469,7 +469,7 @@ namespace ZalriTra.Kamui.Simple
                     {
                         follower.Unplace();
                         followers.Add(follower);
-                        followers.AddRange(UnplaceFollowers(scheduler));
+                        followers.AddRange(follower.UnplaceFollowers(scheduler));
                     }
                 }
             }
