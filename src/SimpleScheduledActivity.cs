@@ -578,7 +578,8 @@ namespace ZalriTra.Kamui.Simple
         {
             SimplePlacement costOptimalPlacement = null;
             IEnumerable<SimpleSpreadAlternative> costOptimalAlternatives = null;
-            var minCost = (decimal)-1;
+            // No unplaced candidate is kept yet, so the first one whose search recorded a cost is.
+            var minCost = decimal.MaxValue;
 
             foreach (var spreadAlternatives in alternatives)
             {
@@ -609,10 +610,10 @@ namespace ZalriTra.Kamui.Simple
                 {
                     if (this.BaseActivity.BaseActivity.AlternativePattern == AlternativePattern.TryCostOptimal)
                     {
-                        // A minCost of 0 marks that a placed candidate is kept. Among placed
-                        // candidates, an earlier tail is preferred when forward and a later tail
-                        // when backward.
-                        if (costOptimalPlacement == null || minCost > 0 ||
+                        // A placed candidate replaces a kept unplaced one, and its minCost of 0
+                        // keeps any later unplaced one out. Among placed candidates, an earlier
+                        // tail is preferred when forward and a later tail when backward.
+                        if (costOptimalPlacement == null || !costOptimalPlacement.Placed ||
                             (this.BaseActivity.AnalyzedDirection == Direction.Forward && placement.Tail < costOptimalPlacement.Tail
                              || this.BaseActivity.AnalyzedDirection == Direction.Backward && placement.Tail > costOptimalPlacement.Tail))
                         {
