@@ -36,9 +36,9 @@ namespace ZalriTra.Kamui.Simple
 
             var skillRequirement = skillRequirements.First(req => skillDict.ContainsKey(req.Resource));
             var headSkill = skillDict[skillRequirement.Resource];
-            // Skip(1) drops the first requirement in the list, even when the head chosen above is
-            // a later one.
-            var cartesianProduct = CartesianProduct(skillRequirements.Skip(1), skillDict, alternativeGroupDict, noAlternative);
+            // The tail starts after the head chosen above. The requirements before it have no
+            // skill entry, so none of them would be chosen at a later step either.
+            var cartesianProduct = CartesianProduct(skillRequirements.SkipWhile(req => req != skillRequirement).Skip(1), skillDict, alternativeGroupDict, noAlternative);
 
             var toReturn = new List<IEnumerable<SimpleSpreadAlternative>>();
             foreach (var cp in cartesianProduct)
