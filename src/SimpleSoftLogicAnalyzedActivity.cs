@@ -106,7 +106,12 @@ namespace ZalriTra.Kamui.Simple
                 SimpleSoftLogicAnalyzedActivity solLogActToJoin = (SimpleSoftLogicAnalyzedActivity)activityToJoin;
 
                 // グループを統合 and vice versa
-                SoftLogicGroup.Union(solLogActToJoin.SoftLogicGroup);
+                // A group that is already this one is not united with itself, which would list
+                // its members, preceders and succeeders twice.
+                if (solLogActToJoin.SoftLogicGroup != SoftLogicGroup)
+                {
+                    SoftLogicGroup.Union(solLogActToJoin.SoftLogicGroup);
+                }
                 // Every absorbed member is pointed at the merged group, so all members share one
                 // group object.
                 solLogActToJoin.SoftLogicGroup.Members.ForEach(saa => saa.SoftLogicGroup = SoftLogicGroup);
