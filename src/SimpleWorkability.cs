@@ -34,7 +34,8 @@ namespace ZalriTra.Kamui.Simple
         {
             // Moves duration working slots forward or backward, skipping slots with zero capacity;
             // null means the walk left the workability. Example: slots 0..4 with capacity
-            // 1,0,1,1,1, AddDate(0, 2) returns 3.
+            // 1,0,1,1,1, AddDate(0, 2) returns 3. Slots before 0 read as zero capacity, so a
+            // forward walk from before the workability starts counting at slot 0.
             int startIndex = start;
             int d = duration;
 
@@ -47,7 +48,7 @@ namespace ZalriTra.Kamui.Simple
                         return null;
                     }
 
-                    if (this.Qty[startIndex] > 0)
+                    if (this.GetQty(startIndex) > 0)
                     {
                         d--;
                     }

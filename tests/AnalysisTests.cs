@@ -67,6 +67,21 @@ namespace ZalriTra.Kamui.Tests
         }
 
         [Fact]
+        public void AStartToStartPredecessorOfAnActivityPinnedToTheFirstDayIsLatestAtTheFirstDay()
+        {
+            // A should start two days before B, which is pinned to the first day of the span.
+            var plan = new Plan();
+            var a = plan.AddActivity("A", 1);
+            var b = plan.AddActivity("B", 1);
+            b.CompulsoryStart = Plan.Start;
+            plan.Link(a, b, ConstraintType.StartToStart, 2);
+
+            plan.Run();
+
+            AssertDates(a, Plan.Day(0), Plan.Day(1), Plan.Day(0), Plan.Day(1));
+        }
+
+        [Fact]
         public void AnActivityTooLongForTheSpanHasNoLateDatesAndAnUnboundedFloat()
         {
             var plan = new Plan();
