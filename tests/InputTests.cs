@@ -4,6 +4,7 @@ using Xunit;
 using ZalriTra.Kamui.Example.Models;
 using ZalriTra.Kamui.Sayaka.Exceptions;
 using ZalriTra.Kamui.Sayaka.Models;
+using ZalriTra.Kamui.Tests.Models;
 
 namespace ZalriTra.Kamui.Tests
 {
@@ -61,6 +62,18 @@ namespace ZalriTra.Kamui.Tests
             plan = new Plan();
             var unknownResource = plan.Need(plan.AddActivity("A", 1), new Resource());
             Assert.Same(unknownResource, Assert.Throws<InvalidActivityRequirementException>(() => plan.Run()).Requirement);
+        }
+
+        [Fact]
+        public void ASubGroupWhoseParentHoldsNoRequirementIsRead()
+        {
+            var plan = new Plan();
+            var activity = plan.AddActivity("A", 1);
+            var crew = new AlternativeGroup();
+            plan.Need(activity, plan.AddResource()).AlternateGroup = new AlternativeGroup { AlternativeGroupType = AlternativeGroupType.SubGroup, Parent = crew };
+
+            Assert.Equal(ResultCode.Success, plan.Run());
+            Assert.Equal(Plan.Day(0), activity.ActivityResult.ScheduledStart);
         }
 
         [Fact]

@@ -33,11 +33,13 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                     alt => alt.Value.Type == AlternativeGroupType.SubGroup))
                 {
                     // Only SubGroup-type groups get a parent link; a parent that is not itself a
-                    // requirement's group makes the dictionary lookup throw.
+                    // requirement's group gets a group of its own.
                     var ag = (alternatives[kv.Key] as IAlternativeGroup).Parent;
                     if (ag != null)
                     {
-                        kv.Value.Parent = alternativeGroups[ag];
+                        kv.Value.Parent = alternativeGroups.TryGetValue(ag, out SimpleAlternativeGroup parent)
+                            ? parent
+                            : new SimpleAlternativeGroup(ag, ag.AlternativeGroupType);
                     }
                 }
 
