@@ -52,6 +52,20 @@ namespace ZalriTra.Kamui.Tests
         }
 
         [Fact]
+        public void ASkillWithoutAMasterInAnAlternateGroupIsRefusedToo()
+        {
+            var plan = new Plan();
+            plan.Need(plan.AddActivity("A", 1), plan.AddResource(resType: ResType.Skill)).AlternateGroup = new AlternativeGroup();
+
+            AssertRefused(plan, LicenseOption.SKILL);
+
+            // Nor when the host hands in no list of skills at all.
+            plan.Scheduler.Skills = null;
+            Assert.Throws<LicenseOptionNotFoundException>(() => plan.Scheduler.Run(ScheduleDirection.ForwardFull, LimitPattern.ResourceLimited,
+                AlternativeMethod.None, Plan.Start, Plan.Finish, TimeSpan.FromDays(1), Plan.Start));
+        }
+
+        [Fact]
         public void WorkContentsAreRefused()
         {
             var plan = new Plan();

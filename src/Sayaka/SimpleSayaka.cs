@@ -264,7 +264,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                 {
                     var altGroups = actReqs.ToLookup(req => req.AlternateGroup);
                     // ToDictionary throws if two skills share the same EquivalentResource.
-                    var resSkill = this.Skills.ToDictionary(skl => skl.EquivalentResource);
+                    var resSkill = (this.Skills ?? Enumerable.Empty<ISkill>()).ToDictionary(skl => skl.EquivalentResource);
                     Dictionary<object, SimpleAlternativeGroupCriteria> criteriaDictionary = new Dictionary<object, SimpleAlternativeGroupCriteria>();
                     foreach (var group in altGroups)
                     {
@@ -290,8 +290,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                             }
                         }
                         // Base resources are mapped back to their engine resources through
-                        // resourceChainDictionary.
-                        criteriaDictionary.Add(group.Key, new SimpleAlternativeGroupCriteria(validResources.Select(res => (SimpleResource)this.resourceChainDictionary[res]).ToList()));
+                        // resourceChainDictionary. A group where no resource has a skill has no
+                        // alternatives.
+                        criteriaDictionary.Add(group.Key, new SimpleAlternativeGroupCriteria((validResources ?? Enumerable.Empty<IResource>()).Select(res => (SimpleResource)this.resourceChainDictionary[res]).ToList()));
                     }
                     return criteriaDictionary;
                 }
