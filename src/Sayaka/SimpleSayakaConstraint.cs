@@ -544,6 +544,8 @@ namespace ZalriTra.Kamui.Simple.Sayaka
         internal SimpleSetupResultActivity(SimpleScheduledActivity baseActivity, TimeRange timeRange)
         {
             BaseActivity = baseActivity;
+            Direction = baseActivity.Direction;
+            Duration = timeRange.TimeUnits2TimeSpan(baseActivity.Duration);
             ActivityResult = new SetupActivityResult(baseActivity, timeRange);
         }
 
