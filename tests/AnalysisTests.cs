@@ -61,17 +61,22 @@ namespace ZalriTra.Kamui.Tests
             Assert.Equal(ScheduleStatus.Unplaceable, activity.ActivityResult.Status);
         }
 
-        [Fact]
-        public void ALoopOfConstraintsIsReported()
+        [Theory]
+        [InlineData(ScheduleDirection.ForwardFull)]
+        [InlineData(ScheduleDirection.ForwardPartial)]
+        [InlineData(ScheduleDirection.BackwardPartial)]
+        public void ALoopOfConstraintsIsReported(ScheduleDirection direction)
         {
+            // Under the partial directions the bottleneck's direction is carried round the loop.
             var plan = new Plan();
             var a = plan.AddActivity("A", 1);
             var b = plan.AddActivity("B", 1);
+            a.IsBottleneck = true;
             var forth = plan.Link(a, b);
             var back = plan.Link(b, a);
             var onwards = plan.Link(b, plan.AddActivity("C", 1));
 
-            var loop = Assert.Throws<LoopException>(() => plan.Run());
+            var loop = Assert.Throws<LoopException>(() => plan.Run(direction));
 
             Assert.Equal(new[] { forth, back }, loop.Constraints);
             Assert.All(loop.Constraints, con => Assert.Equal(ConstraintStatus.Loop, con.ConstraintResult.Status));

@@ -201,6 +201,12 @@ namespace ZalriTra.Kamui.Simple.Sayaka
         /// </summary>
         internal void SetBackwardToPreceders(IDictionary<SimpleActivity, IGrouping<SimpleActivity, SimpleSayakaConstraint>> dictionary, LimitPattern limitPattern)
         {
+            // An activity that is already backward has only backward preceders, so the walk stops
+            // there; this also ends it on a loop of constraints.
+            if (Direction == Direction.Backward)
+            {
+                return;
+            }
             Direction = Direction.Backward;
             LimitType = ConvertUtilities.ConvertLimitType(limitPattern, Direction);
             if (dictionary.TryGetValue(this, out IGrouping<SimpleActivity, SimpleSayakaConstraint> constraints))
@@ -217,6 +223,12 @@ namespace ZalriTra.Kamui.Simple.Sayaka
         /// </summary>
         internal void SetForwardToSucceeders(IDictionary<SimpleActivity, IGrouping<SimpleActivity, SimpleSayakaConstraint>> dictionary, LimitPattern limitPattern)
         {
+            // An activity that is already forward has only forward succeeders, so the walk stops
+            // there; this also ends it on a loop of constraints.
+            if (Direction == Direction.Forward)
+            {
+                return;
+            }
             Direction = Direction.Forward;
             LimitType = ConvertUtilities.ConvertLimitType(limitPattern, Direction);
             if (dictionary.TryGetValue(this, out IGrouping<SimpleActivity, SimpleSayakaConstraint> constraints))
