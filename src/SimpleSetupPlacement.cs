@@ -6,7 +6,7 @@ namespace ZalriTra.Kamui.Simple
     /// </summary>
     public class SimpleSetupPlacement : SimplePlacement
     {
-        internal int PreviousHead { get; } = -1;
+        internal int PreviousHead { get; set; } = -1;
         internal int NextHead { get; set; } = -1;
 
         internal SimpleSetupPlacement(SimplePlacement basePlacement, int previousHead, int nextHead) :

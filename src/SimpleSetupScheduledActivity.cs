@@ -374,6 +374,8 @@ namespace ZalriTra.Kamui.Simple
 
                 if (p2 != null && p2.Placed == true && res.GetPreviousActivity(p2.Tail + 1) == previousScheduled)
                 {
+                    result.PreviousHead = p2.Head;
+
                     break;
                 }
                 end = headSetup - 1;

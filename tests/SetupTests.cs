@@ -41,5 +41,38 @@ namespace ZalriTra.Kamui.Tests
             // C follows B at once, after the weekend.
             Assert.Equal(Plan.Day(7), c.ActivityResult.ScheduledStart);
         }
+
+        [Theory]
+        [InlineData(2)]
+        public void ABackwardActivityGetsTheChangeoverFromTheActivityBeforeIt(double days)
+        {
+            // A must finish by day 3 and B goes last; C is placed backward right before B and needs
+            // a changeover of a day after A.
+            var plan = new Plan();
+            var calendar = plan.AddWeekdays();
+            var press = plan.AddResource(resType: ResType.Demand);
+            var a = plan.AddActivity("A", days, calendar);
+            var b = plan.AddActivity("B", days, calendar);
+            var c = plan.AddActivity("C", days, calendar);
+            a.TargetFinishLate = Plan.Day(3);
+            foreach (var activity in new[] { a, b, c })
+            {
+                activity.Direction = Direction.Backward;
+                plan.Need(activity, press);
+            }
+            plan.SetupManager = new SetupManager
+            {
+                Changeover = (preceding, succeeding, resource) => preceding == a && succeeding == c
+                    ? new SetupActivity { Duration = TimeSpan.FromDays(1), Requirements = new IRequirement[] { new ActivityRequirement { Resource = press, Quantity = 1 } }, Calendar = calendar }
+                    : null
+            };
+
+            plan.Run();
+
+            Assert.Equal((Plan.Day(26 - 2 * days), Plan.Day(26 - days)), (c.ActivityResult.ScheduledStart.Value, c.ActivityResult.ScheduledFinish.Value));
+            var changeover = Assert.Single(plan.Scheduler.GetSetupActivities());
+            Assert.Equal("A:C", changeover.ToString());
+            Assert.Equal((Plan.Day(25 - 2 * days), Plan.Day(26 - 2 * days)), (changeover.ActivityResult.ScheduledStart.Value, changeover.ActivityResult.ScheduledFinish.Value));
+        }
     }
 }
