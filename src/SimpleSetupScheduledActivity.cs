@@ -361,7 +361,7 @@ namespace ZalriTra.Kamui.Simple
 
                 result = new SimpleSetupPlacement(placement, -1, idx);
 
-                var previousScheduled = res.GetPreviousActivity(placement.Tail + 1) as SimpleScheduledActivity;
+                var previousScheduled = res.GetPreviousActivity(placement.Tail - 1) as SimpleScheduledActivity;
 
                 if (previousScheduled == null) break;
 

@@ -44,6 +44,7 @@ namespace ZalriTra.Kamui.Tests
 
         [Theory]
         [InlineData(2)]
+        [InlineData(1)]
         public void ABackwardActivityGetsTheChangeoverFromTheActivityBeforeIt(double days)
         {
             // A must finish by day 3 and B goes last; C is placed backward right before B and needs
