@@ -95,7 +95,8 @@ namespace ZalriTra.Kamui.Simple
             }
 
             // Links are set only after every booking has succeeded. A changeover that an earlier
-            // placement put in this gap is taken out of the shared list and replaced.
+            // placement put in this gap is taken out of the shared list, and replaced where this
+            // job needs one.
             if (PreviousSetup != null)
             {
                 if (previousScheduled != null && previousScheduled.NextSetup != null)
@@ -105,6 +106,10 @@ namespace ZalriTra.Kamui.Simple
 
                 previousScheduled.NextSetup = PreviousSetup;
                 SetupManager.SetupScheduledActivities.Add(PreviousSetup);
+            }
+            else if (previousScheduled != null && previousScheduled.NextSetup != null)
+            {
+                SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
             }
             if(NextSetup != null)
             {
@@ -169,6 +174,10 @@ namespace ZalriTra.Kamui.Simple
 
                 previousScheduled.NextSetup = PreviousSetup;
                 SetupManager.SetupScheduledActivities.Add(PreviousSetup);
+            }
+            else if (previousScheduled != null && previousScheduled.NextSetup != null)
+            {
+                SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
             }
             if (NextSetup != null)
             {

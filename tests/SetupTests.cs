@@ -42,6 +42,37 @@ namespace ZalriTra.Kamui.Tests
             Assert.Equal(Plan.Day(7), c.ActivityResult.ScheduledStart);
         }
 
+        [Fact]
+        public void AChangeoverIsDroppedWhenAnActivityThatNeedsNoneComesBetween()
+        {
+            // B is placed after A with a changeover; C then lands in that gap, right before B, and
+            // needs no changeover on either side.
+            var plan = new Plan();
+            var calendar = plan.AddWeekdays();
+            var press = plan.AddResource(resType: ResType.Demand);
+            var a = plan.AddActivity("A", 2, calendar);
+            var b = plan.AddActivity("B", 2, calendar);
+            var c = plan.AddActivity("C", 2, calendar);
+            b.TargetStartEarly = Plan.Day(10);
+            c.TargetStartEarly = Plan.Day(8);
+            foreach (var activity in plan.Activities)
+            {
+                plan.Need(activity, press);
+            }
+            plan.SetupManager = new SetupManager
+            {
+                Changeover = (preceding, succeeding, resource) => preceding == a && succeeding == b
+                    ? new SetupActivity { Duration = TimeSpan.FromDays(1), Requirements = new IRequirement[] { new ActivityRequirement { Resource = press, Quantity = 1 } }, Calendar = calendar }
+                    : null
+            };
+
+            plan.Run();
+
+            Assert.Equal((Plan.Day(8), Plan.Day(10)), (c.ActivityResult.ScheduledStart.Value, c.ActivityResult.ScheduledFinish.Value));
+            Assert.Equal(Plan.Day(10), b.ActivityResult.ScheduledStart);
+            Assert.Empty(plan.Scheduler.GetSetupActivities());
+        }
+
         [Theory]
         [InlineData(2)]
         [InlineData(1)]
