@@ -95,7 +95,8 @@ namespace ZalriTra.Kamui.Simple
             }
 
             // Links are set only after every booking has succeeded. A changeover that an earlier
-            // placement put in this gap is taken out of the shared list and replaced.
+            // placement put in this gap is taken out of the shared list, and replaced where this
+            // job needs one.
             if (PreviousSetup != null)
             {
                 if (previousScheduled != null && previousScheduled.NextSetup != null)
@@ -105,6 +106,10 @@ namespace ZalriTra.Kamui.Simple
 
                 previousScheduled.NextSetup = PreviousSetup;
                 SetupManager.SetupScheduledActivities.Add(PreviousSetup);
+            }
+            else if (previousScheduled != null && previousScheduled.NextSetup != null)
+            {
+                SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
             }
             if(NextSetup != null)
             {
@@ -169,6 +174,10 @@ namespace ZalriTra.Kamui.Simple
 
                 previousScheduled.NextSetup = PreviousSetup;
                 SetupManager.SetupScheduledActivities.Add(PreviousSetup);
+            }
+            else if (previousScheduled != null && previousScheduled.NextSetup != null)
+            {
+                SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
             }
             if (NextSetup != null)
             {
@@ -361,7 +370,7 @@ namespace ZalriTra.Kamui.Simple
 
                 result = new SimpleSetupPlacement(placement, -1, idx);
 
-                var previousScheduled = res.GetPreviousActivity(placement.Tail + 1) as SimpleScheduledActivity;
+                var previousScheduled = res.GetPreviousActivity(placement.Tail - 1) as SimpleScheduledActivity;
 
                 if (previousScheduled == null) break;
 
@@ -374,6 +383,8 @@ namespace ZalriTra.Kamui.Simple
 
                 if (p2 != null && p2.Placed == true && res.GetPreviousActivity(p2.Tail + 1) == previousScheduled)
                 {
+                    result.PreviousHead = p2.Head;
+
                     break;
                 }
                 end = headSetup - 1;
