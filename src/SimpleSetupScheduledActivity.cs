@@ -97,19 +97,14 @@ namespace ZalriTra.Kamui.Simple
             // Links are set only after every booking has succeeded. A changeover that an earlier
             // placement put in this gap is taken out of the shared list, and replaced where this
             // job needs one.
-            if (PreviousSetup != null)
-            {
-                if (previousScheduled != null && previousScheduled.NextSetup != null)
-                {
-                    SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
-                }
-
-                previousScheduled.NextSetup = PreviousSetup;
-                SetupManager.SetupScheduledActivities.Add(PreviousSetup);
-            }
-            else if (previousScheduled != null && previousScheduled.NextSetup != null)
+            if (previousScheduled != null && previousScheduled.NextSetup != null)
             {
                 SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
+            }
+            if (PreviousSetup != null)
+            {
+                previousScheduled.NextSetup = PreviousSetup;
+                SetupManager.SetupScheduledActivities.Add(PreviousSetup);
             }
             if(NextSetup != null)
             {
@@ -165,19 +160,14 @@ namespace ZalriTra.Kamui.Simple
                 }
             }
 
-            if (PreviousSetup != null)
-            {
-                if (previousScheduled != null && previousScheduled.NextSetup != null)
-                {
-                    SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
-                }
-
-                previousScheduled.NextSetup = PreviousSetup;
-                SetupManager.SetupScheduledActivities.Add(PreviousSetup);
-            }
-            else if (previousScheduled != null && previousScheduled.NextSetup != null)
+            if (previousScheduled != null && previousScheduled.NextSetup != null)
             {
                 SetupManager.SetupScheduledActivities.Remove(previousScheduled.NextSetup);
+            }
+            if (PreviousSetup != null)
+            {
+                previousScheduled.NextSetup = PreviousSetup;
+                SetupManager.SetupScheduledActivities.Add(PreviousSetup);
             }
             if (NextSetup != null)
             {
