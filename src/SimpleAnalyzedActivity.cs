@@ -48,7 +48,7 @@ namespace ZalriTra.Kamui.Simple
         /// <summary>
         /// 自分が後続の制約のリストを取得または設定します。
         /// </summary>
-        internal IList<SimpleAnalyzedConstraint> PreceedingConstraints { get; private set; }
+        internal IList<SimpleAnalyzedConstraint> PrecedingConstraints { get; private set; }
 
         /// <summary>
         /// 自分が先行となっている制約のリストを取得または設定します。
@@ -434,7 +434,7 @@ namespace ZalriTra.Kamui.Simple
                     {
                         // The successor's early dates are run back through the link to find how
                         // late this side may finish or start without moving the successor.
-                        succeedingConstraint.GetLateDates(scheduler, succeedingConstraint.Succeedor.EarlyStart, succeedingConstraint.Succeedor.EarlyFinish, out int? lateStart, out int? lateFinish);
+                        succeedingConstraint.GetLateDates(scheduler, succeedingConstraint.SucceedingActivity.EarlyStart, succeedingConstraint.SucceedingActivity.EarlyFinish, out int? lateStart, out int? lateFinish);
 
                         if (lateStart != null)
                         {
@@ -467,19 +467,19 @@ namespace ZalriTra.Kamui.Simple
             }
             else
             {
-                if (PreceedingConstraints != null)
+                if (PrecedingConstraints != null)
                 {
                     var candidate2 = int.MaxValue;
 
-                    foreach (var preceedingConstraint in PreceedingConstraints)
+                    foreach (var precedingConstraint in PrecedingConstraints)
                     {
                         // This mirrors the forward case: the predecessor's late dates are pushed
                         // through the link to get the earliest this side may begin.
-                        preceedingConstraint.GetEarlyDates(scheduler, preceedingConstraint.Precedor.LateStart, preceedingConstraint.Precedor.LateFinish, out int? earlyStart, out int? earlyFinish);
+                        precedingConstraint.GetEarlyDates(scheduler, precedingConstraint.PrecedingActivity.LateStart, precedingConstraint.PrecedingActivity.LateFinish, out int? earlyStart, out int? earlyFinish);
                         if (earlyFinish != null)
                         {
-                            if (preceedingConstraint.ConstraintType == ConstraintType.FinishToStart
-                                || preceedingConstraint.ConstraintType == ConstraintType.StartToStart)
+                            if (precedingConstraint.ConstraintType == ConstraintType.FinishToStart
+                                || precedingConstraint.ConstraintType == ConstraintType.StartToStart)
                             {
                                 if (LateStart != null)
                                 {
@@ -530,16 +530,16 @@ namespace ZalriTra.Kamui.Simple
                             // DelayByEarlyStart already propagates recursively when it moves the
                             // successor, so a true result here propagates the successor's dates a
                             // second time.
-                            if (succeedingConstraint.Succeedor.DelayByEarlyStart(scheduler, succeedingConstraint.EarlyFinish))
+                            if (succeedingConstraint.SucceedingActivity.DelayByEarlyStart(scheduler, succeedingConstraint.EarlyFinish))
                             {
-                                succeedingConstraint.Succeedor.PropagateEarlyDates(scheduler, true);
+                                succeedingConstraint.SucceedingActivity.PropagateEarlyDates(scheduler, true);
                             }
                         }
                         else
                         {
-                            if (succeedingConstraint.Succeedor.DelayByEarlyFinish(scheduler, succeedingConstraint.EarlyFinish))
+                            if (succeedingConstraint.SucceedingActivity.DelayByEarlyFinish(scheduler, succeedingConstraint.EarlyFinish))
                             {
-                                succeedingConstraint.Succeedor.PropagateEarlyDates(scheduler, true);
+                                succeedingConstraint.SucceedingActivity.PropagateEarlyDates(scheduler, true);
                             }
                         }
                     }
@@ -554,29 +554,29 @@ namespace ZalriTra.Kamui.Simple
         /// <param name="recursive">再帰的に実行するかを指定します。</param>
         internal void PropagateLateDates(SimpleScheduler scheduler, bool recursive = false)
         {
-            if (PreceedingConstraints != null)
+            if (PrecedingConstraints != null)
             {
-                foreach (var preceedingConstraint in PreceedingConstraints)
+                foreach (var precedingConstraint in PrecedingConstraints)
                 {
-                    preceedingConstraint.SetLateDates(scheduler, this);
+                    precedingConstraint.SetLateDates(scheduler, this);
 
                     if (recursive)
                     {
                         // FinishToStart and FinishToFinish links cap the predecessor's finish. The
                         // other types cap its start. The link's LateStart serves as the cap.
-                        if (preceedingConstraint.ConstraintType == ConstraintType.FinishToStart
-                            || preceedingConstraint.ConstraintType == ConstraintType.FinishToFinish)
+                        if (precedingConstraint.ConstraintType == ConstraintType.FinishToStart
+                            || precedingConstraint.ConstraintType == ConstraintType.FinishToFinish)
                         {
-                            if (preceedingConstraint.Precedor.AdvanceByLateFinish(scheduler, preceedingConstraint.LateStart))
+                            if (precedingConstraint.PrecedingActivity.AdvanceByLateFinish(scheduler, precedingConstraint.LateStart))
                             {
-                                preceedingConstraint.Precedor.PropagateLateDates(scheduler, true);
+                                precedingConstraint.PrecedingActivity.PropagateLateDates(scheduler, true);
                             }
                         }
                         else
                         {
-                            if (preceedingConstraint.Precedor.AdvanceByLateStart(scheduler, preceedingConstraint.LateStart))
+                            if (precedingConstraint.PrecedingActivity.AdvanceByLateStart(scheduler, precedingConstraint.LateStart))
                             {
-                                preceedingConstraint.Precedor.PropagateLateDates(scheduler, true);
+                                precedingConstraint.PrecedingActivity.PropagateLateDates(scheduler, true);
                             }
                         }
                     }
@@ -696,16 +696,16 @@ namespace ZalriTra.Kamui.Simple
         /// 自分が後続となる制約を追加します。
         /// </summary>
         /// <param name="addingConstraint">追加される制約です。</param>
-        internal void AddPreceedingConstraint(SimpleAnalyzedConstraint addingConstraint)
+        internal void AddPrecedingConstraint(SimpleAnalyzedConstraint addingConstraint)
         {
             // Constraint lists stay null until the first link is added. Readers therefore check
             // for null before iterating.
-            if (PreceedingConstraints == null)
+            if (PrecedingConstraints == null)
             {
-                PreceedingConstraints = new List<SimpleAnalyzedConstraint>();
+                PrecedingConstraints = new List<SimpleAnalyzedConstraint>();
             }
 
-            PreceedingConstraints.Add(addingConstraint);
+            PrecedingConstraints.Add(addingConstraint);
         }
 
         /// <summary>
@@ -787,17 +787,17 @@ namespace ZalriTra.Kamui.Simple
                 earliest = (int)BaseActivity.TargetStartEarly;
             }
 
-            if (PreceedingConstraints != null)
+            if (PrecedingConstraints != null)
             {
                 // Links with no early finish yet are skipped, so they do not constrain this start.
-                foreach (var preceedingConstraint in PreceedingConstraints.Where(acn => acn.EarlyFinish.HasValue == true))
+                foreach (var precedingConstraint in PrecedingConstraints.Where(acn => acn.EarlyFinish.HasValue == true))
                 {
-                    if (preceedingConstraint.ConstraintType == ConstraintType.FinishToStart
-                        || preceedingConstraint.ConstraintType == ConstraintType.StartToStart)
+                    if (precedingConstraint.ConstraintType == ConstraintType.FinishToStart
+                        || precedingConstraint.ConstraintType == ConstraintType.StartToStart)
                     {
-                        if (earliest < preceedingConstraint.EarlyFinish)
+                        if (earliest < precedingConstraint.EarlyFinish)
                         {
-                            earliest = (int)preceedingConstraint.EarlyFinish;
+                            earliest = (int)precedingConstraint.EarlyFinish;
                         }
                     }
                     else
@@ -809,20 +809,20 @@ namespace ZalriTra.Kamui.Simple
                             // Finish-bound link without a calendar: the start is pulled so that
                             // start plus Duration reaches the link's EarlyFinish. For example,
                             // EarlyFinish 20 and Duration 5 gives a start of 15.
-                            if (earliest + BaseActivity.Duration < preceedingConstraint.EarlyFinish)
+                            if (earliest + BaseActivity.Duration < precedingConstraint.EarlyFinish)
                             {
-                                earliest = (int)preceedingConstraint.EarlyFinish - BaseActivity.Duration;
+                                earliest = (int)precedingConstraint.EarlyFinish - BaseActivity.Duration;
                             }
                         }
                         else
                         {
                             if (calendarReqs.Count() == 1)
                             {
-                                if (preceedingConstraint.EarlyFinish.HasValue)
+                                if (precedingConstraint.EarlyFinish.HasValue)
                                 {
                                     // With one calendar, the calendar counts back Duration working
                                     // days from the required finish.
-                                    var earliestCan = calendarReqs.First().Resource.Workability.AddDate((int)preceedingConstraint.EarlyFinish, -BaseActivity.Duration);
+                                    var earliestCan = calendarReqs.First().Resource.Workability.AddDate((int)precedingConstraint.EarlyFinish, -BaseActivity.Duration);
 
                                     if (earliest < earliestCan)
                                     {
@@ -832,7 +832,7 @@ namespace ZalriTra.Kamui.Simple
                             }
                             else
                             {
-                                var earlyFinish = (int)preceedingConstraint.EarlyFinish;
+                                var earlyFinish = (int)precedingConstraint.EarlyFinish;
                                 var duIndex = Duration;
                                 var breakOffset = 0;
 

@@ -26,12 +26,12 @@ namespace ZalriTra.Kamui.Simple
         /// <summary>
         /// 先行工程を取得または設定します。
         /// </summary>
-        internal SimpleAnalyzedActivity Precedor { get; set; }
+        internal SimpleAnalyzedActivity PrecedingActivity { get; set; }
 
         /// <summary>
         /// 後続工程を取得または設定します。
         /// </summary>
-        internal SimpleAnalyzedActivity Succeedor { get; set; }
+        internal SimpleAnalyzedActivity SucceedingActivity { get; set; }
 
         /// <summary>
         /// 品目0の工程の所要時間を取得または設定します。
@@ -85,14 +85,14 @@ namespace ZalriTra.Kamui.Simple
         /// この分析上の制約を介して遅延日程を計算します。
         /// </summary>
         /// <param name="scheduler">計算を担うスケジューラです。</param>
-        /// <param name="succeedor">後続工程を指定します。</param>
-        internal void SetLateDates(SimpleScheduler scheduler, SimpleAnalyzedActivity succeedor)
+        /// <param name="successor">後続工程を指定します。</param>
+        internal void SetLateDates(SimpleScheduler scheduler, SimpleAnalyzedActivity successor)
         {
             int? start;
             int? finish;
             // The successor's late dates are mapped through this link, and the result is stored on
             // the constraint as its LateStart and LateFinish.
-            GetLateDates(scheduler, succeedor.LateStart, succeedor.LateFinish, out start, out finish);
+            GetLateDates(scheduler, successor.LateStart, successor.LateFinish, out start, out finish);
             LateStart = start;
             LateFinish = finish;
         }

@@ -40,11 +40,11 @@ namespace ZalriTra.Kamui.Simple
         /// <summary>
         /// SimpleConstraintクラスの新しいインスタンスを初期化します。
         /// </summary>
-        /// <param name="predecesor">先行工程を指定します。</param>
+        /// <param name="predecessor">先行工程を指定します。</param>
         /// <param name="successor">後続工程を指定します。</param>
-        internal SimpleConstraint(SimpleActivity predecesor, SimpleActivity successor)
+        internal SimpleConstraint(SimpleActivity predecessor, SimpleActivity successor)
         {
-            PrecedingActivity = predecesor;
+            PrecedingActivity = predecessor;
             SucceedingActivity = successor;
         }
 

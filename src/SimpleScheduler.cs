@@ -38,11 +38,11 @@ namespace ZalriTra.Kamui.Simple
                 loop = false;
                 foreach (SimpleAnalyzedActivity analyzed in AnalyzedActivities.Where(act => !alreadyDone.Contains(act.BaseActivity)))
                 {
-                    if (analyzed.PreceedingConstraints != null)
+                    if (analyzed.PrecedingConstraints != null)
                     {
                         // A null constraint list means the activity has no predecessors, so it is
                         // ready at once.
-                        if (!analyzed.PreceedingConstraints.All(cons => alreadyDone.Contains(cons.BaseConstraint.PrecedingActivity)))
+                        if (!analyzed.PrecedingConstraints.All(cons => alreadyDone.Contains(cons.BaseConstraint.PrecedingActivity)))
                         {
                             continue;
                         }
@@ -102,7 +102,7 @@ namespace ZalriTra.Kamui.Simple
         /// Connects each analysed constraint to its analysed activities in both directions.
         /// Dangling constraints have a null or unknown end and are skipped. A constraint whose
         /// preceding activity was not analysed is still attached to its successor, but gets no
-        /// precedor and no decisive link.
+        /// predecessor and no decisive link.
         /// </summary>
         protected void SetActivitiesToConstraints()
         {
@@ -118,12 +118,12 @@ namespace ZalriTra.Kamui.Simple
                     cons.BaseConstraint.PrecedingActivity != null && 
                     baseDictionary.TryGetValue(cons.BaseConstraint.SucceedingActivity, out analyzed))
                 {
-                    cons.Succeedor = analyzed;
-                    analyzed.AddPreceedingConstraint(cons);
+                    cons.SucceedingActivity = analyzed;
+                    analyzed.AddPrecedingConstraint(cons);
                     SimpleAnalyzedActivity analyzed2;
                     if (baseDictionary.TryGetValue(cons.BaseConstraint.PrecedingActivity, out analyzed2))
                     {
-                        cons.Precedor = analyzed2;
+                        cons.PrecedingActivity = analyzed2;
                         analyzed2.AddSucceedingConstraint(cons);
                         SetDecisiveActivity(cons);
                     }
@@ -144,11 +144,11 @@ namespace ZalriTra.Kamui.Simple
         {
             if (constraint.Direction == Direction.Forward)
             {
-                constraint.Succeedor.AddDecisiveActivity(constraint.Precedor);
+                constraint.SucceedingActivity.AddDecisiveActivity(constraint.PrecedingActivity);
             }
             else if (constraint.Direction == Direction.Backward)
             {
-                constraint.Precedor.AddDecisiveActivity(constraint.Succeedor);
+                constraint.PrecedingActivity.AddDecisiveActivity(constraint.SucceedingActivity);
             }
         }
 

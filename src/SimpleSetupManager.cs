@@ -21,10 +21,10 @@ namespace ZalriTra.Kamui.Simple
             InnerManager = innerManager;
         }
 
-        internal SimpleActivity GetSetup(SimpleActivity precedor, SimpleActivity successor, SimpleResource resource)
+        internal SimpleActivity GetSetup(SimpleActivity predecessor, SimpleActivity successor, SimpleResource resource)
         {
             // Without a callback no changeovers are ever produced.
-            return InnerManager == null ? null : InnerManager(precedor, successor, resource);
+            return InnerManager == null ? null : InnerManager(predecessor, successor, resource);
         }
     }
 }

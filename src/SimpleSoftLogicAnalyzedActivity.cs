@@ -68,7 +68,7 @@ namespace ZalriTra.Kamui.Simple
         /// True if the candidate's group holds a preceder of this group, or if any of its members'
         /// successors precede it recursively, in which case the groups are merged.
         /// </summary>
-        internal bool IsPreceeding(SimpleAnalyzedActivity candidate)
+        internal bool IsPreceding(SimpleAnalyzedActivity candidate)
         {
             if(candidate is SimpleSoftLogicAnalyzedActivity)
             {
@@ -83,11 +83,11 @@ namespace ZalriTra.Kamui.Simple
                 // ensures.
                 var candsSuccessorsWithinGroup = solLogCand.SoftLogicGroup.Members.Select(mem => mem.SoftLogicGroup.Succeeders).Aggregate((x, y) => x.Concat(y).ToList()).Distinct();
 
-                // candidateの後工程と、このActivityがIsPreceeding -> true, グループ合併
+                // candidateの後工程と、このActivityがIsPreceding -> true, グループ合併
                 bool result = false;
                 foreach(SimpleAnalyzedActivity candSuccWithinGroup in candsSuccessorsWithinGroup)
                 {
-                    if (IsPreceeding(candSuccWithinGroup))
+                    if (IsPreceding(candSuccWithinGroup))
                     {
                         JoinSoftLogicGroup(candSuccWithinGroup);
                         result = true;

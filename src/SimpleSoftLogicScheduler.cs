@@ -28,8 +28,8 @@ namespace ZalriTra.Kamui.Simple
                 //前後のアクティビティを再帰的にスケジューリング
                 var ancGroup =
                     analyzed.IsForward ?
-                    analyzed.PreceedingConstraints?.Select(con => con.Precedor).Where(ana => ana.IsForward) :
-                    analyzed.SucceedingConstraints?.Select(con => con.Succeedor).Where(ana => !ana.IsForward);
+                    analyzed.PrecedingConstraints?.Select(con => con.PrecedingActivity).Where(ana => ana.IsForward) :
+                    analyzed.SucceedingConstraints?.Select(con => con.SucceedingActivity).Where(ana => !ana.IsForward);
                 // Only ancestors that belong to the same group are visited here; activities
                 // outside the group are ordered elsewhere.
                 if (ancGroup != null && ancGroup.Any())
@@ -54,14 +54,14 @@ namespace ZalriTra.Kamui.Simple
                     {
                         if (analyzed.SucceedingConstraints != null && analyzed.SucceedingConstraints.Any())
                         {
-                            dependantalbles = analyzed.SucceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.Succeedor);
+                            dependantalbles = analyzed.SucceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.SucceedingActivity);
                         }
                     }
                     else
                     {
-                        if (analyzed.PreceedingConstraints != null && analyzed.PreceedingConstraints.Any())
+                        if (analyzed.PrecedingConstraints != null && analyzed.PrecedingConstraints.Any())
                         {
-                            dependantalbles = analyzed.PreceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.Precedor);
+                            dependantalbles = analyzed.PrecedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.PrecedingActivity);
                         }
                     }
 
@@ -104,14 +104,14 @@ namespace ZalriTra.Kamui.Simple
                 // preceder and succeeder lists.
                 foreach (var constraint in AnalyzedConstraints.Where(con => con.MaxDuration == null && con.Status != ConstraintStatus.Dangling))
                 {
-                    if (constraint.Precedor is SimpleSoftLogicAnalyzedActivity &&
-                        ((SimpleSoftLogicAnalyzedActivity)constraint.Precedor).TryAddSucceeder(constraint.Succeedor))
+                    if (constraint.PrecedingActivity is SimpleSoftLogicAnalyzedActivity &&
+                        ((SimpleSoftLogicAnalyzedActivity)constraint.PrecedingActivity).TryAddSucceeder(constraint.SucceedingActivity))
                     {
                         check = true;
                     }
 
-                    if (constraint.Succeedor is SimpleSoftLogicAnalyzedActivity &&
-                        ((SimpleSoftLogicAnalyzedActivity)constraint.Succeedor).TryAddPreceder(constraint.Precedor))
+                    if (constraint.SucceedingActivity is SimpleSoftLogicAnalyzedActivity &&
+                        ((SimpleSoftLogicAnalyzedActivity)constraint.SucceedingActivity).TryAddPreceder(constraint.PrecedingActivity))
                     {
                         check = true;
                     }
@@ -157,33 +157,33 @@ namespace ZalriTra.Kamui.Simple
             // later than MaxDuration after the preceder's late finish.
             void are1(SimpleAnalyzedConstraint constraint)
             {
-                if (constraint.Succeedor.EarlyStart != null && !constraint.Precedor.Fixed)
+                if (constraint.SucceedingActivity.EarlyStart != null && !constraint.PrecedingActivity.Fixed)
                 {
                     // AddDate counts only working slots, so with MaxDuration 3 and successor start
                     // 10, the preceder finish limit is the slot three working slots back, not 7 if
                     // any slot between is idle.
-                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyStart, -(int)constraint.MaxDuration);
-                    check |= constraint.Precedor.DelayByEarlyFinish(this, preceder);
+                    int? preceder = constraint.AddDate((int)constraint.SucceedingActivity.EarlyStart, -(int)constraint.MaxDuration);
+                    check |= constraint.PrecedingActivity.DelayByEarlyFinish(this, preceder);
                 }
-                if (constraint.Precedor.LateFinish != null && !constraint.Succeedor.Fixed)
+                if (constraint.PrecedingActivity.LateFinish != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateFinish, (int)constraint.MaxDuration);
-                    check |= constraint.Succeedor.AdvanceByLateStart(this, seceder);
+                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateFinish, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateStart(this, seceder);
                 }
             }
 
             // Finish-to-finish: both limits are measured between the two finish dates.
             void are2(SimpleAnalyzedConstraint constraint)
             {
-                if (constraint.Succeedor.EarlyFinish != null && !constraint.Precedor.Fixed)
+                if (constraint.SucceedingActivity.EarlyFinish != null && !constraint.PrecedingActivity.Fixed)
                 {
-                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyFinish, -(int)constraint.MaxDuration);
-                    check |= constraint.Precedor.DelayByEarlyFinish(this, preceder);
+                    int? preceder = constraint.AddDate((int)constraint.SucceedingActivity.EarlyFinish, -(int)constraint.MaxDuration);
+                    check |= constraint.PrecedingActivity.DelayByEarlyFinish(this, preceder);
                 }
-                if (constraint.Precedor.LateFinish != null && !constraint.Succeedor.Fixed)
+                if (constraint.PrecedingActivity.LateFinish != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateFinish, (int)constraint.MaxDuration);
-                    check |= constraint.Succeedor.AdvanceByLateFinish(this, seceder);
+                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateFinish, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateFinish(this, seceder);
                 }
             }
 
@@ -191,30 +191,30 @@ namespace ZalriTra.Kamui.Simple
             // other way round.
             void are3(SimpleAnalyzedConstraint constraint)
             {
-                if (constraint.Succeedor.EarlyFinish != null && !constraint.Precedor.Fixed)
+                if (constraint.SucceedingActivity.EarlyFinish != null && !constraint.PrecedingActivity.Fixed)
                 {
-                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyFinish, -(int)constraint.MaxDuration);
-                    check |= constraint.Precedor.DelayByEarlyStart(this, preceder);
+                    int? preceder = constraint.AddDate((int)constraint.SucceedingActivity.EarlyFinish, -(int)constraint.MaxDuration);
+                    check |= constraint.PrecedingActivity.DelayByEarlyStart(this, preceder);
                 }
-                if (constraint.Precedor.LateStart != null && !constraint.Succeedor.Fixed)
+                if (constraint.PrecedingActivity.LateStart != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateStart, (int)constraint.MaxDuration);
-                    check |= constraint.Succeedor.AdvanceByLateFinish(this, seceder);
+                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateStart, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateFinish(this, seceder);
                 }
             }
 
             // Start-to-start: both limits are measured between the two start dates.
             void are4(SimpleAnalyzedConstraint constraint)
             {
-                if (constraint.Succeedor.EarlyStart != null && !constraint.Precedor.Fixed)
+                if (constraint.SucceedingActivity.EarlyStart != null && !constraint.PrecedingActivity.Fixed)
                 {
-                    int? preceder = constraint.AddDate((int)constraint.Succeedor.EarlyStart, -(int)constraint.MaxDuration);
-                    check |= constraint.Precedor.DelayByEarlyStart(this, preceder);
+                    int? preceder = constraint.AddDate((int)constraint.SucceedingActivity.EarlyStart, -(int)constraint.MaxDuration);
+                    check |= constraint.PrecedingActivity.DelayByEarlyStart(this, preceder);
                 }
-                if (constraint.Precedor.LateStart != null && !constraint.Succeedor.Fixed)
+                if (constraint.PrecedingActivity.LateStart != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.Precedor.LateStart, (int)constraint.MaxDuration);
-                    check |= constraint.Succeedor.AdvanceByLateStart(this, seceder);
+                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateStart, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateStart(this, seceder);
                 }
             }
         }
@@ -320,23 +320,23 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         internal override void SetDecisiveActivity(SimpleAnalyzedConstraint constraint)
         {
-            if (constraint.Precedor is SimpleSoftLogicAnalyzedActivity &&
-                constraint.Succeedor is SimpleSoftLogicAnalyzedActivity)
+            if (constraint.PrecedingActivity is SimpleSoftLogicAnalyzedActivity &&
+                constraint.SucceedingActivity is SimpleSoftLogicAnalyzedActivity)
             {
-                var precedor = (SimpleSoftLogicAnalyzedActivity)constraint.Precedor;
-                var succeedor = (SimpleSoftLogicAnalyzedActivity)constraint.Succeedor;
+                var predecessor = (SimpleSoftLogicAnalyzedActivity)constraint.PrecedingActivity;
+                var successor = (SimpleSoftLogicAnalyzedActivity)constraint.SucceedingActivity;
 
-                if (!precedor.SoftLogicGroup.Members.Contains(succeedor))
+                if (!predecessor.SoftLogicGroup.Members.Contains(successor))
                 {
-                    if (precedor.IsPreceeding(succeedor) || constraint.MaxDuration != null)
+                    if (predecessor.IsPreceding(successor) || constraint.MaxDuration != null)
                     {
-                        precedor.JoinSoftLogicGroup(succeedor);
+                        predecessor.JoinSoftLogicGroup(successor);
                     }
                     else
                     {
                         base.SetDecisiveActivity(constraint);
-                        precedor.SoftLogicGroup.Succeeders.Add(succeedor);
-                        succeedor.SoftLogicGroup.Preceders.Add(precedor);
+                        predecessor.SoftLogicGroup.Succeeders.Add(successor);
+                        successor.SoftLogicGroup.Preceders.Add(predecessor);
                     }
                 }
             }

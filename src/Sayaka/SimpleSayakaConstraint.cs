@@ -18,11 +18,11 @@ namespace ZalriTra.Kamui.Simple.Sayaka
         internal ICalendar Calendar { get; private set; }
 
         private SimpleSayakaConstraint(IConstraint source,
-                                       SimpleActivity predecesor,
+                                       SimpleActivity predecessor,
                                        SimpleActivity successor,
                                        IDictionary<ICalendar, SimpleSayakaResource> calendarDictionary,
                                        TimeRange timeRange)
-            : base(predecesor, successor)
+            : base(predecessor, successor)
         {
             BaseConstraint = source;
             Duration = timeRange.TimeSpan2TimeUnits(source.Duration);
