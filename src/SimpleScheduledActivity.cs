@@ -291,7 +291,7 @@ namespace ZalriTra.Kamui.Simple
         {
             var reqs =
                 this.BaseActivity.BaseActivity.Requirements
-                    .Where(requirment => requirment.Resource.ResType == ResourceType.WorkContents);
+                    .Where(req => req.Resource.ResType == ResourceType.WorkContents);
 
             // At most one work-content requirement is allowed. At least one is guaranteed by the
             // caller's Any check, so First cannot fail.
@@ -536,7 +536,7 @@ namespace ZalriTra.Kamui.Simple
             }
             else
             {
-                this.MutipleSkillsSchedule(scheduler);
+                this.MultipleSkillsSchedule(scheduler);
             }
         }
 
@@ -721,7 +721,7 @@ namespace ZalriTra.Kamui.Simple
         /// <summary>
         /// 多重スキル要件を条件とした場合の配置アルゴリズムを実行します。
         /// </summary>
-        private void MutipleSkillsSchedule(SimpleScheduler scheduler)
+        private void MultipleSkillsSchedule(SimpleScheduler scheduler)
         {
             // Consumptions are recorded across the per-skill passes. While this is on,
             // SaveByAlternativeGroup skips group exclusion, unless the activity is a soft-logic
@@ -741,14 +741,14 @@ namespace ZalriTra.Kamui.Simple
                 // Skills are ordered by their largest duration ratio, so the skill that stretches
                 // the activity most is decided first. The query is lazy and is evaluated again by
                 // Last and foreach.
-                var defferedSkillRequirements =
+                var deferredSkillRequirements =
                     this.BaseActivity.BaseActivity.Requirements.Where(req => req.Resource.IsSkills)
                         .OrderByDescending(
                             req => scheduler.SkillDictionary[req.Resource].Alternatives.Max(alt => alt.DurationRatio));
 
-                var lastSkillRequirement = defferedSkillRequirements.Last();
+                var lastSkillRequirement = deferredSkillRequirements.Last();
 
-                foreach (var skillRequirement in defferedSkillRequirements)
+                foreach (var skillRequirement in deferredSkillRequirements)
                 {
                     var skill = scheduler.SkillDictionary[skillRequirement.Resource];
                     SimpleAlternativeGroupCriteria alternativeGroupCriteria = null;
@@ -933,10 +933,10 @@ namespace ZalriTra.Kamui.Simple
 
             this.Requirements.Clear();
 
-            foreach (var reqq in this.BaseActivity.BaseActivity.Requirements.Where(req => !req.Resource.IsSkills)
+            foreach (var requirement in this.BaseActivity.BaseActivity.Requirements.Where(req => !req.Resource.IsSkills)
                 .Select(simpleRequirement => new SimpleRequirement(simpleRequirement, this.ScheduledDuration)))
             {
-                this.Requirements.Add(reqq);
+                this.Requirements.Add(requirement);
             }
 
             foreach (var alternative in alternatives)
@@ -1510,7 +1510,7 @@ namespace ZalriTra.Kamui.Simple
                     this.ScheduledDuration = this.Subtract(this.ScheduledStart.Value, this.ScheduledFinish.Value);
                 }
 
-                var converseDic = this.BuildConversionTable(workedOffsets);
+                var conversionTable = this.BuildConversionTable(workedOffsets);
                 var requirements = new List<SimpleRequirement>();
 
                 foreach (var requirement
@@ -1529,7 +1529,7 @@ namespace ZalriTra.Kamui.Simple
 
                     for (var ix = current; ix < until; ix++)
                     {
-                        var reConverted = converseDic[ix];
+                        var reConverted = conversionTable[ix];
 
                         if (modRequirement != null)
                         {
@@ -1575,14 +1575,14 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         private IDictionary<int, int> BuildConversionTable(IEnumerable<int> workedOffsets)
         {
-            var cont = new Dictionary<int, int>();
+            var table = new Dictionary<int, int>();
 
             var count = 0;
             // For example, lead offsets {-1, -3} give -1 -> -1 and -2 -> -3, so the gap at -2 is
             // skipped.
             foreach (var index in workedOffsets.Where(i => i < 0).OrderByDescending(i => i))
             {
-                cont.Add(--count, index);
+                table.Add(--count, index);
             }
 
             count = 0;
@@ -1591,10 +1591,10 @@ namespace ZalriTra.Kamui.Simple
                 // The value stored is the working-unit distance from ScheduledStart, not the raw
                 // offset, so units inside breaks are not counted.
                 var unit = this.Subtract(this.ScheduledStart.Value, this.ScheduledStart.Value + index);
-                cont.Add(count++, unit);
+                table.Add(count++, unit);
             }
 
-            return cont;
+            return table;
         }
 
         private Func<SimpleRequirement, bool> GetSplitBreakableResourceCheckFunction(int startIndex, int workOffset, int breakOffset, int du, ICollection<SimpleConsumption> baseConsumptions)
@@ -1659,7 +1659,7 @@ namespace ZalriTra.Kamui.Simple
             {
                 // Preceding constraints are searched up to this activity's late start, or up to
                 // the whole timeline when it has none.
-                var latestOfLastestFinish = this.BaseActivity.LateStart ?? scheduler.Length;  // 当初は制約対象作業は配置時点でTailが決定済だが、可変長化で前後区分が崩れた
+                var latestOfLatestFinish = this.BaseActivity.LateStart ?? scheduler.Length;  // 当初は制約対象作業は配置時点でTailが決定済だが、可変長化で前後区分が崩れた
 
                 foreach (var constraint in this.PrecedingConstraints)
                 {
@@ -1679,14 +1679,14 @@ namespace ZalriTra.Kamui.Simple
 
                             // StartToStart and StartToFinish anchor on the preceding activity's
                             // start. All other types anchor on its finish.
-                            var precedingcritical = constraint.ConstraintType != ConstraintType.StartToFinish
+                            var precedingCritical = constraint.ConstraintType != ConstraintType.StartToFinish
                                                         && constraint.ConstraintType != ConstraintType.StartToStart
                                                         ? constraint.PrecedingActivity.ScheduledFinish.Value
                                                         : constraint.PrecedingActivity.ScheduledStart.Value;
 
-                            var end = this.LimitType == LimitType.Balanced ? scheduler.Length : latestOfLastestFinish;
+                            var end = this.LimitType == LimitType.Balanced ? scheduler.Length : latestOfLatestFinish;
 
-                            var placement = constraint.Search(precedingcritical, end, this.LimitType, false);  // 夜間の拡張は各制約にあるのでこの場で場外判定はできない
+                            var placement = constraint.Search(precedingCritical, end, this.LimitType, false);  // 夜間の拡張は各制約にあるのでこの場で場外判定はできない
 
                             if (placement != null && placement.Placed)
                             {
@@ -1794,13 +1794,13 @@ namespace ZalriTra.Kamui.Simple
 
                             // StartToFinish and FinishToFinish anchor on the succeeding activity's
                             // finish. The other types anchor on its start.
-                            var succeddingcritical = constraint.ConstraintType == ConstraintType.StartToFinish
+                            var succeedingCritical = constraint.ConstraintType == ConstraintType.StartToFinish
                                                          ? constraint.SucceedingActivity.ScheduledFinish.Value
                                                          : (constraint.ConstraintType == ConstraintType.FinishToFinish
                                                                 ? constraint.SucceedingActivity.ScheduledFinish.Value
                                                                 : constraint.SucceedingActivity.ScheduledStart.Value);
 
-                            var placement = constraint.Search(start, succeddingcritical, this.LimitType, false);  // 夜間の拡張は各制約にあるのでこの場で場外判定はできない
+                            var placement = constraint.Search(start, succeedingCritical, this.LimitType, false);  // 夜間の拡張は各制約にあるのでこの場で場外判定はできない
 
                             if (placement != null && placement.Placed)
                             {

@@ -20,13 +20,13 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         protected virtual void TimeAnalysis()
         {
-            ForwardPath();
-            BackwardPath();
+            ForwardPass();
+            BackwardPass();
         }
 
         // Forward pass to determine early start and early finish.
 
-        protected void ForwardPath()
+        protected void ForwardPass()
         {
             // Each pass repeats until a sweep makes no progress. An activity is only dated once
             // every predecessor has been dated. Activities caught in a loop are never reached and
@@ -61,7 +61,7 @@ namespace ZalriTra.Kamui.Simple
 
         // Backward pass to determine late start and late finish.
 
-        protected void BackwardPath()
+        protected void BackwardPass()
         {
             // This mirrors the forward pass in reverse. An activity is only dated once all its
             // successors are dated.
@@ -425,7 +425,7 @@ namespace ZalriTra.Kamui.Simple
                 new List<SimpleConstraint>() : this.Constraints.ToList();
             // This removes dangling constraints from remainingConstraints before the librarian is
             // built. The librarian then never has to deal with a null or unknown activity.
-            this.AnalyzedConstraints = this.HandleDanlingConstraints(remainingConstraints, this.Activities);
+            this.AnalyzedConstraints = this.HandleDanglingConstraints(remainingConstraints, this.Activities);
             ConstraintLibrarian constraintLibrarian = new ConstraintLibrarian(remainingConstraints);
             if (this.Activities != null)
             {
@@ -447,7 +447,7 @@ namespace ZalriTra.Kamui.Simple
             return !this.AnalyzedConstraints.Any(cons => cons.Status != ConstraintStatus.Normal);
         }
 
-        private IList<SimpleAnalyzedConstraint> HandleDanlingConstraints(IList<SimpleConstraint> constraints, IList<SimpleActivity> activities)
+        private IList<SimpleAnalyzedConstraint> HandleDanglingConstraints(IList<SimpleConstraint> constraints, IList<SimpleActivity> activities)
         {
             var result = new List<SimpleAnalyzedConstraint>();
             // Throws when the same activity appears twice in the list.
@@ -457,8 +457,8 @@ namespace ZalriTra.Kamui.Simple
                     cons.PrecedingActivity == null || !activityDictionary.ContainsKey(cons.PrecedingActivity)
                     || cons.SucceedingActivity == null || !activityDictionary.ContainsKey(cons.SucceedingActivity)).ToList())
             {
-                SimpleAnalyzedConstraint danlingCons = new SimpleAnalyzedConstraint(cons, ConstraintStatus.Dangling);
-                result.Add(danlingCons);
+                SimpleAnalyzedConstraint danglingCons = new SimpleAnalyzedConstraint(cons, ConstraintStatus.Dangling);
+                result.Add(danglingCons);
                 // Removing items works here because ToList takes a snapshot first.
                 constraints.Remove(cons);
             }

@@ -49,25 +49,25 @@ namespace ZalriTra.Kamui.Simple
 
                     // After numbering, activities tied by a maximum-gap constraint are ordered
                     // right behind this one, so the ones that must stay close get adjacent orders.
-                    IEnumerable<SimpleAnalyzedActivity> dependantalbles = null;
+                    IEnumerable<SimpleAnalyzedActivity> dependables = null;
                     if (analyzed.IsForward)
                     {
                         if (analyzed.SucceedingConstraints != null && analyzed.SucceedingConstraints.Any())
                         {
-                            dependantalbles = analyzed.SucceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.SucceedingActivity);
+                            dependables = analyzed.SucceedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.SucceedingActivity);
                         }
                     }
                     else
                     {
                         if (analyzed.PrecedingConstraints != null && analyzed.PrecedingConstraints.Any())
                         {
-                            dependantalbles = analyzed.PrecedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.PrecedingActivity);
+                            dependables = analyzed.PrecedingConstraints.Where(con => con.MaxDuration != null).Select(con => con.PrecedingActivity);
                         }
                     }
 
-                    if (dependantalbles != null)
+                    if (dependables != null)
                     {
-                        foreach (var dependable in dependantalbles)
+                        foreach (var dependable in dependables)
                         {
                             counter = SetSchedulingOrderInGroup(dependable, counter, group, comparison);
                         }
@@ -136,16 +136,16 @@ namespace ZalriTra.Kamui.Simple
                     switch (constraint.ConstraintType)
                     {
                         case ConstraintType.FinishToStart:
-                            are1(constraint);
+                            adjustFinishToStart(constraint);
                             break;
                         case ConstraintType.FinishToFinish:
-                            are2(constraint);
+                            adjustFinishToFinish(constraint);
                             break;
                         case ConstraintType.StartToFinish:
-                            are3(constraint);
+                            adjustStartToFinish(constraint);
                             break;
                         case ConstraintType.StartToStart:
-                            are4(constraint);
+                            adjustStartToStart(constraint);
                             break;
                     }
                 }
@@ -155,7 +155,7 @@ namespace ZalriTra.Kamui.Simple
             // Finish-to-start: the preceder's finish may be pulled no earlier than MaxDuration
             // working slots before the successor's start, and the successor's start pushed no
             // later than MaxDuration after the preceder's late finish.
-            void are1(SimpleAnalyzedConstraint constraint)
+            void adjustFinishToStart(SimpleAnalyzedConstraint constraint)
             {
                 if (constraint.SucceedingActivity.EarlyStart != null && !constraint.PrecedingActivity.Fixed)
                 {
@@ -167,13 +167,13 @@ namespace ZalriTra.Kamui.Simple
                 }
                 if (constraint.PrecedingActivity.LateFinish != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateFinish, (int)constraint.MaxDuration);
-                    check |= constraint.SucceedingActivity.AdvanceByLateStart(this, seceder);
+                    int? succeeder = constraint.AddDate((int)constraint.PrecedingActivity.LateFinish, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateStart(this, succeeder);
                 }
             }
 
             // Finish-to-finish: both limits are measured between the two finish dates.
-            void are2(SimpleAnalyzedConstraint constraint)
+            void adjustFinishToFinish(SimpleAnalyzedConstraint constraint)
             {
                 if (constraint.SucceedingActivity.EarlyFinish != null && !constraint.PrecedingActivity.Fixed)
                 {
@@ -182,14 +182,14 @@ namespace ZalriTra.Kamui.Simple
                 }
                 if (constraint.PrecedingActivity.LateFinish != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateFinish, (int)constraint.MaxDuration);
-                    check |= constraint.SucceedingActivity.AdvanceByLateFinish(this, seceder);
+                    int? succeeder = constraint.AddDate((int)constraint.PrecedingActivity.LateFinish, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateFinish(this, succeeder);
                 }
             }
 
             // Start-to-finish: the preceder's start is bounded by the successor's finish, and the
             // other way round.
-            void are3(SimpleAnalyzedConstraint constraint)
+            void adjustStartToFinish(SimpleAnalyzedConstraint constraint)
             {
                 if (constraint.SucceedingActivity.EarlyFinish != null && !constraint.PrecedingActivity.Fixed)
                 {
@@ -198,13 +198,13 @@ namespace ZalriTra.Kamui.Simple
                 }
                 if (constraint.PrecedingActivity.LateStart != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateStart, (int)constraint.MaxDuration);
-                    check |= constraint.SucceedingActivity.AdvanceByLateFinish(this, seceder);
+                    int? succeeder = constraint.AddDate((int)constraint.PrecedingActivity.LateStart, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateFinish(this, succeeder);
                 }
             }
 
             // Start-to-start: both limits are measured between the two start dates.
-            void are4(SimpleAnalyzedConstraint constraint)
+            void adjustStartToStart(SimpleAnalyzedConstraint constraint)
             {
                 if (constraint.SucceedingActivity.EarlyStart != null && !constraint.PrecedingActivity.Fixed)
                 {
@@ -213,8 +213,8 @@ namespace ZalriTra.Kamui.Simple
                 }
                 if (constraint.PrecedingActivity.LateStart != null && !constraint.SucceedingActivity.Fixed)
                 {
-                    int? seceder = constraint.AddDate((int)constraint.PrecedingActivity.LateStart, (int)constraint.MaxDuration);
-                    check |= constraint.SucceedingActivity.AdvanceByLateStart(this, seceder);
+                    int? succeeder = constraint.AddDate((int)constraint.PrecedingActivity.LateStart, (int)constraint.MaxDuration);
+                    check |= constraint.SucceedingActivity.AdvanceByLateStart(this, succeeder);
                 }
             }
         }

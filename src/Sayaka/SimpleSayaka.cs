@@ -188,9 +188,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
         /// Every activity gets a fresh result on each call. Activities missing from the analysis
         /// keep an empty result rather than a stale one.
         /// </summary>
-        private void SetAnalyzeResultsToActivities(IEnumerable<SimpleAnalyzedActivity> analayzedActivities, TimeRange timeRange)
+        private void SetAnalyzeResultsToActivities(IEnumerable<SimpleAnalyzedActivity> analyzedActivities, TimeRange timeRange)
         {
-            var analyzedDictionary = analayzedActivities.ToDictionary(act => act.BaseActivity);
+            var analyzedDictionary = analyzedActivities.ToDictionary(act => act.BaseActivity);
             foreach (var act in KamuiActivities)
             {
                 act.ActivityResult = new SimpleActivityResult();
@@ -318,12 +318,12 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                     if (setupActivity != null)
                     {
                         var duration = this.SchedulingSpan.TimeRange.TimeSpan2TimeUnits(setupActivity.Duration);
-                        var saykReqs = setupActivity.Requirements.Select(req => new SimpleSayakaActivityRequirement(resourceChainDictionary[req.Resource], req, null, this.SchedulingSpan.TimeRange));
+                        var sayakaRequirements = setupActivity.Requirements.Select(req => new SimpleSayakaActivityRequirement(resourceChainDictionary[req.Resource], req, null, this.SchedulingSpan.TimeRange));
                         // The setup activity is named "predecessor:successor", taken from the two
                         // activities' ToString.
                         var newSetupActivity = new SimpleSayakaSetupActivity(duration, p.ToString() + ":" + s.ToString())
                         {
-                            Requirements = new List<SimpleRequirement>(saykReqs.Select(req => new SimpleRequirement(req)))
+                            Requirements = new List<SimpleRequirement>(sayakaRequirements.Select(req => new SimpleRequirement(req)))
                         };
                         SimpleSayakaResource res;
                         if (setupActivity.Calendar != null && CalendarDictionary.TryGetValue(setupActivity.Calendar, out res))

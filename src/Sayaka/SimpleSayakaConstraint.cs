@@ -370,17 +370,17 @@ namespace ZalriTra.Kamui.Simple.Sayaka
     #region SimpleSayakaSkill
     internal class SimpleSayakaSkill : SimpleSkill
     {
-        internal SimpleSayakaSkill(SimpleResource equivarentResource, ICollection<SimpleAlternativeResource> alternativeResources) : base(equivarentResource, alternativeResources)
+        internal SimpleSayakaSkill(SimpleResource equivalentResource, ICollection<SimpleAlternativeResource> alternativeResources) : base(equivalentResource, alternativeResources)
         {
         }
 
-        private static SimpleSayakaSkill GetSkillChain(ISkill skill, IDictionary<IResource, SimpleSayakaResource> resouceDictionary, AlternativeMethod alternativeMethod)
+        private static SimpleSayakaSkill GetSkillChain(ISkill skill, IDictionary<IResource, SimpleSayakaResource> resourceDictionary, AlternativeMethod alternativeMethod)
         {
             var alt = new List<SimpleAlternativeResource>();
             // Alternatives whose resource was not converted are dropped without notice.
             foreach (var res in skill.Alternatives)
             {
-                if (resouceDictionary.TryGetValue(res.Resource, out SimpleSayakaResource res2))
+                if (resourceDictionary.TryGetValue(res.Resource, out SimpleSayakaResource res2))
                 {
                     alt.Add(new SimpleSayakaAlternativeResource(res2, res));
                 }
@@ -395,19 +395,19 @@ namespace ZalriTra.Kamui.Simple.Sayaka
 
             // A skill whose equivalent resource was not converted is dropped completely and comes
             // back as null.
-            if (resouceDictionary.TryGetValue(skill.EquivalentResource, out SimpleSayakaResource res3))
+            if (resourceDictionary.TryGetValue(skill.EquivalentResource, out SimpleSayakaResource res3))
             {
                 return new SimpleSayakaSkill(res3, alt);
             }
             return null;
         }
 
-        internal static IList<SimpleSayakaSkill> GetSkillChains(IEnumerable<ISkill> skills, IDictionary<IResource, SimpleSayakaResource> resouceDictionary, AlternativeMethod alternativeMethod)
+        internal static IList<SimpleSayakaSkill> GetSkillChains(IEnumerable<ISkill> skills, IDictionary<IResource, SimpleSayakaResource> resourceDictionary, AlternativeMethod alternativeMethod)
         {
             if (skills == null) { return new List<SimpleSayakaSkill>(); }
             // Null skills give an empty list; skills without a usable equivalent resource are
             // filtered out.
-            return new List<SimpleSayakaSkill>(skills.Select(skl => GetSkillChain(skl, resouceDictionary, alternativeMethod)).Where(skl => skl != null));
+            return new List<SimpleSayakaSkill>(skills.Select(skl => GetSkillChain(skl, resourceDictionary, alternativeMethod)).Where(skl => skl != null));
         }
     }
     #endregion
