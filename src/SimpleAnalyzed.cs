@@ -77,10 +77,10 @@ namespace ZalriTra.Kamui.Simple
         {
             int dur = Duration;
             int minLeadr = calendarReqs.Min(req => req.Leadr);
-            int maxDefDur = calendarReqs.Max(req => req.Leadr + (req.Dur ?? Duration));
+            int maxOffset = calendarReqs.Max(req => req.Leadr + (req.Dur ?? Duration));
             var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
             var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.None);
-            int? defDuration = null;
+            int? finishSkipOffset = null;
             var breakOffset = 0;
 
             // Starts at -1 and checks backwards down to the most negative Leadr, so lead time
@@ -104,7 +104,7 @@ namespace ZalriTra.Kamui.Simple
 
             breakOffset = 0;
             offset = 0;
-            while (offset < maxDefDur)
+            while (offset < maxOffset)
             {
                 if (splittables.Any(req => !req.IsWorkable(index, offset, breakOffset, Duration)))
                 {
@@ -138,12 +138,12 @@ namespace ZalriTra.Kamui.Simple
                     // Example: Duration 3, one break before offset 3, finish = index + 3 + 1.
                     if (offset == dur)
                     {
-                        defDuration = breakOffset;
+                        finishSkipOffset = breakOffset;
                     }
                 }
             }
 
-            return index + dur + (defDuration ?? breakOffset);
+            return index + dur + (finishSkipOffset ?? breakOffset);
         }
 
         internal int? AddDate(int from, int duration)

@@ -120,11 +120,11 @@ namespace ZalriTra.Kamui.Simple
             // The far end of the window is the largest Leadr plus that requirement's own Dur,
             // falling back to the operation's Duration. For example, Leadr 2 and Dur null with
             // Duration 5 gives 7.
-            var maxLeadr = calendarReqs.Max(req => req.Leadr + (req.Dur.HasValue ? req.Dur.Value : BaseActivity.Duration));
+            var maxOffset = calendarReqs.Max(req => req.Leadr + (req.Dur.HasValue ? req.Dur.Value : BaseActivity.Duration));
             // Breakable calendars allow the work to stretch over non-working days. Unbreakable
             // calendars reject the placement outright when a day is non-working.
-            var dBreaks = calendarReqs.Where(req => req.Breakability == Breakability.Both);
-            var cBreaks = calendarReqs.Where(req => req.Breakability == Breakability.None);
+            var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
+            var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.None);
             var breakOffset = 0;
 
             // This walks backward from offset -1 down to minLeadr. A non-working day on a
@@ -132,12 +132,12 @@ namespace ZalriTra.Kamui.Simple
             // minLeadr is 0 or more, the loop does not run.
             for (var offset = -1; offset >= minLeadr;)
             {
-                if (dBreaks.Any(req =>
+                if (splittables.Any(req =>
                     !req.IsWorkable(index, offset, breakOffset, BaseActivity.Duration)))
                 {
                     breakOffset--;
                 }
-                else if (cBreaks.Any(req =>
+                else if (nonsplittables.Any(req =>
                     !req.IsWorkable(index, offset, breakOffset, BaseActivity.Duration)))
                 {
                     return -1;
@@ -153,9 +153,9 @@ namespace ZalriTra.Kamui.Simple
             breakOffset = 0;
             int? finishSkipOffset = null;
 
-            for (var offset = 0; offset < maxLeadr;)
+            for (var offset = 0; offset < maxOffset;)
             {
-                if (dBreaks.Any(req =>
+                if (splittables.Any(req =>
                     !req.IsWorkable(index, offset, breakOffset, BaseActivity.Duration)))
                 {
                     // A non-working day at offset 0 would mean the start itself has to skip.
@@ -168,7 +168,7 @@ namespace ZalriTra.Kamui.Simple
 
                     breakOffset++;
                 }
-                else if (cBreaks.Any(req =>
+                else if (nonsplittables.Any(req =>
                     !req.IsWorkable(index, offset, breakOffset, BaseActivity.Duration)))
                 {
                     return -1;
@@ -263,18 +263,18 @@ namespace ZalriTra.Kamui.Simple
             // serve here.
             var duOffset = BaseActivity.Duration;
             var minLeadr = calendarReqs.Min(req => req.Leadr);
-            var maxLeadr = calendarReqs.Max(req => req.Leadr + (req.Dur.HasValue ? req.Dur.Value : BaseActivity.Duration));
-            var dBreaks = calendarReqs.Where(req => req.Breakability == Breakability.Both);
-            var cBreaks = calendarReqs.Where(req => req.Breakability == Breakability.None);
+            var maxOffset = calendarReqs.Max(req => req.Leadr + (req.Dur.HasValue ? req.Dur.Value : BaseActivity.Duration));
+            var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
+            var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.None);
             var breakOffset = 0;
             var start = 0;
 
             // First the trailing requirement days after the finish are checked. Each breakable
             // skip extends the span, and the placement fails once that span runs past
             // scheduler.Length.
-            for (var offset = 1; offset <= maxLeadr - duOffset;)
+            for (var offset = 1; offset <= maxOffset - duOffset;)
             {
-                if (dBreaks.Any(req =>
+                if (splittables.Any(req =>
                     !req.IsWorkable(index - duOffset, offset + duOffset - 1, breakOffset, Duration)))
                 {
                     breakOffset++;
@@ -284,7 +284,7 @@ namespace ZalriTra.Kamui.Simple
                         return -1;
                     }
                 }
-                else if (cBreaks.Any(req =>
+                else if (nonsplittables.Any(req =>
                     !req.IsWorkable(index - duOffset, offset + duOffset - 1, breakOffset, Duration)))
                 {
                     return -1;
@@ -301,7 +301,7 @@ namespace ZalriTra.Kamui.Simple
 
             for (var offset = 0; offset >= minLeadr - duOffset;)
             {
-                if (dBreaks.Any(req =>
+                if (splittables.Any(req =>
                     !req.IsWorkable(index - duOffset, offset + duOffset - 1, breakOffset, Duration)))
                 {
                     // A non-working day at the finish itself is rejected here, mirroring the start
@@ -320,7 +320,7 @@ namespace ZalriTra.Kamui.Simple
                         return -1;
                     }
                 }
-                else if (cBreaks.Any(req =>
+                else if (nonsplittables.Any(req =>
                     !req.IsWorkable(index - duOffset, offset + duOffset - 1, breakOffset, Duration)))
                 {
                     return -1;
@@ -353,11 +353,11 @@ namespace ZalriTra.Kamui.Simple
             {
                 // A compulsory start fixes the finish at start plus Duration through AddDate. If
                 // AddDate gives null, the code falls through to the normal limits.
-                var base2Finish = AddDate((int)BaseActivity.CompulsoryStart, BaseActivity.Duration);
+                var finishAfterStart = AddDate((int)BaseActivity.CompulsoryStart, BaseActivity.Duration);
 
-                if (base2Finish != null)
+                if (finishAfterStart != null)
                 {
-                    return (int)base2Finish;
+                    return (int)finishAfterStart;
                 }
             }
 
@@ -389,11 +389,11 @@ namespace ZalriTra.Kamui.Simple
                         // For start-linked types the cap applies to this operation's start, so the
                         // check is made on the start and the finish is rebuilt as the capped start
                         // plus Duration.
-                        var latestCan = AddDate(latest, -BaseActivity.Duration);
-                        if (latestCan > succeedingConstraint.LateStart)
+                        var latestCandidate = AddDate(latest, -BaseActivity.Duration);
+                        if (latestCandidate > succeedingConstraint.LateStart)
                         {
-                            latestCan = AddDate((int)succeedingConstraint.LateStart, BaseActivity.Duration);
-                            latest = (int)latestCan;
+                            latestCandidate = AddDate((int)succeedingConstraint.LateStart, BaseActivity.Duration);
+                            latest = (int)latestCandidate;
                         }
                     }
                 }
@@ -428,7 +428,7 @@ namespace ZalriTra.Kamui.Simple
             {
                 if (SucceedingConstraints != null)
                 {
-                    var candidate1 = int.MaxValue;
+                    var candidate = int.MaxValue;
 
                     foreach (var succeedingConstraint in SucceedingConstraints)
                     {
@@ -443,23 +443,23 @@ namespace ZalriTra.Kamui.Simple
                             {
                                 if (EarlyFinish != null)
                                 {
-                                    candidate1 = Subtract((int)EarlyFinish, (int)lateStart);
+                                    candidate = Subtract((int)EarlyFinish, (int)lateStart);
                                 }
                             }
                             else
                             {
                                 if (EarlyStart != null)
                                 {
-                                    candidate1 = Subtract((int)EarlyStart, (int)lateStart);
+                                    candidate = Subtract((int)EarlyStart, (int)lateStart);
                                 }
                             }
 
-                            // candidate1 is not reset between constraints. When a link yields no
+                            // candidate is not reset between constraints. When a link yields no
                             // value, the previous candidate is compared again, which has no effect
                             // because FreeFloat is already at or below it.
-                            if (candidate1 < FreeFloat)
+                            if (candidate < FreeFloat)
                             {
-                                FreeFloat = candidate1;
+                                FreeFloat = candidate;
                             }
                         }
                     }
@@ -469,7 +469,7 @@ namespace ZalriTra.Kamui.Simple
             {
                 if (PrecedingConstraints != null)
                 {
-                    var candidate2 = int.MaxValue;
+                    var candidate = int.MaxValue;
 
                     foreach (var precedingConstraint in PrecedingConstraints)
                     {
@@ -483,20 +483,20 @@ namespace ZalriTra.Kamui.Simple
                             {
                                 if (LateStart != null)
                                 {
-                                    candidate2 = Subtract((int)earlyFinish, (int)LateStart);
+                                    candidate = Subtract((int)earlyFinish, (int)LateStart);
                                 }
                             }
                             else
                             {
                                 if (LateFinish != null)
                                 {
-                                    candidate2 = Subtract((int)earlyFinish, (int)LateFinish);
+                                    candidate = Subtract((int)earlyFinish, (int)LateFinish);
                                 }
                             }
 
-                            if (candidate2 < FreeFloat)
+                            if (candidate < FreeFloat)
                             {
-                                FreeFloat = candidate2;
+                                FreeFloat = candidate;
                             }
                         }
                     }
@@ -750,31 +750,31 @@ namespace ZalriTra.Kamui.Simple
         {
             if (BaseActivity.CompulsoryStart != null)
             {
-                var start5 = (int)BaseActivity.CompulsoryStart;
+                var compulsoryStart = (int)BaseActivity.CompulsoryStart;
 
                 if (BaseActivity.CompulsoryFinish != null)
                 {
-                    var finish6 = (int)BaseActivity.CompulsoryFinish;
+                    var compulsoryFinish = (int)BaseActivity.CompulsoryFinish;
 
                     // When both compulsory dates exist, the stored Duration on the base activity
                     // is overwritten with the span between them. This change is permanent and
                     // affects every later calculation.
-                    BaseActivity.Duration = Subtract(start5, finish6);
+                    BaseActivity.Duration = Subtract(compulsoryStart, compulsoryFinish);
                 }
 
-                return start5;
+                return compulsoryStart;
             }
 
             if (BaseActivity.CompulsoryFinish != null)
             {
-                var finish7 = (int)BaseActivity.CompulsoryFinish;
+                var compulsoryFinish = (int)BaseActivity.CompulsoryFinish;
                 // A compulsory finish fixes the start at finish minus Duration. If AddDate gives
                 // null, the normal limits apply instead.
-                var base2Start = AddDate(finish7, -BaseActivity.Duration);
+                var startBeforeFinish = AddDate(compulsoryFinish, -BaseActivity.Duration);
 
-                if (base2Start != null)
+                if (startBeforeFinish != null)
                 {
-                    return (int)base2Start;
+                    return (int)startBeforeFinish;
                 }
             }
 
@@ -822,11 +822,11 @@ namespace ZalriTra.Kamui.Simple
                                 {
                                     // With one calendar, the calendar counts back Duration working
                                     // days from the required finish.
-                                    var earliestCan = calendarReqs.First().Resource.Workability.AddDate((int)precedingConstraint.EarlyFinish, -BaseActivity.Duration);
+                                    var earliestCandidate = calendarReqs.First().Resource.Workability.AddDate((int)precedingConstraint.EarlyFinish, -BaseActivity.Duration);
 
-                                    if (earliest < earliestCan)
+                                    if (earliest < earliestCandidate)
                                     {
-                                        earliest = (int)earliestCan;
+                                        earliest = (int)earliestCandidate;
                                     }
                                 }
                             }
@@ -864,11 +864,11 @@ namespace ZalriTra.Kamui.Simple
                                 // The resulting start is the required finish minus Duration minus
                                 // the skipped days. For example, a finish of 20, Duration 3 and 2
                                 // skips gives 15.
-                                var getOffset = earlyFinish - duIndex + breakOffset;
+                                var boundStart = earlyFinish - duIndex + breakOffset;
 
-                                if (earliest < getOffset)
+                                if (earliest < boundStart)
                                 {
-                                    earliest = getOffset;
+                                    earliest = boundStart;
                                 }
                             }
                         }

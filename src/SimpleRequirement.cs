@@ -187,11 +187,11 @@ namespace ZalriTra.Kamui.Simple
                     }
 
                     // 開始位置確定
-                    var index1 = newHead + leadrIndex;
-                    for (var index = index1; ; ++index)
+                    var bodyStartIndex = newHead + leadrIndex;
+                    for (var index = bodyStartIndex; ; ++index)
                     {
                         // Every slot from head+lead for dur slots had positive quantity.
-                        if (index >= index1 + durIndex)
+                        if (index >= bodyStartIndex + durIndex)
                         {
                             // 期間が終わっても切れなかった = 期間が可能位置
                             return newHead;
@@ -234,18 +234,18 @@ namespace ZalriTra.Kamui.Simple
                 for (var newHead = startHead; ; --newHead)
                 {
                     // 開始位置確定
-                    var index1 = newHead + leadrIndex;
-                    if (index1 < 0)
+                    var bodyStartIndex = newHead + leadrIndex;
+                    if (bodyStartIndex < 0)
                     {
                         // 終端を超えた場合、見付からない
                         break;
                     }
 
-                    for (var index = index1; ; ++index)
+                    for (var index = bodyStartIndex; ; ++index)
                     {
                         // The returned value is an end, e.g. newHead 10 with activityDuration 4
                         // gives 14.
-                        if (index >= index1 + durIndex)
+                        if (index >= bodyStartIndex + durIndex)
                         {
                             // 期間が終わっても切れなかった = 期間が可能位置
                             return newHead + activityDuration;
@@ -402,19 +402,19 @@ namespace ZalriTra.Kamui.Simple
                 }
 
                 // 調整分を加える
-                var start2 = start + Leadr;
+                var bodyStart = start + Leadr;
 
                 // The duration ends inside the span, so only the part after the lead goes through
                 // the resource calendar.
                 if (Leadr + du >= duration)
                 {
-                    return Resource.AddDate(start2, duration - Leadr);
+                    return Resource.AddDate(bodyStart, duration - Leadr);
                 }
                 else
                 {
                     // Span and lead go through the calendar; the remainder past the span is added
                     // plainly, e.g. lead 2, du 3, duration 8 adds 3 outside.
-                    return Resource.AddDate(start2, du) + (duration - Leadr) - du;
+                    return Resource.AddDate(bodyStart, du) + (duration - Leadr) - du;
                 }
             }
             else
@@ -425,15 +425,15 @@ namespace ZalriTra.Kamui.Simple
                 }
 
                 // 調整分を引く
-                var start2 = start - Leadr;
+                var bodyStart = start - Leadr;
 
                 if (Leadr + du <= duration)
                 {
-                    return Resource.AddDate(start2, duration - Leadr);
+                    return Resource.AddDate(bodyStart, duration - Leadr);
                 }
                 else
                 {
-                    return Resource.AddDate(start2, du) + (duration - Leadr) - du;
+                    return Resource.AddDate(bodyStart, du) + (duration - Leadr) - du;
                 }
             }
         }
@@ -485,12 +485,12 @@ namespace ZalriTra.Kamui.Simple
 
             // Takes at most stock, MaximumQuantity and what remains; e.g. stock 7, max 5, remain 3
             // takes 3.
-            int tmpQty = Math.Min(Math.Min(stockQty, MaximumQuantity), remainQty);
-            Resource.Workability.AddQty(bodyStartIndex, -tmpQty, default(SimpleScheduled));
-            remainQty -= tmpQty;
+            int takenQty = Math.Min(Math.Min(stockQty, MaximumQuantity), remainQty);
+            Resource.Workability.AddQty(bodyStartIndex, -takenQty, default(SimpleScheduled));
+            remainQty -= takenQty;
 
             // Zero takes are not recorded.
-            if (consumptions != null && tmpQty != 0) { consumptions.Add(new SimpleConsumption(Resource, bodyStartIndex, breakOffset, tmpQty)); }
+            if (consumptions != null && takenQty != 0) { consumptions.Add(new SimpleConsumption(Resource, bodyStartIndex, breakOffset, takenQty)); }
 
             return true;
         }

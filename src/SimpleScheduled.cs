@@ -252,10 +252,10 @@ namespace ZalriTra.Kamui.Simple
 
 					if (check == BreakType.Work)
 					{
-						var tmp = Unbreakables.Where(req => !req.IsAdequate(index, offset, breakOffset, Duration, Consumptions, null));
+						var shortages = Unbreakables.Where(req => !req.IsAdequate(index, offset, breakOffset, Duration, Consumptions, null));
 
-						if (tmp.Any(req => req.Qty > 0))
-							return new SimplePlacement(false, index + CalculateSkippableUnits(offset, tmp), -1, null);
+						if (shortages.Any(req => req.Qty > 0))
+							return new SimplePlacement(false, index + CalculateSkippableUnits(offset, shortages), -1, null);
 
 						SplitWork();
 						++offset;
@@ -279,12 +279,12 @@ namespace ZalriTra.Kamui.Simple
 
 					if (check == BreakType.Work)
 					{
-						var tmp = Unbreakables.Where(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null));
+						var shortages = Unbreakables.Where(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null));
 
-						if (tmp.Any())
+						if (shortages.Any())
 						{
-							var resource = tmp.Min(req => req.Leadr + req.Dur.Value);
-							return new SimplePlacement(false, index + offset + breakOffset + Duration - resource, -1, null);
+							var nearestEnd = shortages.Min(req => req.Leadr + req.Dur.Value);
+							return new SimplePlacement(false, index + offset + breakOffset + Duration - nearestEnd, -1, null);
 						}
 
 						++offset;
@@ -301,12 +301,12 @@ namespace ZalriTra.Kamui.Simple
 
 						if (check == BreakType.Work)
 						{
-							var tmp = Unbreakables.Where(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null));
+							var shortages = Unbreakables.Where(req => !req.IsAdequate(index - Duration, offset + Duration - 1, breakOffset, Duration, Consumptions, null));
 
-							if (tmp.Any())
+							if (shortages.Any())
 							{
-								var resource = tmp.Min(req => req.Dur.HasValue ? req.Leadr + req.Dur.Value : Duration);
-								return new SimplePlacement(false, index + offset + Duration - resource, -1, null);
+								var nearestEnd = shortages.Min(req => req.Dur.HasValue ? req.Leadr + req.Dur.Value : Duration);
+								return new SimplePlacement(false, index + offset + Duration - nearestEnd, -1, null);
 							}
 
 							SplitWork();

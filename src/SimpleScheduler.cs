@@ -120,11 +120,11 @@ namespace ZalriTra.Kamui.Simple
                 {
                     cons.SucceedingActivity = analyzed;
                     analyzed.AddPrecedingConstraint(cons);
-                    SimpleAnalyzedActivity analyzed2;
-                    if (baseDictionary.TryGetValue(cons.BaseConstraint.PrecedingActivity, out analyzed2))
+                    SimpleAnalyzedActivity precedingAnalyzed;
+                    if (baseDictionary.TryGetValue(cons.BaseConstraint.PrecedingActivity, out precedingAnalyzed))
                     {
-                        cons.PrecedingActivity = analyzed2;
-                        analyzed2.AddSucceedingConstraint(cons);
+                        cons.PrecedingActivity = precedingAnalyzed;
+                        precedingAnalyzed.AddSucceedingConstraint(cons);
                         SetDecisiveActivity(cons);
                     }
                 }

@@ -201,9 +201,9 @@ namespace ZalriTra.Kamui.Simple
 
                 if (res == null) return placement;
 
-                int headSetup = placement.Head;
+                int jobHead = placement.Head;
 
-                int idx = -1;
+                int setupHead = -1;
 
                 var previousScheduled = res.GetPreviousActivity(placement.Head - 1) as SimpleScheduledActivity;
 
@@ -237,7 +237,7 @@ namespace ZalriTra.Kamui.Simple
                         {
                             // No room for the changeover here, so the search moves on one unit
                             // past this head.
-                            start = headSetup + 1;
+                            start = jobHead + 1;
                             continue;
                         }
 
@@ -249,20 +249,20 @@ namespace ZalriTra.Kamui.Simple
                             continue;
                         }
 
-                        idx = p.Head;
+                        setupHead = p.Head;
 
                         // The job is searched again right after the changeover's tail, and it must
                         // still follow the same previous job.
                         placement = base.Search(p.Tail, end, limitType, false);
                         if (placement == null || placement.Placed == false || previousScheduled != res.GetPreviousActivity(placement.Head - 1))
                         {
-                            start = headSetup + 1;
+                            start = jobHead + 1;
                             continue;
                         }
                     }
                 }
 
-                result = new SimpleSetupPlacement(placement, idx, -1);
+                result = new SimpleSetupPlacement(placement, setupHead, -1);
 
                 var nextScheduled = res.GetNextActivity(placement.Tail) as SimpleScheduledActivity;
 
@@ -273,8 +273,8 @@ namespace ZalriTra.Kamui.Simple
                     if (baseActivity != null)
                     {
                         var analyzedActivity = new SimpleAnalyzedActivity(baseActivity, false, Direction);
-                        var next2 = new SimpleScheduledActivity(analyzedActivity, baseActivity.Requirements, Length);
-                        var p = next2.Search(placement.Tail, end, limitType, false);
+                        var post = new SimpleScheduledActivity(analyzedActivity, baseActivity.Requirements, Length);
+                        var p = post.Search(placement.Tail, end, limitType, false);
 
                         // The following changeover is accepted only if it ends before that same
                         // next job. Otherwise the whole candidate is dropped.
@@ -284,7 +284,7 @@ namespace ZalriTra.Kamui.Simple
 
                             break;
                         }
-                        start = headSetup + 1;
+                        start = jobHead + 1;
                         continue;
                     }
                 }
@@ -313,9 +313,9 @@ namespace ZalriTra.Kamui.Simple
 
                 if (res == null) return placement;
 
-                int headSetup = placement.Head;
+                int jobHead = placement.Head;
 
-                int idx = -1;
+                int setupHead = -1;
 
 
                 var next = res.GetNextActivity(placement.Head) as SimpleScheduledActivity;
@@ -326,17 +326,17 @@ namespace ZalriTra.Kamui.Simple
                     if (baseActivity != null)
                     {
                         var analyzedActivity = new SimpleAnalyzedActivity(baseActivity, false, Direction);
-                        var next2 = new SimpleScheduledActivity(analyzedActivity, baseActivity.Requirements, Length);
+                        var post = new SimpleScheduledActivity(analyzedActivity, baseActivity.Requirements, Length);
                         var setupBackAligner = baseActivity.Requirements.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar);
                         // In backward planning the changeover after the job ends no later than its
                         // duration past the head, measured on the calendar when there is one, and
                         // never later than the next job's start.
                         int endBound = setupBackAligner == null ? placement.Head + baseActivity.Duration : setupBackAligner.Resource.AddDate(placement.Head, baseActivity.Duration).GetValueOrDefault();
                         endBound = Math.Min(next.ScheduledStart.Value, endBound);
-                        var p = next2.Search(start, endBound, limitType, false);
+                        var p = post.Search(start, endBound, limitType, false);
                         if (p == null || p.Placed == false)
                         {
-                            end = headSetup - 1;
+                            end = jobHead - 1;
                             continue;
                         }
 
@@ -345,20 +345,20 @@ namespace ZalriTra.Kamui.Simple
                             end = p.Head;
                         }
 
-                        idx = p.Head;
+                        setupHead = p.Head;
 
                         // The job is searched so it ends at the changeover's tail, and the same
                         // next job must still follow it.
                         placement = base.Search(start, p.Tail, limitType, false);
                         if (placement == null || placement.Placed == false || res.GetNextActivity(placement.Head) != next)
                         {
-                            end = headSetup - 1;
+                            end = jobHead - 1;
                             continue;
                         }
                     }
                 }
 
-                result = new SimpleSetupPlacement(placement, -1, idx);
+                result = new SimpleSetupPlacement(placement, -1, setupHead);
 
                 var previousScheduled = res.GetPreviousActivity(placement.Tail - 1) as SimpleScheduledActivity;
 
@@ -369,15 +369,15 @@ namespace ZalriTra.Kamui.Simple
 
                 var previousAnalyzed = new SimpleAnalyzedActivity(previousSetupActivity, false, Direction);
                 var pre = new SimpleScheduledActivity(previousAnalyzed, previousSetupActivity.Requirements, Length);
-                var p2 = pre.Search(start, placement.Tail, limitType, false);
+                var prePlacement = pre.Search(start, placement.Tail, limitType, false);
 
-                if (p2 != null && p2.Placed == true && res.GetPreviousActivity(p2.Tail + 1) == previousScheduled)
+                if (prePlacement != null && prePlacement.Placed == true && res.GetPreviousActivity(prePlacement.Tail + 1) == previousScheduled)
                 {
-                    result.PreviousHead = p2.Head;
+                    result.PreviousHead = prePlacement.Head;
 
                     break;
                 }
-                end = headSetup - 1;
+                end = jobHead - 1;
             }
 
             Placement = result;

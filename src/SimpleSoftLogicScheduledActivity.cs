@@ -155,14 +155,14 @@ namespace ZalriTra.Kamui.Simple
             {
                 sca.Unplace();
 
-                if (sca is SimpleSoftLogicScheduledActivity actt)
+                if (sca is SimpleSoftLogicScheduledActivity member)
                 {
                     // Dropping the cached alternatives and soft bounds makes the member start
                     // again from the scheduler's own data instead of from limits set by earlier
                     // repairs.
-                    actt.Alternatives = null;
-                    actt.ClearSoftLogicEarlyStart(scheduler);
-                    actt.ClearSoftLogicLateFinish(scheduler);
+                    member.Alternatives = null;
+                    member.ClearSoftLogicEarlyStart(scheduler);
+                    member.ClearSoftLogicLateFinish(scheduler);
                 }
             }
 

@@ -26,15 +26,15 @@ namespace ZalriTra.Kamui.Simple
             if (analyzed.ScheduleOrder == 0)
             {
                 //前後のアクティビティを再帰的にスケジューリング
-                var ancGroup =
+                var ancestors =
                     analyzed.IsForward ?
                     analyzed.PrecedingConstraints?.Select(con => con.PrecedingActivity).Where(ana => ana.IsForward) :
                     analyzed.SucceedingConstraints?.Select(con => con.SucceedingActivity).Where(ana => !ana.IsForward);
                 // Only ancestors that belong to the same group are visited here; activities
                 // outside the group are ordered elsewhere.
-                if (ancGroup != null && ancGroup.Any())
+                if (ancestors != null && ancestors.Any())
                 {
-                    var list = ancGroup.Where(ana => group.Contains(ana)).ToList();
+                    var list = ancestors.Where(ana => group.Contains(ana)).ToList();
                     list.Sort(comparison);
                     foreach (var ana in list)
                     {

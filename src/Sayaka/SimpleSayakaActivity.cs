@@ -89,16 +89,16 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 && ((IFixedStartableActivity)activity).FixedStarts != null
                 && ((IFixedStartableActivity)activity).FixedStarts.Any())
             {
-                var fs = new FixedTimes(((IFixedStartableActivity)activity).FixedStarts);
+                var fixedTimes = new FixedTimes(((IFixedStartableActivity)activity).FixedStarts);
                 // Activities with the same set of fixed start times share one chain; a new chain
                 // goes into the dictionary shared by the caller.
-                if (!fixedStartCalendarDictionary.TryGetValue(fs, out FixedStartCalendarResourceChain fstc))
+                if (!fixedStartCalendarDictionary.TryGetValue(fixedTimes, out FixedStartCalendarResourceChain fixedStartChain))
                 {
-                    fstc = new FixedStartCalendarResourceChain(timeRange, fs);
-                    fixedStartCalendarDictionary.Add(fs, fstc);
+                    fixedStartChain = new FixedStartCalendarResourceChain(timeRange, fixedTimes);
+                    fixedStartCalendarDictionary.Add(fixedTimes, fixedStartChain);
                 }
                 AddRequirement(new SimpleSayakaRequirement(
-                    fstc,
+                    fixedStartChain,
                     RequirementProfile.Line,
                     false,
                     1,
@@ -111,10 +111,10 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                 // and is skipped without error if it is not in the calendar dictionary.
                 if (StartLimit != null)
                 {
-                    if (calendarDictionary.TryGetValue(StartLimit, out SimpleSayakaResource r))
+                    if (calendarDictionary.TryGetValue(StartLimit, out SimpleSayakaResource startLimitChain))
                     {
                         AddRequirement(new SimpleSayakaRequirement(
-                            r,
+                            startLimitChain,
                             RequirementProfile.Line,
                             false,
                             1,

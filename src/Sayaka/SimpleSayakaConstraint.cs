@@ -217,16 +217,16 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                                                                  : new SimpleWorkability(timeRange.Length);
             if (Availabilities != null)
             {
-                foreach (var avai in Availabilities)
+                foreach (var availability in Availabilities)
                 {
                     // Availability bounds are clipped to the scheduling range. The end index is
                     // exclusive, so a slot at To is not filled.
-                    var s = Math.Max(timeRange.ConvDate2Index(avai.From), 0);
-                    var e = Math.Min(timeRange.ConvDate2Index(avai.To), timeRange.Length - 1);
-                    for (var j = s; j < e; j++)
+                    var fromIndex = Math.Max(timeRange.ConvDate2Index(availability.From), 0);
+                    var toIndex = Math.Min(timeRange.ConvDate2Index(availability.To), timeRange.Length - 1);
+                    for (var j = fromIndex; j < toIndex; j++)
                     {
                         // Overlapping availabilities add up in the slots they share.
-                        Workability.AddQty(j, SimpleSayaka.GetSimpleQuantity(avai.Quantity));
+                        Workability.AddQty(j, SimpleSayaka.GetSimpleQuantity(availability.Quantity));
                     }
                 }
             }
@@ -272,9 +272,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka
             }
             // Runs after the availability pass, because the running total is built from the
             // per-slot quantities set there.
-            foreach (var con in simpleResources.Where(resource => resource.ResType == ResourceType.Consumable))
+            foreach (var consumable in simpleResources.Where(resource => resource.ResType == ResourceType.Consumable))
             {
-                con.InitializeConsumableWorkability(sayaka.SchedulingSpan);
+                consumable.InitializeConsumableWorkability(sayaka.SchedulingSpan);
             }
             // adjust qty of <D-resource> by qty of <Calendar>
             var calendarDictionary = simpleResources.Where(res => res.ResType == ResourceType.Calendar && res.Calendar != null).ToDictionary(res => res.Calendar, res => res);
@@ -376,13 +376,13 @@ namespace ZalriTra.Kamui.Simple.Sayaka
 
         private static SimpleSayakaSkill GetSkillChain(ISkill skill, IDictionary<IResource, SimpleSayakaResource> resourceDictionary, AlternativeMethod alternativeMethod)
         {
-            var alt = new List<SimpleAlternativeResource>();
+            var alternatives = new List<SimpleAlternativeResource>();
             // Alternatives whose resource was not converted are dropped without notice.
-            foreach (var res in skill.Alternatives)
+            foreach (var alternative in skill.Alternatives)
             {
-                if (resourceDictionary.TryGetValue(res.Resource, out SimpleSayakaResource res2))
+                if (resourceDictionary.TryGetValue(alternative.Resource, out SimpleSayakaResource resource))
                 {
-                    alt.Add(new SimpleSayakaAlternativeResource(res2, res));
+                    alternatives.Add(new SimpleSayakaAlternativeResource(resource, alternative));
                 }
             }
 
@@ -395,9 +395,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka
 
             // A skill whose equivalent resource was not converted is dropped completely and comes
             // back as null.
-            if (resourceDictionary.TryGetValue(skill.EquivalentResource, out SimpleSayakaResource res3))
+            if (resourceDictionary.TryGetValue(skill.EquivalentResource, out SimpleSayakaResource equivalentResource))
             {
-                return new SimpleSayakaSkill(res3, alt);
+                return new SimpleSayakaSkill(equivalentResource, alternatives);
             }
             return null;
         }
