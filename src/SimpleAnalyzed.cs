@@ -75,7 +75,6 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         private int TryPlaceForward(int length, IEnumerable<SimpleRequirement> calendarReqs, int index)
         {
-            int dur = Duration;
             int minLeadr = calendarReqs.Min(req => req.Leadr);
             int maxOffset = calendarReqs.Max(req => req.Leadr + (req.Dur ?? Duration));
             var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
@@ -136,14 +135,14 @@ namespace ZalriTra.Kamui.Simple
                     // Records the breaks accrued by the end of the activity's own duration, so a
                     // requirement running longer (Dur or Leadr) does not lengthen the finish.
                     // Example: Duration 3, one break before offset 3, finish = index + 3 + 1.
-                    if (offset == dur)
+                    if (offset == Duration)
                     {
                         finishSkipOffset = breakOffset;
                     }
                 }
             }
 
-            return index + dur + (finishSkipOffset ?? breakOffset);
+            return index + Duration + (finishSkipOffset ?? breakOffset);
         }
 
         internal int? AddDate(int from, int duration)
@@ -167,10 +166,9 @@ namespace ZalriTra.Kamui.Simple
             else
             {
                 var calendar = req.Resource.Workability;
-                int index = from;
                 if (duration > 0)
                 {
-                    for (int i = index; i < calendar.Length; i++)
+                    for (int i = from; i < calendar.Length; i++)
                     {
                         var finish = TryPlaceForward(calendar.Length, calendarReqs, i);
                         if (finish >= 0)
@@ -183,10 +181,10 @@ namespace ZalriTra.Kamui.Simple
                 {
                     // For a negative duration the search steps backwards and returns the first
                     // start whose finish is not after from.
-                    for (int i = index; i >= 0; i--)
+                    for (int i = from; i >= 0; i--)
                     {
                         var finish = TryPlaceForward(calendar.Length, calendarReqs, i);
-                        if (finish >= 0 && finish <= index)
+                        if (finish >= 0 && finish <= from)
                         {
                             return i;
                         }

@@ -267,7 +267,6 @@ namespace ZalriTra.Kamui.Simple
             var splittables = calendarReqs.Where(req => req.Breakability == Breakability.Both);
             var nonsplittables = calendarReqs.Where(req => req.Breakability == Breakability.None);
             var breakOffset = 0;
-            var start = 0;
 
             // First the trailing requirement days after the finish are checked. Each breakable
             // skip extends the span, and the placement fails once that span runs past
@@ -333,7 +332,7 @@ namespace ZalriTra.Kamui.Simple
 
             // The start is the finish minus Duration plus the (negative) break shift from the
             // second pass.
-            return index - duOffset + (start == 0 ? breakOffset : start);
+            return index - duOffset + breakOffset;
         }
 
         /// <summary>
@@ -790,7 +789,7 @@ namespace ZalriTra.Kamui.Simple
             if (PrecedingConstraints != null)
             {
                 // Links with no early finish yet are skipped, so they do not constrain this start.
-                foreach (var precedingConstraint in PrecedingConstraints.Where(acn => acn.EarlyFinish.HasValue == true))
+                foreach (var precedingConstraint in PrecedingConstraints.Where(acn => acn.EarlyFinish.HasValue))
                 {
                     if (precedingConstraint.ConstraintType == ConstraintType.FinishToStart
                         || precedingConstraint.ConstraintType == ConstraintType.StartToStart)
@@ -842,7 +841,7 @@ namespace ZalriTra.Kamui.Simple
                                 for (var offset = duIndex; offset > 0;)
                                 {
                                     if (calendarReqs.Any(req =>
-                                        !req.IsWorkable((int)earlyFinish - duIndex, offset - 1, breakOffset, Duration)))
+                                        !req.IsWorkable(earlyFinish - duIndex, offset - 1, breakOffset, Duration)))
                                     {
                                         breakOffset--;
 

@@ -486,7 +486,7 @@ namespace ZalriTra.Kamui.Simple
             // Takes at most stock, MaximumQuantity and what remains; e.g. stock 7, max 5, remain 3
             // takes 3.
             int takenQty = Math.Min(Math.Min(stockQty, MaximumQuantity), remainQty);
-            Resource.Workability.AddQty(bodyStartIndex, -takenQty, default(SimpleScheduled));
+            Resource.Workability.AddQty(bodyStartIndex, -takenQty, null);
             remainQty -= takenQty;
 
             // Zero takes are not recorded.

@@ -144,7 +144,7 @@ namespace ZalriTra.Kamui.Simple
 			{
 				if (OverloadPlacement == OverloadPlacement.LowestCost && IsSplittable)
 				{
-					(this as SimpleScheduledActivity).Requirements.Where(req => !(req.Resource.ResType == ResourceType.Calendar)).ToList().ForEach(req => req.Breakability = Breakability.None);
+					Requirements.Where(req => !(req.Resource.ResType == ResourceType.Calendar)).ToList().ForEach(req => req.Breakability = Breakability.None);
 					SetOffsets();
 
 					if (IsForward)
@@ -525,7 +525,7 @@ namespace ZalriTra.Kamui.Simple
 
 		private decimal CalculateCost()
 		{
-			var penalties = new decimal(0);
+			var penalties = 0m;
 
 			foreach (var group in Consumptions.ToLookup(consumption => consumption.Resource))
 				foreach (var indexCost in group.ToLookup(consumption => consumption.Index))
@@ -573,19 +573,17 @@ namespace ZalriTra.Kamui.Simple
 		/// <returns></returns>
 		internal virtual bool Place(int at)
 		{
-			var index = Duration;
-
 			if (Requirements == null || !Requirements.Any())
-				return PlaceWithoutRequirements(at, index);
+				return PlaceWithoutRequirements(at, Duration);
 
 			SetOffsets();
 
 			if (IsForward)
 			{
-				if (!PlaceForward(at, index))
+				if (!PlaceForward(at, Duration))
 					return false;
 			}
-			else if (!PlaceBackward(at, index))
+			else if (!PlaceBackward(at, Duration))
 				return false;
 
 			if (Requirements.Any(req => req.Resource.TotalLoadResource != null))
@@ -751,9 +749,9 @@ namespace ZalriTra.Kamui.Simple
 			// When consumptions are recorded, resources are taken as each check passes; otherwise
 			// only availability is tested and nothing is consumed.
 			if (RecordConsumptions)
-				return new Func<SimpleRequirement, bool>(requirement => !requirement.IsAdequate(startIndex, workOffset, breakOffset, du, consumptions, activity));
+				return requirement => !requirement.IsAdequate(startIndex, workOffset, breakOffset, du, consumptions, activity);
 			else
-				return new Func<SimpleRequirement, bool>(requirement => !requirement.IsWorkable(startIndex, workOffset, breakOffset, du, activity));
+				return requirement => !requirement.IsWorkable(startIndex, workOffset, breakOffset, du, activity);
 		}
 
 		#endregion

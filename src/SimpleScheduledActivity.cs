@@ -154,7 +154,7 @@ namespace ZalriTra.Kamui.Simple
                     // A requirement is kept if it has an explicit Dur, or if its lead leaves some
                     // of the duration remaining. For example, Duration 8 with Leadr 8 and no Dur
                     // is dropped.
-                    if (simpleRequirement.Dur.HasValue || (dur) > 0)
+                    if (simpleRequirement.Dur.HasValue || dur > 0)
                     {
                         this.Requirements.Add(new SimpleRequirement(simpleRequirement, dur));
                     }
@@ -710,11 +710,7 @@ namespace ZalriTra.Kamui.Simple
             // unplaced activity still carries its full demand.
             this.ScheduledDuration = this.BaseActivity.BaseActivity.Duration;
             this.Requirements = this.BaseActivity.BaseActivity.Requirements.Select(
-                    req =>
-                    {
-                        var result = new SimpleRequirement(req, this.Duration);
-                        return result;
-                    })
+                    req => new SimpleRequirement(req, this.Duration))
                 .ToList();
         }
 
@@ -801,11 +797,8 @@ namespace ZalriTra.Kamui.Simple
                     // not move.
                     if (criticalStart == -1)
                     {
-                        var placementCriticalStart = !this.IsForward ? this.ScheduledFinish.Value : this.ScheduledStart.Value;
-                        var placementCriticalEnd = this.IsForward ? this.ScheduledFinish.Value : this.ScheduledStart.Value;
-
-                        criticalStart = placementCriticalStart;
-                        criticalEnd = placementCriticalEnd;
+                        criticalStart = !this.IsForward ? this.ScheduledFinish.Value : this.ScheduledStart.Value;
+                        criticalEnd = this.IsForward ? this.ScheduledFinish.Value : this.ScheduledStart.Value;
                     }
                     else if (this.IsForward && criticalStart < this.ScheduledStart.Value ||
                              !this.IsForward && criticalStart > this.ScheduledFinish.Value)
@@ -1200,9 +1193,7 @@ namespace ZalriTra.Kamui.Simple
         /// </summary>
         private SimplePlacement IsPlaceableWithoutAbortion(SimpleRequirement workContentsRequirement, int index)
         {
-            var placement = this.IsPlaceableWCS(workContentsRequirement, index);
-
-            return placement;
+            return this.IsPlaceableWCS(workContentsRequirement, index);
         }
 
         protected int WCSPlace(SimpleRequirement workContentsRequirement, int at)
@@ -1642,8 +1633,7 @@ namespace ZalriTra.Kamui.Simple
             // happens when the activity is fixed, has no decisive activities, or runs backward.
             if ((this.BaseActivity.Fixed || this.BaseActivity.DecisiveActivities == null || !this.IsForward) && this.BaseActivity.EarlyStart != null)
             {
-                var actualStart = this.BaseActivity.EarlyStart.Value;
-                earliestStart = actualStart;  // 実際工程を最優先とする。
+                earliestStart = this.BaseActivity.EarlyStart.Value;  // 実際工程を最優先とする。
             }
             else if (this.BaseActivity.BaseActivity.TargetStartEarly != null)
             {

@@ -77,7 +77,6 @@ namespace ZalriTra.Kamui.Simple
         internal override bool Place(int at)
         {
             int duration = this.Duration;
-            int pieceDuration = duration;
             // With no resource there is no calendar, so the span is plain arithmetic. For example,
             // Duration 10 placed backward at 100 gives start 90 and finish 100.
             if (this.Requirements == null || !this.Requirements.Any())
@@ -85,12 +84,12 @@ namespace ZalriTra.Kamui.Simple
                 if (this.IsForward)
                 {
                     this.ScheduledStart = at;
-                    this.ScheduledFinish = at + pieceDuration;
+                    this.ScheduledFinish = at + duration;
                 }
                 else
                 {
                     this.ScheduledFinish = at;
-                    this.ScheduledStart = at - pieceDuration;
+                    this.ScheduledStart = at - duration;
                 }
                 this.Status = ScheduleStatus.NormalExecuteSchedule;
             }

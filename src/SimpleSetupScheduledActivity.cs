@@ -233,7 +233,7 @@ namespace ZalriTra.Kamui.Simple
                         startBound = Math.Max(previousScheduled.ScheduledFinish.Value, startBound);
                         var p = pre.Search(startBound, end, limitType, false);
 
-                        if (p == null || p.Placed == false)
+                        if (p == null || !p.Placed)
                         {
                             // No room for the changeover here, so the search moves on one unit
                             // past this head.
@@ -254,7 +254,7 @@ namespace ZalriTra.Kamui.Simple
                         // The job is searched again right after the changeover's tail, and it must
                         // still follow the same previous job.
                         placement = base.Search(p.Tail, end, limitType, false);
-                        if (placement == null || placement.Placed == false || previousScheduled != res.GetPreviousActivity(placement.Head - 1))
+                        if (placement == null || !placement.Placed || previousScheduled != res.GetPreviousActivity(placement.Head - 1))
                         {
                             start = jobHead + 1;
                             continue;
@@ -278,7 +278,7 @@ namespace ZalriTra.Kamui.Simple
 
                         // The following changeover is accepted only if it ends before that same
                         // next job. Otherwise the whole candidate is dropped.
-                        if (p != null && p.Placed == true && res.GetNextActivity(p.Tail) == nextScheduled)
+                        if (p != null && p.Placed && res.GetNextActivity(p.Tail) == nextScheduled)
                         {
                             result.NextHead = p.Head;
 
@@ -334,7 +334,7 @@ namespace ZalriTra.Kamui.Simple
                         int endBound = setupBackAligner == null ? placement.Head + baseActivity.Duration : setupBackAligner.Resource.AddDate(placement.Head, baseActivity.Duration).GetValueOrDefault();
                         endBound = Math.Min(next.ScheduledStart.Value, endBound);
                         var p = post.Search(start, endBound, limitType, false);
-                        if (p == null || p.Placed == false)
+                        if (p == null || !p.Placed)
                         {
                             end = jobHead - 1;
                             continue;
@@ -350,7 +350,7 @@ namespace ZalriTra.Kamui.Simple
                         // The job is searched so it ends at the changeover's tail, and the same
                         // next job must still follow it.
                         placement = base.Search(start, p.Tail, limitType, false);
-                        if (placement == null || placement.Placed == false || res.GetNextActivity(placement.Head) != next)
+                        if (placement == null || !placement.Placed || res.GetNextActivity(placement.Head) != next)
                         {
                             end = jobHead - 1;
                             continue;
@@ -371,7 +371,7 @@ namespace ZalriTra.Kamui.Simple
                 var pre = new SimpleScheduledActivity(previousAnalyzed, previousSetupActivity.Requirements, Length);
                 var prePlacement = pre.Search(start, placement.Tail, limitType, false);
 
-                if (prePlacement != null && prePlacement.Placed == true && res.GetPreviousActivity(prePlacement.Tail + 1) == previousScheduled)
+                if (prePlacement != null && prePlacement.Placed && res.GetPreviousActivity(prePlacement.Tail + 1) == previousScheduled)
                 {
                     result.PreviousHead = prePlacement.Head;
 

@@ -86,7 +86,7 @@ namespace ZalriTra.Kamui.Simple
                                 IgnoreBrokenConstraintsAndReschedule(scheduler, brokenPreceders);
                             }
 
-                            if (retry == false) break;
+                            if (!retry) break;
                         }
                     }
                 }
@@ -126,7 +126,7 @@ namespace ZalriTra.Kamui.Simple
                                 IgnoreBrokenConstraintsAndReschedule(scheduler, brokenSucceeders);
                             }
 
-                            if (retry == false) break;
+                            if (!retry) break;
                         }
                     }
                 }

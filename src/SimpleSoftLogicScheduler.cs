@@ -235,7 +235,7 @@ namespace ZalriTra.Kamui.Simple
         internal override SimpleAnalyzedActivity NewAnalyzedActivity(SimpleActivity baseActivity, bool loop, Direction direction = Direction.Both)
         {
             // Only activities that are neither loop copies nor fixed take part in soft logic.
-            if ((loop == false) && !baseActivity.Fixed)
+            if (!loop && !baseActivity.Fixed)
             {
                 return new SimpleSoftLogicAnalyzedActivity(baseActivity, loop, direction);
             }

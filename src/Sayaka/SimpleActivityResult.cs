@@ -120,9 +120,9 @@ namespace ZalriTra.Kamui.Simple.Sayaka {
                 // Calendar requirements are dropped here, so ScheduledRequirements only ever holds
                 // resource assignments. ToList evaluates the query once, so the result does
                 // not change if the source list changes later.
-                ScheduledRequirements = ((IEnumerable<SimpleRequirement>)scheduledActivity.Requirements)
+                ScheduledRequirements = scheduledActivity.Requirements
                     .Where(req => req.Resource.ResType != ResourceType.Calendar)
-                    .Select(req => new SimpleSayakaScheduledRequirement(req, ((SimpleSayakaResource)(object)req.Resource).BaseResource, sayaka))
+                    .Select(req => new SimpleSayakaScheduledRequirement(req, ((SimpleSayakaResource)req.Resource).BaseResource, sayaka))
                     .ToList();
             }
         }

@@ -107,7 +107,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka{
                     // For Setup Manager, Use Setup Scheduler
                     Kamui = new SimpleSetupScheduler(length, stretchDelay, BuildSetupManager(), this.LicenseKey, this.ProtectKey);
                 }
-                else if (SoftLogicScheduler == true)
+                else if (SoftLogicScheduler)
                 {
                     Kamui = new SimpleSoftLogicScheduler(length, secure, stretchDelay, this.LicenseKey, this.ProtectKey);
                 }

@@ -25,7 +25,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                         for (DateTime df = cal.DateFrom.Date; df <= cal.DateTo.Date; df = df.Add(timeRange.TimeUnit))
                         {
                             // When Week is set, only dates on that weekday are affected.
-                            if ((cal.Week != null) && ((int)cal.Week != (int)df.DayOfWeek))
+                            if ((cal.Week != null) && (cal.Week != df.DayOfWeek))
                                 continue;
                             Workability.SetQty(timeRange.ConvDate2Index(df), 0);
                         }
@@ -34,7 +34,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
                     var end = cal.DateTo.Date.Add(cal.TimeTo);
                     for (DateTime df = cal.DateFrom.Date.Add(cal.TimeFrom); df < end; df = df.Add(timeRange.TimeUnit))
                     {
-                        if ((cal.Week != null) && ((int)cal.Week != (int)df.DayOfWeek))
+                        if ((cal.Week != null) && (cal.Week != df.DayOfWeek))
                             continue;
                         // Only the TimeFrom to TimeTo window of each day is closed, not the whole
                         // span from the first date's start to the last date's end.

@@ -13,8 +13,8 @@ namespace ZalriTra.Kamui.Simple.Sayaka
     internal class SimpleSayakaConstraint : SimpleConstraint
     {
         internal IConstraint BaseConstraint { get; private set; }
-        internal new SimpleSayakaActivity BasePrecedingActivity => (SimpleSayakaActivity)PrecedingActivity;
-        internal new SimpleSayakaActivity BaseSucceedingActivity => (SimpleSayakaActivity)SucceedingActivity;
+        internal SimpleSayakaActivity BasePrecedingActivity => (SimpleSayakaActivity)PrecedingActivity;
+        internal SimpleSayakaActivity BaseSucceedingActivity => (SimpleSayakaActivity)SucceedingActivity;
         internal ICalendar Calendar { get; private set; }
 
         private SimpleSayakaConstraint(IConstraint source,
