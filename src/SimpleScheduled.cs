@@ -163,9 +163,9 @@ namespace ZalriTra.Kamui.Simple
 				// BestIndex, which holds the window edge unless a cheaper overloaded probe
 				// replaced it.
 				var at = OverloadPlacement == OverloadPlacement.EarliestStart ? IsForward ? start : end : BestIndex;
-				// Head -1 for the finish means it is not yet known; an alternative search never
-				// reports this overload slot as placed.
-				return new SimplePlacement(!isAlternative, at, -1, null);
+				// The tail stays INVALID, as the finish is not yet known; an alternative search
+				// never reports this overload slot as placed.
+				return new SimplePlacement(!isAlternative, at);
 			}
 
 			return null;
@@ -238,9 +238,9 @@ namespace ZalriTra.Kamui.Simple
 						consumption.ForEach(cns => Consumptions.Add(cns));
 						// An unbreakable requirement cannot be moved by a break, so one shortage
 						// here rejects this start index outright with no skip hint (Head stays
-						// -1).
+						// INVALID).
 						if (Unbreakables.Where(req => !req.IsAdequate(index, offset, breakOffset, Duration, Consumptions, null)).Any())
-							return new SimplePlacement(false, -1, -1, null);
+							return new SimplePlacement(false);
 						--offset;
 					}
 				}
@@ -255,7 +255,7 @@ namespace ZalriTra.Kamui.Simple
 						var shortages = Unbreakables.Where(req => !req.IsAdequate(index, offset, breakOffset, Duration, Consumptions, null));
 
 						if (shortages.Any(req => req.Qty > 0))
-							return new SimplePlacement(false, index + CalculateSkippableUnits(offset, shortages), -1, null);
+							return new SimplePlacement(false, index + CalculateSkippableUnits(offset, shortages));
 
 						SplitWork();
 						++offset;
@@ -263,7 +263,7 @@ namespace ZalriTra.Kamui.Simple
 					else if (offset == 0 || (check == BreakType.ResourceBreak && CheckSplitBreak()))
 						return null;
 					else if (++breakOffset + index + offset >= Length || index + Duration + breakOffset > limit)
-						return new SimplePlacement(false, Length, -1, null);
+						return new SimplePlacement(false, Length);
 				}
 
 				// The finish includes every inserted break unit, e.g. index 10, Duration 5 and 2
@@ -284,13 +284,13 @@ namespace ZalriTra.Kamui.Simple
 						if (shortages.Any())
 						{
 							var nearestEnd = shortages.Min(req => req.Leadr + req.Dur.Value);
-							return new SimplePlacement(false, index + offset + breakOffset + Duration - nearestEnd, -1, null);
+							return new SimplePlacement(false, index + offset + breakOffset + Duration - nearestEnd);
 						}
 
 						++offset;
 					}
 					else if (++breakOffset + index + offset >= Length)
-						return new SimplePlacement(false, index + offset + breakOffset, -1, null);
+						return new SimplePlacement(false, index + offset + breakOffset);
 				}
 
 				breakOffset = 0;
@@ -306,16 +306,16 @@ namespace ZalriTra.Kamui.Simple
 							if (shortages.Any())
 							{
 								var nearestEnd = shortages.Min(req => req.Dur.HasValue ? req.Leadr + req.Dur.Value : Duration);
-								return new SimplePlacement(false, index + offset + Duration - nearestEnd, -1, null);
+								return new SimplePlacement(false, index + offset + Duration - nearestEnd);
 							}
 
 							SplitWork();
 							--offset;
 						}
 						else if (offset == 0 || (check == BreakType.ResourceBreak && CheckSplitBreak()))
-							return new SimplePlacement(false, index + offset, -1, null);
+							return new SimplePlacement(false, index + offset);
 						else if (--breakOffset + index + offset < 0 || index - Duration + breakOffset < limit)
-							return new SimplePlacement(false, index + offset, -1, null);
+							return new SimplePlacement(false, index + offset);
 					}
 
 					return new SimplePlacement(true, index, index - Duration + breakOffset, null);

@@ -203,7 +203,7 @@ namespace ZalriTra.Kamui.Simple
 
                 int jobHead = placement.Head;
 
-                int setupHead = -1;
+                int setupHead = SimplePlacement.INVALID;
 
                 var previousScheduled = res.GetPreviousActivity(placement.Head - 1) as SimpleScheduledActivity;
 
@@ -262,7 +262,7 @@ namespace ZalriTra.Kamui.Simple
                     }
                 }
 
-                result = new SimpleSetupPlacement(placement, setupHead, -1);
+                result = new SimpleSetupPlacement(placement, setupHead, SimplePlacement.INVALID);
 
                 var nextScheduled = res.GetNextActivity(placement.Tail) as SimpleScheduledActivity;
 
@@ -315,7 +315,7 @@ namespace ZalriTra.Kamui.Simple
 
                 int jobHead = placement.Head;
 
-                int setupHead = -1;
+                int setupHead = SimplePlacement.INVALID;
 
 
                 var next = res.GetNextActivity(placement.Head) as SimpleScheduledActivity;
@@ -358,7 +358,7 @@ namespace ZalriTra.Kamui.Simple
                     }
                 }
 
-                result = new SimpleSetupPlacement(placement, -1, setupHead);
+                result = new SimpleSetupPlacement(placement, SimplePlacement.INVALID, setupHead);
 
                 var previousScheduled = res.GetPreviousActivity(placement.Tail - 1) as SimpleScheduledActivity;
 
