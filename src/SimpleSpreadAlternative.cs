@@ -46,11 +46,11 @@ namespace ZalriTra.Kamui.Simple
                 var alternatives = GetAlternatives(noAlternative, skillRequirement, alternativeGroupDict, headSkill, cp);
                 foreach (var alt in alternatives)
                 {
-                    var maked = new List<SimpleSpreadAlternative>();
-                    maked.AddRange(cp);
+                    var combination = new List<SimpleSpreadAlternative>();
+                    combination.AddRange(cp);
                     var spreadAlternative = new SimpleSpreadAlternative(alt, skillRequirement);
-                    maked.Add(spreadAlternative);
-                    toReturn.Add(maked);
+                    combination.Add(spreadAlternative);
+                    toReturn.Add(combination);
                 }
             }
             return toReturn;

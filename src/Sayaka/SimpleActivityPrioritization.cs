@@ -5,7 +5,7 @@ using ZalriTra.Kamui.Sayaka.Models;
 namespace ZalriTra.Kamui.Simple.Sayaka
 {
     /// <summary>
-    /// The Sayaka API's Activity class.
+    /// An analysed activity as the host's comparison sees it, through IActivityPrioritization.
     /// </summary>
     class SimpleActivityPrioritization : IActivityPrioritization
     {

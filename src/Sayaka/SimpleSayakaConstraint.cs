@@ -556,7 +556,7 @@ namespace ZalriTra.Kamui.Simple.Sayaka
     }
     #endregion
 
-    #region SimpleWrapperSayaka
+    #region SimpleWrappedSayaka
     public class SimpleWrappedSayaka : AbstractWrappedSayaka
     {
         /// <summary>
