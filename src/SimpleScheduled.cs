@@ -382,13 +382,13 @@ namespace ZalriTra.Kamui.Simple
 		{
 			// Total quantity short at the failing offset; the loop below walks earlier offsets
 			// until the demand drops below it.
-			var skipsrc = requirements.Where(req => req.IsInSpan(offset, Duration)).Sum(req => req.Qty);
+			var shortQty = requirements.Where(req => req.IsInSpan(offset, Duration)).Sum(req => req.Qty);
 			var minus = 0;
 
 			while (true)
 			{
 				var checkOffset = offset - minus - 1;
-				if (requirements.Where(req => req.IsInSpan(checkOffset, Duration)).Sum(req => req.Qty) < skipsrc)
+				if (requirements.Where(req => req.IsInSpan(checkOffset, Duration)).Sum(req => req.Qty) < shortQty)
 					break;
 				minus++;
 			}

@@ -218,12 +218,12 @@ namespace ZalriTra.Kamui.Simple
                         // stepping its duration back through the calendar, so non-working time is
                         // skipped. Otherwise plain subtraction is used. For example, a head of 100
                         // and a duration of 10 give 90.
-                        var setupBackAligner = baseActivity.Requirements.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar);
+                        var setupCalendar = baseActivity.Requirements.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar);
                         int startBound;
-                        if (setupBackAligner != null)
+                        if (setupCalendar != null)
                         {
-                            int? startFromCalBack = setupBackAligner.Resource.AddDate(placement.Head, -baseActivity.Duration);
-                            startBound = startFromCalBack.GetValueOrDefault();
+                            int? startOnCalendar = setupCalendar.Resource.AddDate(placement.Head, -baseActivity.Duration);
+                            startBound = startOnCalendar.GetValueOrDefault();
                         }
                         else
                         {
@@ -327,11 +327,11 @@ namespace ZalriTra.Kamui.Simple
                     {
                         var analyzedActivity = new SimpleAnalyzedActivity(baseActivity, false, Direction);
                         var post = new SimpleScheduledActivity(analyzedActivity, baseActivity.Requirements, Length);
-                        var setupBackAligner = baseActivity.Requirements.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar);
+                        var setupCalendar = baseActivity.Requirements.FirstOrDefault(req => req.Resource.ResType == ResourceType.Calendar);
                         // In backward planning the changeover after the job ends no later than its
                         // duration past the head, measured on the calendar when there is one, and
                         // never later than the next job's start.
-                        int endBound = setupBackAligner == null ? placement.Head + baseActivity.Duration : setupBackAligner.Resource.AddDate(placement.Head, baseActivity.Duration).GetValueOrDefault();
+                        int endBound = setupCalendar == null ? placement.Head + baseActivity.Duration : setupCalendar.Resource.AddDate(placement.Head, baseActivity.Duration).GetValueOrDefault();
                         endBound = Math.Min(next.ScheduledStart.Value, endBound);
                         var p = post.Search(start, endBound, limitType, false);
                         if (p == null || !p.Placed)
